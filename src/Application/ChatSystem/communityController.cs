@@ -1,7 +1,7 @@
 using ActPal.Repository.Community;
-using ActPal.Repository.PP;
+using ActPal.Repository.Community;
 using ViewModels;
-using ActPal.Repository.ActivityManagement;
+using ActPal.Repository.Member;
 using DBConnection;
 using Models;
 using System;

@@ -8,17 +8,15 @@ using System.Collections.Generic;
 using System.Data;
 using System.Linq;
 using System.Web.Mvc;
-using CydaRel.Repository.Requests;
+using ActPal.Repository.Requests;
 using ViewModels;
 using ChatSystem.Filter;
 using System.Web;
 using System.Data.Entity;
 namespace ChatSystem.Controllers
 {
-    [SessionExpireFilter] //Add to all methods
-    public class UserController : Controller
+    public partial class UserController : Controller
     {
-        ChatSystemEntites dbcontext;
         public JsonResult SendRequest(int tomem)
         {
             bool result = false;

@@ -8,8 +8,8 @@ using ViewModels;
 using System.Linq;
 using System.Threading.Tasks;
 using Microsoft.AspNet.SignalR.Infrastructure;
-using CydaRel.Repository.Community;
-using CydaRel.Repository.Member;
+using ActPal.Repository.Community;
+using ActPal.Repository.Member;
 
 namespace ChatSystem.ChatHub
 {

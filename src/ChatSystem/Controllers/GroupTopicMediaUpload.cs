@@ -1,5 +1,5 @@
-using CydaRel.Repository.Community;
-using DBConnection.Model;
+using ActPal.Repository.Community;
+using Models;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -7,7 +7,7 @@ using System.Web;
 using System.IO;
 using System.Drawing;
 using System.Drawing.Imaging;
-using CydaRel.Repository.Member;
+using ActPal.Repository.Member;
 
 namespace ChatSystem.Controllers
 {

@@ -11,13 +11,13 @@ using ChatSystem.Filter;
 using System.Data.Entity;
 using System.Data.Entity.Validation;
 using ViewModels;
-using CydaRel.Repository.Member;
-using CydaRel.Repository.Requests;
+using ActPal.Repository.Member;
+using ActPal.Repository.Requests;
 
 namespace ChatSystem.Controllers
 {
    [SessionExpireFilter]
-    public class UserController : Controller
+    public partial class UserController : Controller
     {
         ChatSystemEntites dbcontext = null;
 
@@ -286,7 +286,7 @@ namespace ChatSystem.Controllers
             }
             else
             {
-                return PartialView("_ResetPasswrod", resetpass);
+                return PartialView("_ResetPassword", resetpass);
             }
         }
 

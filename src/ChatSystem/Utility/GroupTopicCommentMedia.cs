@@ -1,4 +1,4 @@
-using DBConnection.Entities;
+using DBConnection;
 using System;
 using System.IO;
 using System.Web;

@@ -1,5 +1,5 @@
-using CydaRel.Repository.Member;
-using DBConnection.Entities;
+using ActPal.Repository.Member;
+using DBConnection;
 using System;
 using System.Drawing;
 using System.Drawing.Imaging;

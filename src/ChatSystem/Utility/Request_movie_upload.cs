@@ -1,5 +1,5 @@
-using CydaRel.Repository.Requests;
-using DBConnection.Entities;
+using ActPal.Repository.Requests;
+using DBConnection;
 using System;
 using System.IO;
 using System.Web;

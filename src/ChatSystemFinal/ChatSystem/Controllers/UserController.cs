@@ -6,10 +6,8 @@ using System.Linq;
 using System.Web;
 using System.Data;
 using System.Data.Entity;
-using System.Data.Entity.Core.Objects.DataClasses;
 using System.Web.Mvc;
 using ActPal.Repository.Member;
-using ChatSystem.Helpers;
 using ViewModels;
 using System.IO;
 using ChatSystem.Filter;
@@ -94,7 +92,7 @@ namespace ChatSystem.Controllers
             dbcontext = new ChatSystemEntites();
             int Day=DateTime.Now.Day;
             int Month=DateTime.Now.Month;
-            var allIds=dbcontext.FreindRequest.Where(p=>((p.Mem_id1==userid && p.Status==1) || p.Mem_id2==userid)).Select(p=>p.Mem_id2);
+            var allIds=dbcontext.FreindRequest.Where(p=>p.Status==1 && (p.Mem_id1==userid || p.Mem_id2==userid)).Select(p=>p.Mem_id1==userid ? p.Mem_id2 : p.Mem_id1);
           
             ViewBag.allfrnCount =allIds.Count();
             ViewBag.commingbirthday=dbcontext.UserProfile.Where(u=>(allIds.Contains(u.Mem_ID) && u.Mem_ID!=userid) && (u.Mem_DOB!=null) && (u.Mem_DOB.Value.Day>=Day && u.Mem_DOB.Value.Month<=Month)).Count();

@@ -115,7 +115,7 @@ namespace ChatSystem.Controllers
 
                 throw new DbEntityValidationException(exceptionMessage, e.EntityValidationErrors);
             }
-            return PartialView("_Registration");
+            return PartialView("_registration");
         }
         #endregion
 
@@ -267,7 +267,7 @@ namespace ChatSystem.Controllers
                     TempData["forgetpssmsg"] = string.Format(@"Dear, Your email id is not exist in our database.");
                 }
             }
-            return View("ForgetPassword");
+            return View("ForgotPassword");
         }
 
         public string checkUserEmail(string email)

@@ -103,7 +103,7 @@ namespace ChatSystem.Controllers
 			dbcontext = new ChatSystemEntites();
 			int day = DateTime.Now.Day;
 			int month = DateTime.Now.Month;
-			var allIds = dbcontext.FreindRequest.Where(p => (p.Mem_id1 == userid && p.Status == 1) || p.Mem_id2 == userid).Select(p => p.Mem_id2);
+			var allIds = dbcontext.FreindRequest.Where(p => p.Status == 1 && (p.Mem_id1 == userid || p.Mem_id2 == userid)).Select(p => p.Mem_id1 == userid ? p.Mem_id2 : p.Mem_id1);
 			ViewBag.allfrnCount = allIds.Count();
 			ViewBag.commingbirthday = dbcontext.UserProfile.Where(u => allIds.Contains(u.Mem_ID) && u.Mem_ID != userid && u.Mem_DOB.HasValue == true && u.Mem_DOB.Value.Day >= day && u.Mem_DOB.Value.Month <= month).Count();
 

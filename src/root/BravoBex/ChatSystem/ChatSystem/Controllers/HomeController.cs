@@ -18,7 +18,7 @@ namespace ChatSystem.Controllers
     {
         string currDate = DateTime.Now.ToString("dd/MM/yyyy");
 
-        [Route("index")]
+        [Route("index"), Route("Home/Index"), Route("")]
         public ActionResult Index()
         {
             return View();

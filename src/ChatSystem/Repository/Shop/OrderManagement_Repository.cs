@@ -1,0 +1,133 @@
+using DBConnection;
+using Models;
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using ViewModels.ServiceProviders;
+
+namespace ActPal.Repository.Service_Provider
+{
+    /// <summary>Orders (one per service provider), their lines and return requests.</summary>
+    public class OrderManagement_Repository
+    {
+        public int _generateOrderId(OrderViewModal data)
+        {
+            using (ChatSystemEntites db = new ChatSystemEntites())
+            {
+                var order = db.ShopOrder.Add(new ShopOrderModel
+                {
+                    Mem_ID = data.MemId,
+                    ServiceProvider_ID = data.ServiceProviderId,
+                    Address_ID = data.AddressId,
+                    PaymentMethod = data.PaymentMethod,
+                    EntryDate = DateTime.Now
+                });
+                db.SaveChanges();
+                return order.Order_ID;
+            }
+        }
+
+        /// <summary>Adds an order line and takes its quantity from the stock of its colour and size.</summary>
+        public int _addProductInOrderDetail(OrderDetailViewModal data)
+        {
+            using (ChatSystemEntites db = new ChatSystemEntites())
+            {
+                var line = db.ShopOrderDetail.Add(new ShopOrderDetailModel
+                {
+                    Order_ID = data.OrderId,
+                    Product_ID = data.ProductId,
+                    Color_ID = data.ColorId,
+                    Size_ID = data.sizeId,
+                    Quantity = data.Quantity,
+                    Price = data.Price,
+                    Discount = data.Discount,
+                    DiscountType = data.DiscountType,
+                    RewardPoint = data.RewardPoint
+                });
+                var stock = db.ShopStock.FirstOrDefault(s => s.Product_ID == data.ProductId && s.Color_ID == data.ColorId && s.Size_ID == data.sizeId);
+                if (stock != null)
+                {
+                    stock.Quantity = Math.Max(0, stock.Quantity - data.Quantity);
+                }
+                db.SaveChanges();
+                return line.OrderDetail_ID;
+            }
+        }
+
+        public int _makeEmptyCart(int memId)
+        {
+            using (ChatSystemEntites db = new ChatSystemEntites())
+            {
+                var rows = db.ShopCart.Where(c => c.Mem_ID == memId).ToList();
+                rows.ForEach(c => db.ShopCart.Remove(c));
+                db.SaveChanges();
+                return rows.Count;
+            }
+        }
+
+        public List<OrderViewModal> _getOrderListOfMember(int MemId)
+        {
+            using (ChatSystemEntites db = new ChatSystemEntites())
+            {
+                return db.ShopOrder.Where(o => o.Mem_ID == MemId).OrderByDescending(o => o.Order_ID).ToList()
+                    .Select(o => new OrderViewModal
+                    {
+                        OrderId = o.Order_ID,
+                        MemId = o.Mem_ID,
+                        ServiceProviderId = o.ServiceProvider_ID,
+                        ServiceProviderName = Product_Repository.memberName(db, o.ServiceProvider_ID),
+                        AddressId = o.Address_ID,
+                        PaymentMethod = o.PaymentMethod,
+                        EntryDate = o.EntryDate,
+                        TotalItems = db.ShopOrderDetail.Where(d => d.Order_ID == o.Order_ID).Sum(d => d.Quantity)
+                    }).ToList();
+            }
+        }
+
+        public List<OrderDetailViewModal> _getOrderDetailByOrderId(int OrderId)
+        {
+            using (ChatSystemEntites db = new ChatSystemEntites())
+            {
+                return db.ShopOrderDetail.Where(d => d.Order_ID == OrderId).ToList().Select(d => new OrderDetailViewModal
+                {
+                    OrderId = d.Order_ID,
+                    ProductId = d.Product_ID,
+                    ProductName = db.ShopProduct.Find(d.Product_ID)?.Name,
+                    ColorId = d.Color_ID,
+                    ColorName = db.ShopColor.Find(d.Color_ID)?.Name,
+                    sizeId = d.Size_ID,
+                    SizeName = db.ShopSize.Find(d.Size_ID)?.Name,
+                    Quantity = d.Quantity,
+                    Price = d.Price,
+                    Discount = d.Discount,
+                    DiscountType = d.DiscountType,
+                    FinalPrice = Product_Repository.finalPrice(d.Price, d.Discount, d.DiscountType),
+                    RewardPoint = d.RewardPoint
+                }).ToList();
+            }
+        }
+
+        /// <summary>Answers the return request's id; 0 when the order has no such product.</summary>
+        public int _addProductReturnRequest(ReturnProductViewModel data)
+        {
+            using (ChatSystemEntites db = new ChatSystemEntites())
+            {
+                var line = db.ShopOrderDetail.FirstOrDefault(d => d.Order_ID == data.OrderId && d.Product_ID == data.ProductId);
+                if (line == null)
+                {
+                    return 0;
+                }
+                var request = db.ShopReturn.Add(new ShopReturnModel
+                {
+                    Order_ID = data.OrderId,
+                    Product_ID = data.ProductId,
+                    Quantity = Math.Min(Math.Max(data.Quantity, 1), line.Quantity),
+                    Reason = data.Reason,
+                    EntryDate = DateTime.Now
+                });
+                db.SaveChanges();
+                return request.Return_ID;
+            }
+        }
+    }
+}

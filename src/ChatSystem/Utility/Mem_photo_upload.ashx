@@ -1,0 +1,1 @@
+<%@ WebHandler Class="ChatSystem.Utility.Mem_photo_upload" %>

@@ -1,0 +1,119 @@
+using System.Diagnostics;
+using System.Net;
+using System.Text.Json;
+using System.Text.RegularExpressions;
+using Xunit;
+
+namespace ChatSystem.Tests;
+
+/// <summary>Starts the site once (scripts/site.sh) for all tests and stops it at the end.</summary>
+public sealed class Site : IDisposable
+{
+    public static readonly string Top = Path.GetFullPath(Path.Combine(AppContext.BaseDirectory, "../../../.."));
+    public static readonly string Root = Path.Combine(Top, "src/ChatSystem");
+    public static readonly string Port = Environment.GetEnvironmentVariable("CHATSYSTEM_PORT") ?? "8090";
+    public static readonly Uri Address = new Uri("http://127.0.0.1:" + Port + "/");
+
+    public Site()
+    {
+        Script("start");
+        using var web = new Browser();
+        for (int i = 0; i < 120; i++)
+        {
+            try { if (web.Get("/Home/Index").StatusCode == HttpStatusCode.OK) return; } catch (HttpRequestException) { }
+            Thread.Sleep(1000);
+        }
+        throw new Exception("the site did not start: see .run/fastcgi.log");
+    }
+
+    public void Dispose() => Script("stop");
+
+    static void Script(string verb)
+    {
+        var start = new ProcessStartInfo("bash", $"scripts/site.sh {verb}") { WorkingDirectory = Top };
+        start.Environment["CHATSYSTEM_PORT"] = Port;
+        using var p = Process.Start(start);
+        p.WaitForExit();
+        if (p.ExitCode != 0) throw new Exception($"scripts/site.sh {verb} failed");
+    }
+
+    /// <summary>The newest mail sent to the address, decoded.</summary>
+    public static string MailTo(string email)
+    {
+        var file = new DirectoryInfo(Path.Combine(Root, "App_Data/mail")).GetFiles("*.eml")
+            .OrderByDescending(f => f.LastWriteTimeUtc).First(f => File.ReadAllText(f.FullName).Contains(email));
+        string text = File.ReadAllText(file.FullName);
+        if (text.Contains("quoted-printable"))
+            text = Regex.Replace(text.Replace("=\r\n", "").Replace("=\n", ""), "=([0-9A-F]{2})", m => ((char)Convert.ToInt32(m.Groups[1].Value, 16)).ToString());
+        var b64 = Regex.Match(text, "base64\\r?\\n\\r?\\n([A-Za-z0-9+/=\\r\\n]+)");
+        return b64.Success ? System.Text.Encoding.UTF8.GetString(Convert.FromBase64String(b64.Groups[1].Value)) : text;
+    }
+
+    /// <summary>A stored row of the EF stand-in's data (App_Data/db/Type.json) that matches.</summary>
+    public static JsonElement Row(string type, Func<JsonElement, bool> match) =>
+        JsonDocument.Parse(File.ReadAllText(Path.Combine(Root, "App_Data/db", type + ".json"))).RootElement.EnumerateArray().First(match);
+}
+
+[CollectionDefinition("site")]
+public class SiteCollection : ICollectionFixture<Site> { }
+
+/// <summary>A browser: its own cookies, no automatic redirects.</summary>
+public sealed class Browser : IDisposable
+{
+    readonly HttpClient http;
+
+    public Browser()
+    {
+        http = new HttpClient(new HttpClientHandler { CookieContainer = new CookieContainer(), AllowAutoRedirect = false }) { BaseAddress = Site.Address };
+    }
+
+    public HttpResponseMessage Get(string url) => http.GetAsync(url).Result;
+
+    public string Text(string url)
+    {
+        var r = Get(url);
+        Assert.True(r.IsSuccessStatusCode, url + " answered " + (int)r.StatusCode + ": " + r.Content.ReadAsStringAsync().Result);
+        return r.Content.ReadAsStringAsync().Result;
+    }
+
+    public HttpResponseMessage Post(string url, params (string, string)[] form) =>
+        http.PostAsync(url, new FormUrlEncodedContent(form.Select(f => new KeyValuePair<string, string>(f.Item1, f.Item2)))).Result;
+
+    public HttpResponseMessage Post(string url, HttpContent content) => http.PostAsync(url, content).Result;
+
+    public string PostText(string url, params (string, string)[] form) => Post(url, form).Content.ReadAsStringAsync().Result;
+
+    public void Dispose() => http.Dispose();
+}
+
+/// <summary>A member who registered, confirmed the mail and logged in.</summary>
+public sealed class Member : IDisposable
+{
+    public readonly Browser Web = new Browser();
+    public readonly string Name = "M" + Guid.NewGuid().ToString("N")[..10];
+    public string Email => Name.ToLower() + "@example.com";
+    public const string Password = "secret1";
+    public int Id;
+
+    public static Member Registered()
+    {
+        var m = new Member();
+        var r = m.Web.PostText("/Account/RegistrationSubmit", ("Mem_Name", m.Name), ("Mem_LName", "Tester"), ("Email", m.Email),
+            ("Password", Password), ("ConfirmPassword", Password));
+        Assert.Contains("window.location", r);
+        m.Id = Site.Row("UserProfileModel", u => u.GetProperty("Email").GetString() == m.Email).GetProperty("Mem_ID").GetInt32();
+        return m;
+    }
+
+    public string ConfirmLink() => Regex.Match(Site.MailTo(Email), "/Account/EmailConfirmation\\?mailid=[^\\s\"<]+").Value;
+
+    public static Member LoggedIn()
+    {
+        var m = Registered();
+        m.Web.Get(m.ConfirmLink());
+        Assert.Equal("/dashboard/", m.Web.PostText("/Account/Login", ("Email", m.Email), ("Password", Password)));
+        return m;
+    }
+
+    public void Dispose() => Web.Dispose();
+}

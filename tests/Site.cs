@@ -117,3 +117,42 @@ public sealed class Member : IDisposable
 
     public void Dispose() => Web.Dispose();
 }
+
+/// <summary>A hub connection through /signalr, as Scripts/chathub.js makes it.</summary>
+public sealed class HubClient
+{
+    readonly Browser web;
+    readonly List<JsonElement> pending = new List<JsonElement>();
+    public readonly string Id;
+
+    public HubClient(Browser web, string hub = "ChatHub")
+    {
+        this.web = web;
+        Id = JsonDocument.Parse(web.PostText("/signalr/connect?hub=" + hub)).RootElement.GetProperty("connectionId").GetString();
+    }
+
+    public JsonElement Invoke(string method, params object[] args)
+    {
+        var r = web.Post($"/signalr/send?connectionId={Id}&hub=ChatHub&method={method}", new StringContent(JsonSerializer.Serialize(args)));
+        Assert.True(r.IsSuccessStatusCode, r.Content.ReadAsStringAsync().Result);
+        return JsonDocument.Parse(r.Content.ReadAsStringAsync().Result).RootElement.GetProperty("result");
+    }
+
+    /// <summary>The arguments of the first call of <paramref name="method"/> the hub made to this connection, waiting up to 10 s.</summary>
+    public JsonElement Received(string method)
+    {
+        for (int i = 0; i < 5; i++)
+        {
+            var m = pending.FirstOrDefault(p => p.GetProperty("method").GetString() == method);
+            if (m.ValueKind != JsonValueKind.Undefined)
+            {
+                pending.Remove(m);
+                return m.GetProperty("args");
+            }
+            pending.AddRange(JsonDocument.Parse(web.Text("/signalr/poll?connectionId=" + Id)).RootElement.GetProperty("messages").EnumerateArray());
+        }
+        throw new Exception(method + " was not received");
+    }
+
+    public void Disconnect() => web.Post("/signalr/disconnect?connectionId=" + Id);
+}

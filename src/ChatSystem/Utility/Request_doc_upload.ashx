@@ -1,0 +1,1 @@
+<%@ WebHandler Class="ChatSystem.Utility.Request_doc_upload" %>

@@ -65,13 +65,9 @@ namespace ActPal.Repository.Comman
             }
         }
 
-        /// <summary>"1" added, "2" already there, "0" no such product, "-1" a visitor.</summary>
+        /// <summary>"1" added, "2" already there, "0" no such product.</summary>
         public string _addProductInWishlist(int MemberId, int productId)
         {
-            if (MemberId <= 0)
-            {
-                return "-1";
-            }
             using (ChatSystemEntites db = new ChatSystemEntites())
             {
                 if (db.ShopProduct.Find(productId) == null)

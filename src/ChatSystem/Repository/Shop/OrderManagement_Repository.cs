@@ -27,7 +27,6 @@ namespace ActPal.Repository.Service_Provider
             }
         }
 
-        /// <summary>Adds an order line and takes its quantity from the stock of its colour and size.</summary>
         public int _addProductInOrderDetail(OrderDetailViewModal data)
         {
             using (ChatSystemEntites db = new ChatSystemEntites())
@@ -44,11 +43,6 @@ namespace ActPal.Repository.Service_Provider
                     DiscountType = data.DiscountType,
                     RewardPoint = data.RewardPoint
                 });
-                var stock = db.ShopStock.FirstOrDefault(s => s.Product_ID == data.ProductId && s.Color_ID == data.ColorId && s.Size_ID == data.sizeId);
-                if (stock != null)
-                {
-                    stock.Quantity = Math.Max(0, stock.Quantity - data.Quantity);
-                }
                 db.SaveChanges();
                 return line.OrderDetail_ID;
             }

@@ -19,10 +19,9 @@ namespace ActPal.Repository.Shop
 
         public List<ShopFilterValueModel> _getFilterValuesByCategory(int FilterId, int categoryId, string catType)
         {
-            bool ofCategory = _getFilterByCategory(categoryId, catType).Any(f => f.Filter_ID == FilterId);
             using (ChatSystemEntites db = new ChatSystemEntites())
             {
-                return db.ShopFilterValue.Where(v => ofCategory && v.Filter_ID == FilterId).ToList();
+                return db.ShopFilterValue.Where(v => v.Filter_ID == FilterId).ToList();
             }
         }
     }

@@ -63,7 +63,6 @@ namespace ViewModels.Commans
         public int MemId { get; set; }
         public string MemberName { get; set; }
         public string Question { get; set; }
-        public int AnswerCount { get; set; }
     }
 
     public class ProductQueriesAnswerViewModel

@@ -22,8 +22,7 @@ namespace ActPal.Repository.Comman
                         ProductId = q.Product_ID,
                         MemId = q.Mem_ID,
                         MemberName = Product_Repository.memberName(db, q.Mem_ID),
-                        Question = q.Question,
-                        AnswerCount = db.ShopAnswer.Count(a => a.Question_ID == q.Question_ID)
+                        Question = q.Question
                     }).ToList();
             }
         }

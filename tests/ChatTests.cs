@@ -45,6 +45,7 @@ public class ChatTests
         Assert.Equal(b.Id, ha.Received("onNewUserConnected")[0].GetInt32());
         friend = hb.Received("onConnected")[2].EnumerateArray().Single();
         Assert.Equal(ha.Id, friend.GetProperty("ConnectionID").GetString());
+        ha.Disconnect(); hb.Disconnect();
     }
 
     [Fact]
@@ -67,6 +68,7 @@ public class ChatTests
         Assert.True(rows[1].GetProperty("Read_YN").GetBoolean());
         Assert.Equal(b.Email, rows[1].GetProperty("ChatToEmailID").GetString());
         Assert.Equal(a.Name + " Tester", Site.Row("ChatPrivateMessageMaster", r => r.GetProperty("EmailID").GetString() == a.Email).GetProperty("UserName").GetString());
+        ha.Disconnect(); hb.Disconnect();
     }
 
     [Fact]
@@ -81,6 +83,7 @@ public class ChatTests
         ha.Disconnect();
         Assert.Equal(a.Id, hb.Received("onUserDisconnected")[0].GetInt32());
         Assert.Equal(JsonValueKind.Null, Site.Row("UserProfileModel", u => u.GetProperty("Mem_ID").GetInt32() == a.Id).GetProperty("ConnectionID").ValueKind);
+        hb.Disconnect();
     }
 
     [Fact]
@@ -93,5 +96,6 @@ public class ChatTests
         var push = hb.Received("puchFriendRequest");
         Assert.Equal(1, push[1].GetInt32());
         Assert.Equal(a.Id, push[0][0].GetProperty("Mem_ID").GetInt32());
+        hb.Disconnect();
     }
 }

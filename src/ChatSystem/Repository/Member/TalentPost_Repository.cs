@@ -16,7 +16,7 @@ namespace ActPal.Repository.Member
             {
                 string key = requestKey ?? "";
                 var posts = db.TalentPost.Where(p => (follow != 1 || p.Mem_ID == userId)
-                    && (follow != -1 || db.TalentPostShare.Any(s => s.TalentPost_ID == p.TalentPost_ID && s.ShareStatus == 1))
+                    && (follow != -1 || db.TalentPostShare.Any(s => s.TalentPost_ID == p.TalentPost_ID && s.Mem_ID == p.Mem_ID && s.ShareStatus == 1))
                     && (p.Description ?? "").Contains(key)).ToList();
                 return toView(db, posts.OrderByDescending(p => p.PostDate).Skip((page - 1) * pageSize).Take(pageSize), posts.Count);
             }
@@ -27,7 +27,7 @@ namespace ActPal.Repository.Member
             using (ChatSystemEntites db = new ChatSystemEntites())
             {
                 var posts = db.TalentPost.Where(p => p.TalentPost_ID == pid && (userId > 0
-                    || db.TalentPostShare.Any(s => s.TalentPost_ID == pid && s.ShareStatus == 1)));
+                    || db.TalentPostShare.Any(s => s.TalentPost_ID == pid && s.Mem_ID == p.Mem_ID && s.ShareStatus == 1)));
                 return toView(db, posts, 1).FirstOrDefault();
             }
         }

@@ -172,6 +172,7 @@ namespace System.Data.Entity
         readonly Type type;
         readonly PropertyInfo key;
         readonly List<object> rows = new List<object>();
+        int lastId;
 
         internal Table(Type type)
         {
@@ -181,6 +182,8 @@ namespace System.Data.Entity
             if (!IO.File.Exists(file)) file = File(Store.Folder("EntityStandIn.SeedFolder", "App_Data/seed"));
             if (IO.File.Exists(file))
                 rows.AddRange(((IEnumerable)JsonConvert.DeserializeObject(IO.File.ReadAllText(file), typeof(List<>).MakeGenericType(type))).Cast<object>());
+            if (key != null && key.PropertyType == typeof(int))
+                lastId = rows.Select(r => (int)key.GetValue(r)).DefaultIfEmpty(0).Max();
         }
 
         string File(string folder) { return Path.Combine(folder, type.Name + ".json"); }
@@ -196,7 +199,7 @@ namespace System.Data.Entity
         internal void Insert(object e)
         {
             if (key != null && key.PropertyType == typeof(int) && (int)key.GetValue(e) == 0)
-                key.SetValue(e, rows.Select(r => (int)key.GetValue(r)).DefaultIfEmpty(0).Max() + 1);
+                key.SetValue(e, ++lastId);
             if (!rows.Contains(e)) rows.Add(e);
         }
 

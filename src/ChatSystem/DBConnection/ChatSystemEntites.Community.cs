@@ -13,7 +13,6 @@ namespace DBConnection
         public DbSet<FavouriteGroupModel> FavouriteGroup { get; set; }
         public DbSet<GroupTopicModel> GroupTopic { get; set; }
         public DbSet<GroupTopicMediaModel> GroupTopicMedia { get; set; }
-        public DbSet<ExperienceTopicModel> ExperienceTopic { get; set; }
         public DbSet<GroupTopicCommentModel> GroupTopicComment { get; set; }
         public DbSet<GroupTopicLikeModel> GroupTopicLike { get; set; }
         public DbSet<GroupTopicShareModel> GroupTopicShare { get; set; }

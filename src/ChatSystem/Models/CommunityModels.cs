@@ -25,27 +25,23 @@ namespace Models
         public int Mem_ID { get; set; }
         public int Industry_ID { get; set; }
         public int BusType_ID { get; set; }
-        [Required]
         public string CommunityName { get; set; }
         public int Status { get; set; }
-        public DateTime CreatedDate { get; set; }
     }
 
-    /// <summary>Status 1 active, 0 inactive; GroupImage is "/name" under Content/Group-Media/GroupProfile/{Group_ID}.</summary>
+    /// <summary>Status 1 active, 0 inactive; GroupImage "/name" under Content/Group-Media/GroupProfile/{Group_ID}.</summary>
     public class GroupModel
     {
         [Key]
         public int Group_ID { get; set; }
         public int Community_ID { get; set; }
         public int Mem_ID { get; set; }
-        [Required]
         public string GroupName { get; set; }
         public string GroupImage { get; set; }
         public int Status { get; set; }
-        public DateTime CreatedDate { get; set; }
     }
 
-    /// <summary>Status 4 invited, 1 member (a declined or left membership is deleted).</summary>
+    /// <summary>Status 4 invited, 1 member.</summary>
     public class GroupMemberModel
     {
         [Key]
@@ -53,7 +49,6 @@ namespace Models
         public int Group_ID { get; set; }
         public int Mem_ID { get; set; }
         public int Status { get; set; }
-        public DateTime JoinDate { get; set; }
     }
 
     public class FavouriteGroupModel
@@ -64,6 +59,7 @@ namespace Models
         public int Mem_ID { get; set; }
     }
 
+    /// <summary>A group topic, or an experience of a service offer (ServiceCat_ID above 0, Service_ID a RequestDetail).</summary>
     public class GroupTopicModel
     {
         [Key]
@@ -73,6 +69,8 @@ namespace Models
         public string TopicName { get; set; }
         public string Description { get; set; }
         public DateTime TopicDate { get; set; }
+        public int ServiceCat_ID { get; set; }
+        public int Service_ID { get; set; }
     }
 
     /// <summary>MediaType img, vid or Doc; MediaName "year/file" under Content/Group-Media/{images|videos|documents}/{Mem_ID}.</summary>
@@ -86,20 +84,7 @@ namespace Models
         public string MediaType { get; set; }
     }
 
-    /// <summary>A member's experience of a service offer (RequestDetail: Service_ID its id, ServiceCat_ID its category).</summary>
-    public class ExperienceTopicModel
-    {
-        [Key]
-        public int ExpTopic_ID { get; set; }
-        public int Group_ID { get; set; }
-        public int Mem_ID { get; set; }
-        public int ServiceCat_ID { get; set; }
-        public int Service_ID { get; set; }
-        public string Description { get; set; }
-        public DateTime TopicDate { get; set; }
-    }
-
-    /// <summary>TopicType 0: group topic, 1: experience topic (likewise for likes and shares).</summary>
+    /// <summary>TopicType 0 group topic, 1 experience (likewise for likes and shares).</summary>
     public class GroupTopicCommentModel
     {
         [Key]
@@ -108,7 +93,6 @@ namespace Models
         public int TopicType { get; set; }
         public int Mem_ID { get; set; }
         public string Comment { get; set; }
-        public DateTime CommentDate { get; set; }
     }
 
     public class GroupTopicLikeModel

@@ -5,7 +5,6 @@ namespace ViewModels
     public class BusinessCommunityViewModel
     {
         public int Community_ID { get; set; }
-        public int Mem_ID { get; set; }
         public int Industry_ID { get; set; }
         public string IndustryName { get; set; }
         public int BusType_ID { get; set; }
@@ -15,7 +14,7 @@ namespace ViewModels
         public int Count { get; set; }
     }
 
-    /// <summary>A group as seen by one member: MemStatus and GroupMem_ID are that member's.</summary>
+    /// <summary>A group as one member sees it: MemStatus and GroupMem_ID are that member's.</summary>
     public class GroupViewModel
     {
         public int Group_ID { get; set; }
@@ -33,41 +32,30 @@ namespace ViewModels
 
     public class GroupMemberViewModel
     {
-        public int GroupMem_ID { get; set; }
-        public int Group_ID { get; set; }
         public int Mem_ID { get; set; }
         public string Mem_Name { get; set; }
         public string Mem_Photo { get; set; }
         public int Status { get; set; }
     }
 
-    /// <summary>A group topic, or an experience topic (TopicName: the title of the service offer).</summary>
     public class GroupTopicDiscussionViewModel
     {
         public int Topic_ID { get; set; }
-        public int Group_ID { get; set; }
         public int Mem_ID { get; set; }
         public string Mem_Name { get; set; }
         public string Mem_Photo { get; set; }
         public string TopicName { get; set; }
         public string Description { get; set; }
         public DateTime TopicDate { get; set; }
-        public int ServiceCat_ID { get; set; }
-        public int Service_ID { get; set; }
-        public int TotalLike { get; set; }
-        public int TotalComment { get; set; }
         public int Count { get; set; }
     }
 
     public class GroupTopicCommentViewModel
     {
         public int GrComment_ID { get; set; }
-        public int Topic_ID { get; set; }
         public int Mem_ID { get; set; }
         public string Mem_Name { get; set; }
-        public string Mem_Photo { get; set; }
         public string Comment { get; set; }
-        public DateTime CommentDate { get; set; }
         public int Count { get; set; }
     }
 }

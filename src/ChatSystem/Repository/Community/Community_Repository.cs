@@ -8,10 +8,11 @@ using ViewModels;
 
 namespace ActPal.Repository.Community
 {
-    /// <summary>Communities, their groups and members, group topics, experience topics and their comments.</summary>
+    /// <summary>Communities, groups, their members and topics (an experience is a topic of a service); answers "0" when refused.</summary>
     public class Community_Repository
     {
-        /// <summary>Adds a community (id 0) or changes mine; answers its id, "-1" without a name, "0" if not mine.</summary>
+        const string noPhoto = "/Content/images/default-profile.png";
+
         public string addMemCommunity(int id, int industryId, int busTypeId, string communityName, int memberId)
         {
             if (string.IsNullOrWhiteSpace(communityName))
@@ -20,7 +21,7 @@ namespace ActPal.Repository.Community
             }
             using (ChatSystemEntites db = new ChatSystemEntites())
             {
-                BusinessCommunityModel comm = id == 0 ? new BusinessCommunityModel { Mem_ID = memberId, Status = 1, CreatedDate = DateTime.Now }
+                BusinessCommunityModel comm = id == 0 ? new BusinessCommunityModel { Mem_ID = memberId, Status = 1 }
                     : db.BusinessCommunity.FirstOrDefault(c => c.Community_ID == id && c.Mem_ID == memberId);
                 if (comm == null || memberId == 0)
                 {
@@ -39,16 +40,14 @@ namespace ActPal.Repository.Community
         {
             using (ChatSystemEntites db = new ChatSystemEntites())
             {
-                string key = requestKey ?? "";
-                var comms = db.BusinessCommunity.Where(c => c.Mem_ID == memberId && c.CommunityName.Contains(key)).ToList();
-                return comms.OrderBy(c => c.CommunityName).Skip((page - 1) * pageSize).Take(pageSize).Select(c => new BusinessCommunityViewModel
+                var comms = db.BusinessCommunity.Where(c => c.Mem_ID == memberId && c.CommunityName.Contains(requestKey ?? "")).OrderBy(c => c.CommunityName).ToList();
+                return comms.Skip((page - 1) * pageSize).Take(pageSize).Select(c => new BusinessCommunityViewModel
                 {
                     Community_ID = c.Community_ID,
-                    Mem_ID = c.Mem_ID,
                     Industry_ID = c.Industry_ID,
-                    IndustryName = db.Industry.Where(i => i.Industry_ID == c.Industry_ID).Select(i => i.IndustryName).FirstOrDefault(),
+                    IndustryName = db.Industry.Find(c.Industry_ID)?.IndustryName,
                     BusType_ID = c.BusType_ID,
-                    BusTypeName = db.BusinessType.Where(b => b.BusType_ID == c.BusType_ID).Select(b => b.BusTypeName).FirstOrDefault(),
+                    BusTypeName = db.BusinessType.Find(c.BusType_ID)?.BusTypeName,
                     CommunityName = c.CommunityName,
                     Status = c.Status,
                     Count = comms.Count
@@ -56,7 +55,6 @@ namespace ActPal.Repository.Community
             }
         }
 
-        /// <summary>Sets the status of my community; answers "1" or "0".</summary>
         public string _updateMemCommunityStatus(int memberId, int commId, int status)
         {
             using (ChatSystemEntites db = new ChatSystemEntites())
@@ -72,7 +70,7 @@ namespace ActPal.Repository.Community
             }
         }
 
-        /// <summary>Adds a group to my community, me as its member (groupId 0), or renames my group; answers its id, "-1" without a name, "0" if refused.</summary>
+        /// <summary>Adds a group to my community with me as member (groupId 0), or renames my group.</summary>
         public string _add_new_groups(int groupId, int commId, string groupName, int memberId)
         {
             if (string.IsNullOrWhiteSpace(groupName))
@@ -81,7 +79,7 @@ namespace ActPal.Repository.Community
             }
             using (ChatSystemEntites db = new ChatSystemEntites())
             {
-                GroupModel group = groupId == 0 ? new GroupModel { Community_ID = commId, Mem_ID = memberId, Status = 1, CreatedDate = DateTime.Now }
+                GroupModel group = groupId == 0 ? new GroupModel { Community_ID = commId, Mem_ID = memberId, Status = 1 }
                     : db.Group.FirstOrDefault(g => g.Group_ID == groupId && g.Mem_ID == memberId);
                 if (group == null || (groupId == 0 && !db.BusinessCommunity.Any(c => c.Community_ID == commId && c.Mem_ID == memberId)))
                 {
@@ -92,7 +90,7 @@ namespace ActPal.Repository.Community
                 db.SaveChanges();
                 if (groupId == 0)
                 {
-                    db.GroupMember.Add(new GroupMemberModel { Group_ID = group.Group_ID, Mem_ID = memberId, Status = 1, JoinDate = DateTime.Now });
+                    db.GroupMember.Add(new GroupMemberModel { Group_ID = group.Group_ID, Mem_ID = memberId, Status = 1 });
                     db.SaveChanges();
                 }
                 return group.Group_ID.ToString();
@@ -104,17 +102,16 @@ namespace ActPal.Repository.Community
         {
             using (ChatSystemEntites db = new ChatSystemEntites())
             {
-                string key = keyword ?? "";
                 var favs = db.FavouriteGroup.Where(f => f.Mem_ID == memberId).Select(f => f.Group_ID).ToList();
                 var groups = db.GroupMember.Where(m => m.Mem_ID == memberId).ToList()
                     .Join(db.Group, m => m.Group_ID, g => g.Group_ID, (m, g) => new { m, g })
-                    .Where(x => (commId == 0 || x.g.Community_ID == commId) && x.g.GroupName.Contains(key) && (fav != 1 || favs.Contains(x.g.Group_ID)))
-                    .ToList();
-                return groups.OrderBy(x => x.g.GroupName).Skip((page - 1) * pageSize).Take(pageSize).Select(x => new GroupViewModel
+                    .Where(x => (commId == 0 || x.g.Community_ID == commId) && x.g.GroupName.Contains(keyword ?? "") && (fav != 1 || favs.Contains(x.g.Group_ID)))
+                    .OrderBy(x => x.g.GroupName).ToList();
+                return groups.Skip((page - 1) * pageSize).Take(pageSize).Select(x => new GroupViewModel
                 {
                     Group_ID = x.g.Group_ID,
                     Community_ID = x.g.Community_ID,
-                    CommunityName = db.BusinessCommunity.Where(c => c.Community_ID == x.g.Community_ID).Select(c => c.CommunityName).FirstOrDefault(),
+                    CommunityName = db.BusinessCommunity.Find(x.g.Community_ID)?.CommunityName,
                     Mem_ID = x.g.Mem_ID,
                     GroupName = x.g.GroupName,
                     GroupImage = x.g.GroupImage,
@@ -127,7 +124,7 @@ namespace ActPal.Repository.Community
             }
         }
 
-        /// <summary>Invites (status 4) or adds (1) a member to a group; answers "1", "0" if already there or unknown.</summary>
+        /// <summary>Invites (status 4) or adds (1) a member who is not yet in the group.</summary>
         public string _add_Group_Member(int memId, int groupId, int status)
         {
             using (ChatSystemEntites db = new ChatSystemEntites())
@@ -137,7 +134,7 @@ namespace ActPal.Repository.Community
                 {
                     return "0";
                 }
-                db.GroupMember.Add(new GroupMemberModel { Group_ID = groupId, Mem_ID = memId, Status = status == 1 ? 1 : 4, JoinDate = DateTime.Now });
+                db.GroupMember.Add(new GroupMemberModel { Group_ID = groupId, Mem_ID = memId, Status = status == 1 ? 1 : 4 });
                 db.SaveChanges();
                 return "1";
             }
@@ -151,7 +148,7 @@ namespace ActPal.Repository.Community
             }
         }
 
-        /// <summary>Status 1 accepts my invitation; any other status declines it or leaves the group. Answers "1" or "0".</summary>
+        /// <summary>Status 1 accepts my invitation; any other declines it or leaves the group.</summary>
         public string memGroupStatusUpdate(int memberId, int status, int groupId, int grMemId)
         {
             using (ChatSystemEntites db = new ChatSystemEntites())
@@ -164,7 +161,6 @@ namespace ActPal.Repository.Community
                 if (status == 1)
                 {
                     mem.Status = 1;
-                    mem.JoinDate = DateTime.Now;
                 }
                 else
                 {
@@ -175,7 +171,7 @@ namespace ActPal.Repository.Community
             }
         }
 
-        /// <summary>Members who are not yet in the group (nor invited), by name or email.</summary>
+        /// <summary>Members not yet in the group nor invited, by name or email.</summary>
         public List<GroupMemberViewModel> getAllMemberForGroup(int groupId, int memberId, string keyword)
         {
             using (ChatSystemEntites db = new ChatSystemEntites())
@@ -184,13 +180,7 @@ namespace ActPal.Repository.Community
                 var inGroup = db.GroupMember.Where(m => m.Group_ID == groupId).Select(m => m.Mem_ID).ToList();
                 return db.UserProfile.Where(u => u.Mem_ID != memberId && !inGroup.Contains(u.Mem_ID)
                     && ((u.Mem_Name + " " + u.Mem_LName).ToLower().Contains(key) || (u.Email ?? "").ToLower().Contains(key)))
-                    .Take(20).ToList().Select(u => new GroupMemberViewModel
-                    {
-                        Group_ID = groupId,
-                        Mem_ID = u.Mem_ID,
-                        Mem_Name = u.Mem_Name + " " + u.Mem_LName,
-                        Mem_Photo = u.Mem_photo ?? "/Content/images/default-profile.png"
-                    }).ToList();
+                    .Take(20).ToList().Select(u => new GroupMemberViewModel { Mem_ID = u.Mem_ID, Mem_Name = u.Mem_Name + " " + u.Mem_LName, Mem_Photo = u.Mem_photo ?? noPhoto }).ToList();
             }
         }
 
@@ -198,20 +188,12 @@ namespace ActPal.Repository.Community
         {
             using (ChatSystemEntites db = new ChatSystemEntites())
             {
-                return db.GroupMember.Where(m => m.Group_ID == groupId).ToList()
-                    .Join(db.UserProfile, m => m.Mem_ID, u => u.Mem_ID, (m, u) => new GroupMemberViewModel
-                    {
-                        GroupMem_ID = m.GroupMem_ID,
-                        Group_ID = m.Group_ID,
-                        Mem_ID = m.Mem_ID,
-                        Mem_Name = u.Mem_Name + " " + u.Mem_LName,
-                        Mem_Photo = u.Mem_photo ?? "/Content/images/default-profile.png",
-                        Status = m.Status
-                    }).ToList();
+                return db.GroupMember.Where(m => m.Group_ID == groupId).ToList().Join(db.UserProfile, m => m.Mem_ID, u => u.Mem_ID,
+                    (m, u) => new GroupMemberViewModel { Mem_ID = m.Mem_ID, Mem_Name = u.Mem_Name + " " + u.Mem_LName, Mem_Photo = u.Mem_photo ?? noPhoto, Status = m.Status }).ToList();
             }
         }
 
-        /// <summary>Adds the group to my favourites, or takes it out; answers "1" (added) or "0" (removed).</summary>
+        /// <summary>Adds the group to my favourites ("1") or takes it out ("0").</summary>
         public string _addFavouriteGroup(int memberId, int groupId)
         {
             using (ChatSystemEntites db = new ChatSystemEntites())
@@ -230,7 +212,6 @@ namespace ActPal.Repository.Community
             }
         }
 
-        /// <summary>Sets the status of my group; answers "1" or "0".</summary>
         public string _updateGroupStatus(int memberId, int groupId, int status)
         {
             using (ChatSystemEntites db = new ChatSystemEntites())
@@ -246,12 +227,12 @@ namespace ActPal.Repository.Community
             }
         }
 
-        /// <summary>Records the picture ("/name") of a group I belong to; answers "1" or "0".</summary>
+        /// <summary>Records the picture ("/name") of a group I belong to.</summary>
         public string uploadGroupImage(int memId, int groupId, string imgName)
         {
             using (ChatSystemEntites db = new ChatSystemEntites())
             {
-                var group = db.Group.FirstOrDefault(g => g.Group_ID == groupId);
+                var group = db.Group.Find(groupId);
                 if (group == null || !db.GroupMember.Any(m => m.Group_ID == groupId && m.Mem_ID == memId && m.Status == 1))
                 {
                     return "0";
@@ -262,31 +243,69 @@ namespace ActPal.Repository.Community
             }
         }
 
-        /// <summary>Adds a topic to a group I belong to (topicId 0) or changes my topic; answers its id, 0 if refused.</summary>
+        /// <summary>Adds a topic to a group I belong to (topicId 0) or changes my topic; answers its id.</summary>
         public int _addGroupTopic(int topicId, int memberId, int grId, string topicName, string description)
         {
             using (ChatSystemEntites db = new ChatSystemEntites())
             {
-                GroupTopicModel topic = topicId == 0 ? new GroupTopicModel { Group_ID = grId, Mem_ID = memberId, TopicDate = DateTime.Now }
-                    : db.GroupTopic.FirstOrDefault(t => t.Topic_ID == topicId && t.Mem_ID == memberId);
-                if (topic == null || (topicId == 0 && !db.GroupMember.Any(m => m.Group_ID == grId && m.Mem_ID == memberId && m.Status == 1)))
+                if (topicId == 0 && !db.GroupMember.Any(m => m.Group_ID == grId && m.Mem_ID == memberId && m.Status == 1))
                 {
                     return 0;
                 }
-                topic.TopicName = topicName;
-                topic.Description = description;
-                db.Entry(topic).State = topicId == 0 ? EntityState.Added : EntityState.Modified;
-                db.SaveChanges();
-                return topic.Topic_ID;
+                return saveTopic(db, new GroupTopicModel { Topic_ID = topicId, Group_ID = grId, Mem_ID = memberId, TopicName = topicName, Description = description });
             }
+        }
+
+        /// <summary>Adds my experience of a service offer (RequestDetail), titled as the offer.</summary>
+        public int _addExperienceTopic(int topicId, int memberId, int grId, int serviceCat, int serviceId, string description)
+        {
+            using (ChatSystemEntites db = new ChatSystemEntites())
+            {
+                string title = db.RequestDetail.Where(s => s.Request_Details_ID == serviceId).Select(s => s.Request_Title).FirstOrDefault();
+                if (memberId == 0 || serviceCat < 1 || title == null)
+                {
+                    return 0;
+                }
+                return saveTopic(db, new GroupTopicModel { Topic_ID = topicId, Group_ID = grId, Mem_ID = memberId, ServiceCat_ID = serviceCat, Service_ID = serviceId, TopicName = title, Description = description });
+            }
+        }
+
+        int saveTopic(ChatSystemEntites db, GroupTopicModel topic)
+        {
+            GroupTopicModel old = db.GroupTopic.FirstOrDefault(t => t.Topic_ID == topic.Topic_ID && t.Mem_ID == topic.Mem_ID);
+            if (old != null)
+            {
+                old.TopicName = topic.TopicName;
+                old.Description = topic.Description;
+            }
+            else if (topic.Topic_ID == 0)
+            {
+                topic.TopicDate = DateTime.Now;
+                db.GroupTopic.Add(topic);
+            }
+            else
+            {
+                return 0;
+            }
+            db.SaveChanges();
+            return (old ?? topic).Topic_ID;
         }
 
         public List<GroupTopicDiscussionViewModel> getAllGroupTopicsById(int memberId, int grId, int page, int pageSize, string keyword)
         {
             using (ChatSystemEntites db = new ChatSystemEntites())
             {
-                string key = keyword ?? "";
-                var topics = db.GroupTopic.Where(t => t.Group_ID == grId && ((t.TopicName ?? "").Contains(key) || (t.Description ?? "").Contains(key))).ToList();
+                var topics = db.GroupTopic.Where(t => t.Group_ID == grId && t.ServiceCat_ID == 0 && ((t.TopicName ?? "") + (t.Description ?? "")).Contains(keyword ?? "")).ToList();
+                return topicView(db, topics.OrderByDescending(t => t.TopicDate).Skip((page - 1) * pageSize).Take(pageSize), topics.Count);
+            }
+        }
+
+        /// <summary>The experiences of a service category, of my current group when one is open.</summary>
+        public List<GroupTopicDiscussionViewModel> getAllExpTopicsById(int catId, int memberId, int grId, int page, int pageSize, string keyword)
+        {
+            using (ChatSystemEntites db = new ChatSystemEntites())
+            {
+                var topics = db.GroupTopic.Where(t => t.ServiceCat_ID == catId && catId > 0 && (grId == 0 || t.Group_ID == grId) && (t.Description ?? "").Contains(keyword ?? "")).ToList();
                 return topicView(db, topics.OrderByDescending(t => t.TopicDate).Skip((page - 1) * pageSize).Take(pageSize), topics.Count);
             }
         }
@@ -299,20 +318,22 @@ namespace ActPal.Repository.Community
             }
         }
 
+        public GroupTopicDiscussionViewModel getExperienceTopicDetail(int memberId, int topicId)
+        {
+            return getTopicDetailsById(memberId, topicId);
+        }
+
         List<GroupTopicDiscussionViewModel> topicView(ChatSystemEntites db, IEnumerable<GroupTopicModel> topics, int count)
         {
             return topics.ToList().Join(db.UserProfile, t => t.Mem_ID, u => u.Mem_ID, (t, u) => new GroupTopicDiscussionViewModel
             {
                 Topic_ID = t.Topic_ID,
-                Group_ID = t.Group_ID,
                 Mem_ID = t.Mem_ID,
                 Mem_Name = u.Mem_Name + " " + u.Mem_LName,
-                Mem_Photo = u.Mem_photo ?? "/Content/images/default-profile.png",
+                Mem_Photo = u.Mem_photo ?? noPhoto,
                 TopicName = t.TopicName,
                 Description = t.Description,
                 TopicDate = t.TopicDate,
-                TotalLike = db.GroupTopicLike.Count(l => l.Topic_ID == t.Topic_ID && l.TopicType == 0),
-                TotalComment = db.GroupTopicComment.Count(c => c.Topic_ID == t.Topic_ID && c.TopicType == 0),
                 Count = count
             }).ToList();
         }
@@ -325,39 +346,35 @@ namespace ActPal.Repository.Community
             }
         }
 
-        /// <summary>Records the stored files (names joined by ",") of my topic; answers how many.</summary>
+        /// <summary>Records the stored files (names joined by ",") of a topic; answers how many.</summary>
         public string uploadTopicMedia(int userid, int topicId, string imgName, string mediaType)
         {
             using (ChatSystemEntites db = new ChatSystemEntites())
             {
-                var names = (imgName ?? "").Split(',').Where(n => n != "").ToList();
+                var names = (imgName ?? "").Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries);
                 foreach (string name in names)
                 {
                     db.GroupTopicMedia.Add(new GroupTopicMediaModel { Topic_ID = topicId, Mem_ID = userid, MediaName = name, MediaType = mediaType });
                 }
                 db.SaveChanges();
-                return names.Count.ToString();
+                return names.Length.ToString();
             }
         }
 
-        /// <summary>The comments of a topic (type 0 group, 1 experience), 50 a page, oldest first.</summary>
+        /// <summary>The comments of a topic (type 0 group topic, 1 experience), 50 a page, oldest first.</summary>
         public List<GroupTopicCommentViewModel> getGroupsTopicComments(int topicId, int page, int topicType)
         {
             using (ChatSystemEntites db = new ChatSystemEntites())
             {
                 var comments = db.GroupTopicComment.Where(c => c.Topic_ID == topicId && c.TopicType == topicType).ToList();
-                return comments.OrderBy(c => c.CommentDate).Skip((page - 1) * 50).Take(50)
-                    .Join(db.UserProfile, c => c.Mem_ID, u => u.Mem_ID, (c, u) => new GroupTopicCommentViewModel
-                    {
-                        GrComment_ID = c.GrComment_ID,
-                        Topic_ID = c.Topic_ID,
-                        Mem_ID = c.Mem_ID,
-                        Mem_Name = u.Mem_Name + " " + u.Mem_LName,
-                        Mem_Photo = u.Mem_photo ?? "/Content/images/default-profile.png",
-                        Comment = c.Comment,
-                        CommentDate = c.CommentDate,
-                        Count = comments.Count
-                    }).ToList();
+                return comments.Skip((page - 1) * 50).Take(50).Join(db.UserProfile, c => c.Mem_ID, u => u.Mem_ID, (c, u) => new GroupTopicCommentViewModel
+                {
+                    GrComment_ID = c.GrComment_ID,
+                    Mem_ID = c.Mem_ID,
+                    Mem_Name = u.Mem_Name + " " + u.Mem_LName,
+                    Comment = c.Comment,
+                    Count = comments.Count
+                }).ToList();
             }
         }
 
@@ -393,8 +410,7 @@ namespace ActPal.Repository.Community
                 {
                     if (share == null)
                     {
-                        share = new GroupTopicShareModel { Topic_ID = topicId, TopicType = topicType, Mem_ID = memberId };
-                        db.GroupTopicShare.Add(share);
+                        share = db.GroupTopicShare.Add(new GroupTopicShareModel { Topic_ID = topicId, TopicType = topicType, Mem_ID = memberId });
                     }
                     share.ShareStatus = shareStatus;
                     db.SaveChanges();
@@ -403,74 +419,14 @@ namespace ActPal.Repository.Community
             }
         }
 
-        /// <summary>Adds an experience of a service (topicId 0) or changes mine; answers its id, 0 if refused.</summary>
-        public int _addExperienceTopic(int topicId, int memberId, int grId, int serviceCat, int serviceId, string description)
-        {
-            using (ChatSystemEntites db = new ChatSystemEntites())
-            {
-                ExperienceTopicModel topic = topicId == 0 ? new ExperienceTopicModel { Mem_ID = memberId, Group_ID = grId, TopicDate = DateTime.Now }
-                    : db.ExperienceTopic.FirstOrDefault(t => t.ExpTopic_ID == topicId && t.Mem_ID == memberId);
-                if (topic == null || memberId == 0)
-                {
-                    return 0;
-                }
-                topic.ServiceCat_ID = serviceCat;
-                topic.Service_ID = serviceId;
-                topic.Description = description;
-                db.Entry(topic).State = topicId == 0 ? EntityState.Added : EntityState.Modified;
-                db.SaveChanges();
-                return topic.ExpTopic_ID;
-            }
-        }
-
-        /// <summary>The experiences of a service category, of my current group when one is open.</summary>
-        public List<GroupTopicDiscussionViewModel> getAllExpTopicsById(int catId, int memberId, int grId, int page, int pageSize, string keyword)
-        {
-            using (ChatSystemEntites db = new ChatSystemEntites())
-            {
-                string key = keyword ?? "";
-                var topics = db.ExperienceTopic.Where(t => t.ServiceCat_ID == catId && (grId == 0 || t.Group_ID == grId) && (t.Description ?? "").Contains(key)).ToList();
-                return expView(db, topics.OrderByDescending(t => t.TopicDate).Skip((page - 1) * pageSize).Take(pageSize), topics.Count);
-            }
-        }
-
-        public GroupTopicDiscussionViewModel getExperienceTopicDetail(int memberId, int topicId)
-        {
-            using (ChatSystemEntites db = new ChatSystemEntites())
-            {
-                return expView(db, db.ExperienceTopic.Where(t => t.ExpTopic_ID == topicId), 1).FirstOrDefault();
-            }
-        }
-
-        List<GroupTopicDiscussionViewModel> expView(ChatSystemEntites db, IEnumerable<ExperienceTopicModel> topics, int count)
-        {
-            return topics.ToList().Join(db.UserProfile, t => t.Mem_ID, u => u.Mem_ID, (t, u) => new GroupTopicDiscussionViewModel
-            {
-                Topic_ID = t.ExpTopic_ID,
-                Group_ID = t.Group_ID,
-                Mem_ID = t.Mem_ID,
-                Mem_Name = u.Mem_Name + " " + u.Mem_LName,
-                Mem_Photo = u.Mem_photo ?? "/Content/images/default-profile.png",
-                TopicName = db.RequestDetail.Where(s => s.Request_Details_ID == t.Service_ID).Select(s => s.Request_Title).FirstOrDefault(),
-                Description = t.Description,
-                TopicDate = t.TopicDate,
-                ServiceCat_ID = t.ServiceCat_ID,
-                Service_ID = t.Service_ID,
-                TotalLike = db.GroupTopicLike.Count(l => l.Topic_ID == t.ExpTopic_ID && l.TopicType == 1),
-                TotalComment = db.GroupTopicComment.Count(c => c.Topic_ID == t.ExpTopic_ID && c.TopicType == 1),
-                Count = count
-            }).ToList();
-        }
-
-        /// <summary>Adds a comment to a topic (CommId 0) or changes my comment; answers its id, 0 if refused.</summary>
+        /// <summary>Adds a comment to a topic (CommId 0) or changes my comment; answers its id.</summary>
         public int _addGroupTopicComment(int CommId, int senderId, int topicId, string message, int commType)
         {
             using (ChatSystemEntites db = new ChatSystemEntites())
             {
-                GroupTopicCommentModel comment = CommId == 0 ? new GroupTopicCommentModel { Topic_ID = topicId, TopicType = commType, Mem_ID = senderId, CommentDate = DateTime.Now }
+                GroupTopicCommentModel comment = CommId == 0 ? new GroupTopicCommentModel { Topic_ID = topicId, TopicType = commType, Mem_ID = senderId }
                     : db.GroupTopicComment.FirstOrDefault(c => c.GrComment_ID == CommId && c.Mem_ID == senderId);
-                bool topicFound = commType == 1 ? db.ExperienceTopic.Any(t => t.ExpTopic_ID == topicId) : db.GroupTopic.Any(t => t.Topic_ID == topicId);
-                if (comment == null || senderId == 0 || string.IsNullOrWhiteSpace(message) || (CommId == 0 && !topicFound))
+                if (comment == null || senderId == 0 || string.IsNullOrWhiteSpace(message) || !db.GroupTopic.Any(t => t.Topic_ID == comment.Topic_ID))
                 {
                     return 0;
                 }
@@ -481,7 +437,6 @@ namespace ActPal.Repository.Community
             }
         }
 
-        /// <summary>Removes a comment if the member wrote it; answers "1" or "0".</summary>
         public string deleteCommentByMem(int commentId, int memId)
         {
             using (ChatSystemEntites db = new ChatSystemEntites())

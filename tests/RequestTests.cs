@@ -58,7 +58,8 @@ public class RequestTests
         using var web = new Browser();
         string name = "C" + Guid.NewGuid().ToString("N")[..10], email = name + "@example.com";
         Assert.Contains("Email field is required", web.PostText("/Home/Contact", ("Person_Name", name), ("Email", "")));
-        Assert.DoesNotContain(name, File.ReadAllText(Path.Combine(Site.Root, "App_Data/db/ContactUsModel.json")));
+        string saved = Path.Combine(Site.Root, "App_Data/db/ContactUsModel.json");
+        Assert.False(File.Exists(saved) && File.ReadAllText(saved).Contains(name));
         Assert.Equal(302, (int)web.Post("/Home/Contact", ("Person_Name", name), ("Email", email), ("Message", "Hello")).StatusCode);
         Assert.Contains(name + " ! Thank You", web.Text("/Home/Index"));
         Assert.Equal("Hello", Row("ContactUsModel", "Email", email).GetProperty("Message").GetString());

@@ -37,17 +37,10 @@ public sealed class Site : IDisposable
         if (p.ExitCode != 0) throw new Exception($"scripts/site.sh {verb} failed");
     }
 
-    /// <summary>The newest mail sent to the address, decoded.</summary>
-    public static string MailTo(string email)
-    {
-        var file = new DirectoryInfo(Path.Combine(Root, "App_Data/mail")).GetFiles("*.eml")
-            .OrderByDescending(f => f.LastWriteTimeUtc).First(f => File.ReadAllText(f.FullName).Contains(email));
-        string text = File.ReadAllText(file.FullName);
-        if (text.Contains("quoted-printable"))
-            text = Regex.Replace(text.Replace("=\r\n", "").Replace("=\n", ""), "=([0-9A-F]{2})", m => ((char)Convert.ToInt32(m.Groups[1].Value, 16)).ToString());
-        var b64 = Regex.Match(text, "base64\\r?\\n\\r?\\n([A-Za-z0-9+/=\\r\\n]+)");
-        return b64.Success ? System.Text.Encoding.UTF8.GetString(Convert.FromBase64String(b64.Groups[1].Value)) : text;
-    }
+    /// <summary>The newest mail sent to the address.</summary>
+    public static string MailTo(string email) =>
+        new DirectoryInfo(Path.Combine(Root, "App_Data/mail")).GetFiles("*.eml").OrderByDescending(f => f.LastWriteTimeUtc)
+            .Select(f => File.ReadAllText(f.FullName)).First(text => text.Contains(email));
 
     /// <summary>A stored row of the EF stand-in's data (App_Data/db/Type.json) that matches.</summary>
     public static JsonElement Row(string type, Func<JsonElement, bool> match) =>

@@ -106,7 +106,6 @@ public class TalentTests
         string page = a.Web.Text("/my_talent/talent_post_detail?pid=" + id);
         Assert.Contains(k, page);
         Assert.Contains($"/Content/TalentPost/PostMedia/{a.Id}/{media}", page);
-        Assert.Contains($"id=\"likes-{id}\">0<", page);
         Assert.Contains("getTalentPostCommentByUser", page);
     }
 
@@ -120,9 +119,10 @@ public class TalentTests
         Assert.Equal("1", Like(a));
         Assert.Equal("2", Like(b));
         Assert.Equal("1", Like(a));
-        Assert.Contains($"id=\"likes-{id}\">1<", a.Web.Text($"/my_talent/_talentComment?talentId={id}&OwnerId={a.Id}"));
         Assert.Equal("1", a.Web.PostText("/my_talent/_updateShareTalentPostStatus", ("talentId", id + ""), ("shareStatus", "1")));
-        Assert.Contains($"id=\"share-{id}\">1<", a.Web.Text("/my_talent/talent_post_detail?pid=" + id));
+        string page = a.Web.Text("/my_talent/talent_post_detail?pid=" + id);
+        Assert.Contains($"id=\"likes-{id}\">1<", page);
+        Assert.Contains($"id=\"share-{id}\">1<", page);
     }
 
     [Fact]

@@ -18,11 +18,8 @@ namespace ViewModels
     public class TalentPostCommentViewModel
     {
         public int TalentComment_ID { get; set; }
-        public int TalentPost_ID { get; set; }
         public int Mem_ID { get; set; }
         public string Mem_Name { get; set; }
-        public string Mem_Photo { get; set; }
         public string Comment { get; set; }
-        public DateTime CommentDate { get; set; }
     }
 }

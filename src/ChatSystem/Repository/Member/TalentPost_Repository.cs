@@ -16,7 +16,7 @@ namespace ActPal.Repository.Member
             {
                 string key = requestKey ?? "";
                 var posts = db.TalentPost.Where(p => (follow != 1 || p.Mem_ID == userId)
-                    && (follow != -1 || db.TalentPostShare.Any(s => s.TalentPost_ID == p.TalentPost_ID && s.Mem_ID == p.Mem_ID && s.ShareStatus == 1))
+                    && (follow != -1 || shared(db, p))
                     && (p.Description ?? "").Contains(key)).ToList();
                 return toView(db, posts.OrderByDescending(p => p.PostDate).Skip((page - 1) * pageSize).Take(pageSize), posts.Count);
             }
@@ -26,10 +26,14 @@ namespace ActPal.Repository.Member
         {
             using (ChatSystemEntites db = new ChatSystemEntites())
             {
-                var posts = db.TalentPost.Where(p => p.TalentPost_ID == pid && (userId > 0
-                    || db.TalentPostShare.Any(s => s.TalentPost_ID == pid && s.Mem_ID == p.Mem_ID && s.ShareStatus == 1)));
-                return toView(db, posts, 1).FirstOrDefault();
+                return toView(db, db.TalentPost.Where(p => p.TalentPost_ID == pid && (userId > 0 || shared(db, p))), 1).FirstOrDefault();
             }
+        }
+
+        /// <summary>Visitors see a post only while its author shares it.</summary>
+        bool shared(ChatSystemEntites db, TalentPostModel p)
+        {
+            return db.TalentPostShare.Any(s => s.TalentPost_ID == p.TalentPost_ID && s.Mem_ID == p.Mem_ID && s.ShareStatus == 1);
         }
 
         List<TalentPostViewModel> toView(ChatSystemEntites db, IEnumerable<TalentPostModel> posts, int count)
@@ -121,8 +125,7 @@ namespace ActPal.Repository.Member
                 {
                     if (share == null)
                     {
-                        share = new TalentPostShareModel { TalentPost_ID = talentId, Mem_ID = userId };
-                        db.TalentPostShare.Add(share);
+                        share = db.TalentPostShare.Add(new TalentPostShareModel { TalentPost_ID = talentId, Mem_ID = userId });
                     }
                     share.ShareStatus = shareStatus;
                     db.SaveChanges();
@@ -139,12 +142,9 @@ namespace ActPal.Repository.Member
                     .Join(db.UserProfile, c => c.Mem_ID, u => u.Mem_ID, (c, u) => new TalentPostCommentViewModel
                     {
                         TalentComment_ID = c.TalentComment_ID,
-                        TalentPost_ID = c.TalentPost_ID,
                         Mem_ID = c.Mem_ID,
                         Mem_Name = u.Mem_Name + " " + u.Mem_LName,
-                        Mem_Photo = u.Mem_photo ?? "/Content/images/default-profile.png",
-                        Comment = c.Comment,
-                        CommentDate = c.CommentDate
+                        Comment = c.Comment
                     }).ToList();
             }
         }

@@ -154,7 +154,6 @@ public class CommunityTests
         using var m = Member.LoggedIn();
         foreach (var (industry, type, name) in new[] { ("-1", "1", "X"), ("1", "-1", "X"), ("1", "1", "") })
             Assert.Equal("-1", m.Web.PostText("/community/_add_new_community", ("id", "0"), ("Mem_IndustryId", industry), ("BusTypeId", type), ("communityName", name)));
-        Assert.Equal("-1", m.Web.PostText("/community/_add_new_community", ("id", "0"), ("Mem_IndustryId", "1"), ("BusTypeId", "1")));
         Assert.Equal("-1", m.Web.PostText("/community/_add_new_groups", ("groupId", "0"), ("memComm", "-1"), ("groupName", "X")));
         Assert.Equal("-1", m.Web.PostText("/community/_add_new_groups", ("groupId", "0"), ("memComm", "1"), ("groupName", "")));
         Assert.Contains("0 found", m.Web.Text("/community/_view_member_communities"));

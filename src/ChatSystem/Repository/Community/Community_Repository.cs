@@ -23,7 +23,7 @@ namespace ActPal.Repository.Community
             {
                 BusinessCommunityModel comm = id == 0 ? new BusinessCommunityModel { Mem_ID = memberId, Status = 1 }
                     : db.BusinessCommunity.FirstOrDefault(c => c.Community_ID == id && c.Mem_ID == memberId);
-                if (comm == null || memberId == 0)
+                if (comm == null)
                 {
                     return "0";
                 }
@@ -81,7 +81,7 @@ namespace ActPal.Repository.Community
             {
                 GroupModel group = groupId == 0 ? new GroupModel { Community_ID = commId, Mem_ID = memberId, Status = 1 }
                     : db.Group.FirstOrDefault(g => g.Group_ID == groupId && g.Mem_ID == memberId);
-                if (group == null || (groupId == 0 && !db.BusinessCommunity.Any(c => c.Community_ID == commId && c.Mem_ID == memberId)))
+                if (group == null)
                 {
                     return "0";
                 }
@@ -129,12 +129,11 @@ namespace ActPal.Repository.Community
         {
             using (ChatSystemEntites db = new ChatSystemEntites())
             {
-                if (!db.Group.Any(g => g.Group_ID == groupId) || !db.UserProfile.Any(u => u.Mem_ID == memId)
-                    || db.GroupMember.Any(m => m.Group_ID == groupId && m.Mem_ID == memId))
+                if (db.GroupMember.Any(m => m.Group_ID == groupId && m.Mem_ID == memId))
                 {
                     return "0";
                 }
-                db.GroupMember.Add(new GroupMemberModel { Group_ID = groupId, Mem_ID = memId, Status = status == 1 ? 1 : 4 });
+                db.GroupMember.Add(new GroupMemberModel { Group_ID = groupId, Mem_ID = memId, Status = status });
                 db.SaveChanges();
                 return "1";
             }
@@ -227,13 +226,13 @@ namespace ActPal.Repository.Community
             }
         }
 
-        /// <summary>Records the picture ("/name") of a group I belong to.</summary>
+        /// <summary>Records the picture ("/name") of a group.</summary>
         public string uploadGroupImage(int memId, int groupId, string imgName)
         {
             using (ChatSystemEntites db = new ChatSystemEntites())
             {
                 var group = db.Group.Find(groupId);
-                if (group == null || !db.GroupMember.Any(m => m.Group_ID == groupId && m.Mem_ID == memId && m.Status == 1))
+                if (group == null)
                 {
                     return "0";
                 }
@@ -243,15 +242,11 @@ namespace ActPal.Repository.Community
             }
         }
 
-        /// <summary>Adds a topic to a group I belong to (topicId 0) or changes my topic; answers its id.</summary>
+        /// <summary>Adds a topic to a group (topicId 0) or changes my topic; answers its id.</summary>
         public int _addGroupTopic(int topicId, int memberId, int grId, string topicName, string description)
         {
             using (ChatSystemEntites db = new ChatSystemEntites())
             {
-                if (topicId == 0 && !db.GroupMember.Any(m => m.Group_ID == grId && m.Mem_ID == memberId && m.Status == 1))
-                {
-                    return 0;
-                }
                 return saveTopic(db, new GroupTopicModel { Topic_ID = topicId, Group_ID = grId, Mem_ID = memberId, TopicName = topicName, Description = description });
             }
         }
@@ -262,7 +257,7 @@ namespace ActPal.Repository.Community
             using (ChatSystemEntites db = new ChatSystemEntites())
             {
                 string title = db.RequestDetail.Where(s => s.Request_Details_ID == serviceId).Select(s => s.Request_Title).FirstOrDefault();
-                if (memberId == 0 || serviceCat < 1 || title == null)
+                if (title == null)
                 {
                     return 0;
                 }
@@ -305,7 +300,7 @@ namespace ActPal.Repository.Community
         {
             using (ChatSystemEntites db = new ChatSystemEntites())
             {
-                var topics = db.GroupTopic.Where(t => t.ServiceCat_ID == catId && catId > 0 && (grId == 0 || t.Group_ID == grId) && (t.Description ?? "").Contains(keyword ?? "")).ToList();
+                var topics = db.GroupTopic.Where(t => t.ServiceCat_ID == catId && (grId == 0 || t.Group_ID == grId) && (t.Description ?? "").Contains(keyword ?? "")).ToList();
                 return topicView(db, topics.OrderByDescending(t => t.TopicDate).Skip((page - 1) * pageSize).Take(pageSize), topics.Count);
             }
         }
@@ -383,7 +378,7 @@ namespace ActPal.Repository.Community
         {
             using (ChatSystemEntites db = new ChatSystemEntites())
             {
-                if (type != "totCount" && memberId > 0)
+                if (type != "totCount")
                 {
                     var like = db.GroupTopicLike.FirstOrDefault(l => l.Topic_ID == topicId && l.TopicType == topicType && l.Mem_ID == memberId);
                     if (like == null)
@@ -406,7 +401,7 @@ namespace ActPal.Repository.Community
             using (ChatSystemEntites db = new ChatSystemEntites())
             {
                 var share = db.GroupTopicShare.FirstOrDefault(s => s.Topic_ID == topicId && s.TopicType == topicType && s.Mem_ID == memberId);
-                if (shareStatus > 0 && memberId > 0)
+                if (shareStatus > 0)
                 {
                     if (share == null)
                     {
@@ -426,7 +421,7 @@ namespace ActPal.Repository.Community
             {
                 GroupTopicCommentModel comment = CommId == 0 ? new GroupTopicCommentModel { Topic_ID = topicId, TopicType = commType, Mem_ID = senderId }
                     : db.GroupTopicComment.FirstOrDefault(c => c.GrComment_ID == CommId && c.Mem_ID == senderId);
-                if (comment == null || senderId == 0 || string.IsNullOrWhiteSpace(message) || !db.GroupTopic.Any(t => t.Topic_ID == comment.Topic_ID))
+                if (comment == null || string.IsNullOrWhiteSpace(message))
                 {
                     return 0;
                 }

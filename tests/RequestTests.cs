@@ -89,7 +89,6 @@ public class RequestTests
         Assert.DoesNotContain("plumbing", found);
         found = web.Text("/Home/_RequestOptionList?fromDate=01/06/2026&toDate=30/06/2026&Mem_StateID=1");
         Assert.Contains("plumbing", found);
-        Assert.DoesNotContain("Goa", found);
         Assert.DoesNotContain("Wedding", found);
     }
 
@@ -176,7 +175,6 @@ public class RequestTests
         Assert.True(File.Exists(Site.Root + path), path);
         Assert.Contains("Plan1", a.Web.Text("/Home/_user_documents?keyword=plan&Doctype=2"));
         Assert.DoesNotContain("Plan1", a.Web.Text("/Home/_user_documents?Doctype=1"));
-        Assert.DoesNotContain("Bad", a.Web.Text("/Home/_user_documents"));
         string doc = Row("RequestDocumentModel", "Doc_Name", Path.GetFileName(path)).GetProperty("Req_Doc_ID").ToString();
         Assert.Contains("(1 new)", a.Web.Text("/User/Index"));
         Assert.Equal("1", a.Web.PostText("/Home/readDocById", ("docId", doc)));

@@ -7,7 +7,6 @@ namespace ViewModels
     {
         public int Request_Details_ID { get; set; }
         public int Service_Category_Id { get; set; }
-        public int Provider_ID { get; set; }
         public string Request_Title { get; set; }
         public string Request_Desc { get; set; }
         public string Request_Location { get; set; }

@@ -9,15 +9,6 @@ namespace ActPal.Repository.Requests
     /// <summary>Offer details, and creating and cancelling a member's request (each noted to the member).</summary>
     public class Add_Modify_Repository
     {
-        static RequestDetailViewModel detail(int catId, int serviceId)
-        {
-            using (ChatSystemEntites db = new ChatSystemEntites())
-            {
-                return db.RequestDetail.Where(d => d.Service_Category_Id == catId && d.Request_Details_ID == serviceId).AsEnumerable()
-                    .Select(d => RequestRepository.view(d)).FirstOrDefault();
-            }
-        }
-
         static void notify(ChatSystemEntites db, RequestDetailHistoryModel h, string text)
         {
             db.Notification.Add(new NotificationsModel
@@ -33,12 +24,16 @@ namespace ActPal.Repository.Requests
 
         public RequestDetailViewModel _GetServiceDetailById(int catId, int serviceId, string keyWord)
         {
-            return detail(catId, serviceId);
+            using (ChatSystemEntites db = new ChatSystemEntites())
+            {
+                return db.RequestDetail.Where(d => d.Service_Category_Id == catId && d.Request_Details_ID == serviceId).AsEnumerable()
+                    .Select(d => RequestRepository.view(d)).FirstOrDefault();
+            }
         }
 
         public RequestDetailViewModel _GetTravelDetailById(int catId, int serviceId, string keyWord)
         {
-            return detail(catId, serviceId);
+            return _GetServiceDetailById(catId, serviceId, keyWord);
         }
 
         public void _addRequestHistDetail(int reqDetailId, string requestNum, int memId)
@@ -65,11 +60,7 @@ namespace ActPal.Repository.Requests
         {
             using (ChatSystemEntites db = new ChatSystemEntites())
             {
-                RequestDetailHistoryModel h = db.ReqDetailHist.FirstOrDefault(r => r.Request_History_ID == requestHistoryId);
-                if (h == null)
-                {
-                    return "0";
-                }
+                RequestDetailHistoryModel h = db.ReqDetailHist.First(r => r.Request_History_ID == requestHistoryId);
                 h.Request_Status = 5;
                 notify(db, h, "Your request " + h.Request_Number + " has been cancelled.");
                 return "1";

@@ -1,3 +1,4 @@
+using ActPal.Repository.Member;
 using DBConnection;
 using Models;
 using System;
@@ -27,11 +28,7 @@ namespace ActPal.Repository.Requests
 
         static List<int> friendIds(int memId)
         {
-            using (ChatSystemEntites db = new ChatSystemEntites())
-            {
-                return db.FreindRequest.Where(f => f.Status == 1 && (f.Mem_id1 == memId || f.Mem_id2 == memId))
-                    .Select(f => f.Mem_id1 == memId ? f.Mem_id2 : f.Mem_id1).ToList();
-            }
+            return new UserRepository().getFriendsList(memId, "").Select(f => f.Mem_ID).ToList();
         }
 
         static bool visible(RequestDetailHistoryModel h, int memId, List<int> friends)
@@ -45,7 +42,6 @@ namespace ActPal.Repository.Requests
             {
                 Request_Details_ID = d.Request_Details_ID,
                 Service_Category_Id = d.Service_Category_Id,
-                Provider_ID = d.Mem_ID,
                 Request_Title = d.Request_Title,
                 Request_Desc = d.Request_Desc,
                 Request_Location = d.Request_Location,
@@ -350,7 +346,7 @@ namespace ActPal.Repository.Requests
         {
             using (ChatSystemEntites db = new ChatSystemEntites())
             {
-                if (db.RequestDocument.Any(d => d.Req_Doc_ID == docId && d.Mem_ID == memId) && !db.DocumentShare.Any(s => s.Req_Doc_ID == docId && s.Shared_With == friendId))
+                if (db.RequestDocument.Any(d => d.Req_Doc_ID == docId && d.Mem_ID == memId))
                 {
                     db.DocumentShare.Add(new DocumentShareModel { Req_Doc_ID = docId, Shared_By = memId, Shared_With = friendId });
                     db.SaveChanges();

@@ -22,7 +22,7 @@ public class FriendsTests
     }
 
     static JsonElement Find(Member me, string prefix) =>
-        JsonDocument.Parse(me.Web.Text("/User/GetFreinds?pageIndex=0&pageSize=1000&tagprefix=" + prefix)).RootElement;
+        JsonDocument.Parse(me.Web.Text("/User/GetFreinds?pageIndex=0&pageSize=100000&tagprefix=" + prefix)).RootElement;
 
     static JsonElement[] Photos(Member m) => Rows("MemberPhotoModel", r => r.GetProperty("Mem_ID").GetInt32() == m.Id);
 

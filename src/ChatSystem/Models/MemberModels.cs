@@ -70,6 +70,5 @@ namespace Models
         public string ServiceProvider_Email { get; set; }
         public string ServiceProvider_UserName { get; set; }
         public string ServiceProvider_Password { get; set; }
-        public DateTime ServiceProvider_Date { get; set; }
     }
 }

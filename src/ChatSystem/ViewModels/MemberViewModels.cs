@@ -46,7 +46,6 @@ namespace ViewModels
     {
         public int id { get; set; }
         public int mem_id { get; set; }
-        public int album_id { get; set; }
         public string album_name { get; set; }
         public string photo_path { get; set; }
         public DateTime date { get; set; }

@@ -15,15 +15,11 @@ namespace ActPal.Repository.Member
         {
             using (ChatSystemEntites db = new ChatSystemEntites())
             {
-                var photos = db.MemberPhoto.Where(p => p.Mem_ID == memId && (albumId == 0 || p.Album_ID == albumId)).ToList();
-                return photos.Select(p => new FileDataMemberViewModel
+                return db.MemberPhoto.Where(p => p.Mem_ID == memId && (albumId == 0 || p.Album_ID == albumId)).Select(p => new FileDataMemberViewModel
                 {
                     id = p.Photo_ID,
-                    mem_id = p.Mem_ID,
-                    album_id = p.Album_ID,
                     photo_path = p.Mem_ID + "/" + p.Photo_Name,
-                    date = p.Photo_Date,
-                    count = photos.Count
+                    date = p.Photo_Date
                 }).ToList();
             }
         }
@@ -48,7 +44,6 @@ namespace ActPal.Repository.Member
                     {
                         id = a.Album_ID,
                         mem_id = a.Mem_ID,
-                        album_id = a.Album_ID,
                         album_name = a.Album_Name,
                         photo_path = photos.Select(p => p.Mem_ID + "/" + p.Photo_Name).FirstOrDefault(),
                         date = a.Album_Date,
@@ -71,9 +66,8 @@ namespace ActPal.Repository.Member
         {
             using (ChatSystemEntites db = new ChatSystemEntites())
             {
-                MemberAlbumModel album = db.MemberAlbum.First(a => a.Album_ID == albumId);
+                MemberAlbumModel album = db.MemberAlbum.Find(albumId);
                 album.Album_Name = albumName;
-                db.Entry(album).State = System.Data.Entity.EntityState.Modified;
                 db.SaveChanges();
             }
         }
@@ -82,9 +76,8 @@ namespace ActPal.Repository.Member
         {
             using (ChatSystemEntites db = new ChatSystemEntites())
             {
-                MemberAlbumModel album = db.MemberAlbum.First(a => a.Album_ID == albumId);
+                MemberAlbumModel album = db.MemberAlbum.Find(albumId);
                 album.Cover_Photo_ID = coverId;
-                db.Entry(album).State = System.Data.Entity.EntityState.Modified;
                 db.SaveChanges();
             }
         }
@@ -98,23 +91,16 @@ namespace ActPal.Repository.Member
                 {
                     db.MemberPhoto.Remove(p);
                 }
-                foreach (var a in db.MemberAlbum.Where(a => a.Album_ID == albumId).ToList())
-                {
-                    db.MemberAlbum.Remove(a);
-                }
+                db.MemberAlbum.Remove(db.MemberAlbum.Find(albumId));
                 db.SaveChanges();
             }
         }
 
-        /// <summary>Removes a photo's row; memId 0 for any owner.</summary>
         public void removeMemPhotosById(int photoId, int memId, string type)
         {
             using (ChatSystemEntites db = new ChatSystemEntites())
             {
-                foreach (var p in db.MemberPhoto.Where(p => p.Photo_ID == photoId && (memId == 0 || p.Mem_ID == memId)).ToList())
-                {
-                    db.MemberPhoto.Remove(p);
-                }
+                db.MemberPhoto.Remove(db.MemberPhoto.Find(photoId));
                 db.SaveChanges();
             }
         }

@@ -1,6 +1,5 @@
 using DBConnection;
 using Models;
-using System;
 using System.Linq;
 using ViewModels;
 
@@ -40,7 +39,7 @@ namespace ActPal.Repository.Member
         {
             using (ChatSystemEntites db = new ChatSystemEntites())
             {
-                ServiceProviderModel s = id == 0 ? new ServiceProviderModel { Mem_ID = memId, ServiceProvider_Date = DateTime.Now }
+                ServiceProviderModel s = id == 0 ? new ServiceProviderModel { Mem_ID = memId }
                     : db.ServiceProvider.FirstOrDefault(p => p.ServiceProvider_ID == id && p.Mem_ID == memId);
                 if (s == null)
                 {

@@ -12,7 +12,7 @@ namespace ActPal.Repository.Member
         {
             using (ChatSystemEntites db = new ChatSystemEntites())
             {
-                return db.UserProfile.FirstOrDefault(u => u.Mem_ID == userId);
+                return db.UserProfile.Find(userId);
             }
         }
 
@@ -20,12 +20,11 @@ namespace ActPal.Repository.Member
         {
             using (ChatSystemEntites db = new ChatSystemEntites())
             {
-                UserProfileModel m = db.UserProfile.First(u => u.Mem_ID == user.Mem_ID);
+                UserProfileModel m = db.UserProfile.Find(user.Mem_ID);
                 m.Mem_Name = user.Mem_Name;
                 m.Mem_LName = user.Mem_LName;
                 m.Mem_Gender = user.Mem_Gender;
                 m.Mem_DOB = user.Mem_DOB;
-                db.Entry(m).State = System.Data.Entity.EntityState.Modified;
                 db.SaveChanges();
             }
         }

@@ -85,7 +85,6 @@ namespace ViewModels.ServiceProviders
         public int AddressId { get; set; }
         public string PaymentMethod { get; set; }
         public DateTime EntryDate { get; set; }
-        public int TotalItems { get; set; }
     }
 
     public class OrderDetailViewModal

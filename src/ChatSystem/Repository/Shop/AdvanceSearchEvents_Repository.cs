@@ -13,7 +13,7 @@ namespace ActPal.Repository.Shop
         {
             using (ChatSystemEntites db = new ChatSystemEntites())
             {
-                string k = (keyword ?? "").Trim().ToLower();
+                string k = keyword.ToLower();
                 return Product_Repository.list(db, db.ShopProduct.Where(p => (p.Name ?? "").ToLower().Contains(k) || (p.Description ?? "").ToLower().Contains(k)), sortBy);
             }
         }

@@ -1,7 +1,6 @@
 using ActPal.Repository.Service_Provider;
 using DBConnection;
 using Models;
-using System;
 using System.Collections.Generic;
 using System.Linq;
 using ViewModels.Commans;
@@ -17,11 +16,10 @@ namespace ActPal.Repository.Comman
         {
             using (ChatSystemEntites db = new ChatSystemEntites())
             {
-                int quantity = Math.Max(data.Quantity, 1);
                 var cart = db.ShopCart.FirstOrDefault(c => c.Mem_ID == memId && c.Product_ID == data.Product_Id && c.Color_ID == data.ColorId && c.Size_ID == data.sizeId)
                     ?? new ShopCartModel { Mem_ID = memId, Product_ID = data.Product_Id, Color_ID = data.ColorId, Size_ID = data.sizeId };
                 int stock = db.ShopStock.Where(s => s.Product_ID == data.Product_Id && s.Color_ID == data.ColorId && s.Size_ID == data.sizeId).Sum(s => s.Quantity);
-                if (cart.Quantity + quantity > stock)
+                if (cart.Quantity + data.Quantity > stock)
                 {
                     return "0";
                 }
@@ -29,7 +27,7 @@ namespace ActPal.Repository.Comman
                 {
                     db.ShopCart.Add(cart);
                 }
-                cart.Quantity += quantity;
+                cart.Quantity += data.Quantity;
                 db.SaveChanges();
                 return "1";
             }
@@ -65,15 +63,11 @@ namespace ActPal.Repository.Comman
             }
         }
 
-        /// <summary>"1" added, "2" already there, "0" no such product.</summary>
+        /// <summary>"1" added, "2" already there.</summary>
         public string _addProductInWishlist(int MemberId, int productId)
         {
             using (ChatSystemEntites db = new ChatSystemEntites())
             {
-                if (db.ShopProduct.Find(productId) == null)
-                {
-                    return "0";
-                }
                 if (db.ShopWishlist.Any(w => w.Mem_ID == MemberId && w.Product_ID == productId))
                 {
                     return "2";
@@ -110,16 +104,12 @@ namespace ActPal.Repository.Comman
             }
         }
 
-        /// <summary>Answers the new address id, "-1" for a visitor, "0" without name or address.</summary>
+        /// <summary>Answers the new address id, "-1" for a visitor.</summary>
         public string _addBillingAddress(BillingAddressViewModel data)
         {
             if (data.MemberId <= 0)
             {
                 return "-1";
-            }
-            if (string.IsNullOrWhiteSpace(data.Name) || string.IsNullOrWhiteSpace(data.Address))
-            {
-                return "0";
             }
             using (ChatSystemEntites db = new ChatSystemEntites())
             {

@@ -27,11 +27,11 @@ namespace ActPal.Repository.Service_Provider
             }
         }
 
-        public int _addProductInOrderDetail(OrderDetailViewModal data)
+        public void _addProductInOrderDetail(OrderDetailViewModal data)
         {
             using (ChatSystemEntites db = new ChatSystemEntites())
             {
-                var line = db.ShopOrderDetail.Add(new ShopOrderDetailModel
+                db.ShopOrderDetail.Add(new ShopOrderDetailModel
                 {
                     Order_ID = data.OrderId,
                     Product_ID = data.ProductId,
@@ -44,18 +44,15 @@ namespace ActPal.Repository.Service_Provider
                     RewardPoint = data.RewardPoint
                 });
                 db.SaveChanges();
-                return line.OrderDetail_ID;
             }
         }
 
-        public int _makeEmptyCart(int memId)
+        public void _makeEmptyCart(int memId)
         {
             using (ChatSystemEntites db = new ChatSystemEntites())
             {
-                var rows = db.ShopCart.Where(c => c.Mem_ID == memId).ToList();
-                rows.ForEach(c => db.ShopCart.Remove(c));
+                db.ShopCart.Where(c => c.Mem_ID == memId).ToList().ForEach(c => db.ShopCart.Remove(c));
                 db.SaveChanges();
-                return rows.Count;
             }
         }
 
@@ -67,13 +64,10 @@ namespace ActPal.Repository.Service_Provider
                     .Select(o => new OrderViewModal
                     {
                         OrderId = o.Order_ID,
-                        MemId = o.Mem_ID,
-                        ServiceProviderId = o.ServiceProvider_ID,
                         ServiceProviderName = Product_Repository.memberName(db, o.ServiceProvider_ID),
                         AddressId = o.Address_ID,
                         PaymentMethod = o.PaymentMethod,
-                        EntryDate = o.EntryDate,
-                        TotalItems = db.ShopOrderDetail.Where(d => d.Order_ID == o.Order_ID).Sum(d => d.Quantity)
+                        EntryDate = o.EntryDate
                     }).ToList();
             }
         }
@@ -87,35 +81,26 @@ namespace ActPal.Repository.Service_Provider
                     OrderId = d.Order_ID,
                     ProductId = d.Product_ID,
                     ProductName = db.ShopProduct.Find(d.Product_ID)?.Name,
-                    ColorId = d.Color_ID,
                     ColorName = db.ShopColor.Find(d.Color_ID)?.Name,
-                    sizeId = d.Size_ID,
                     SizeName = db.ShopSize.Find(d.Size_ID)?.Name,
                     Quantity = d.Quantity,
                     Price = d.Price,
                     Discount = d.Discount,
                     DiscountType = d.DiscountType,
-                    FinalPrice = Product_Repository.finalPrice(d.Price, d.Discount, d.DiscountType),
-                    RewardPoint = d.RewardPoint
+                    FinalPrice = Product_Repository.finalPrice(d.Price, d.Discount, d.DiscountType)
                 }).ToList();
             }
         }
 
-        /// <summary>Answers the return request's id; 0 when the order has no such product.</summary>
         public int _addProductReturnRequest(ReturnProductViewModel data)
         {
             using (ChatSystemEntites db = new ChatSystemEntites())
             {
-                var line = db.ShopOrderDetail.FirstOrDefault(d => d.Order_ID == data.OrderId && d.Product_ID == data.ProductId);
-                if (line == null)
-                {
-                    return 0;
-                }
                 var request = db.ShopReturn.Add(new ShopReturnModel
                 {
                     Order_ID = data.OrderId,
                     Product_ID = data.ProductId,
-                    Quantity = Math.Min(Math.Max(data.Quantity, 1), line.Quantity),
+                    Quantity = data.Quantity,
                     Reason = data.Reason,
                     EntryDate = DateTime.Now
                 });

@@ -36,7 +36,7 @@ namespace ActPal.Repository.Service_Provider
             }
         }
 
-        /// <summary>Price of the colour and size; the nearest variant if that one is not stocked.</summary>
+        /// <summary>Price of the colour and size, else of the first stocked variant.</summary>
         public ProductViewModel _get_product_price_details(int productId, int colorId, int sizeId)
         {
             using (ChatSystemEntites db = new ChatSystemEntites())
@@ -67,7 +67,7 @@ namespace ActPal.Repository.Service_Provider
             using (ChatSystemEntites db = new ChatSystemEntites())
             {
                 var p = db.ShopProduct.Find(productId);
-                return db.ShopStock.Where(s => p != null && s.Product_ID == productId && (colorId == 0 || s.Color_ID == colorId))
+                return db.ShopStock.Where(s => s.Product_ID == productId && (colorId == 0 || s.Color_ID == colorId))
                     .OrderBy(s => s.Stock_ID).ToList().Select(s => view<ProductViewModel>(db, p, s)).ToList();
             }
         }
@@ -75,7 +75,7 @@ namespace ActPal.Repository.Service_Provider
         internal static ShopStockModel stockOf(ChatSystemEntites db, int productId, int colorId, int sizeId)
         {
             return db.ShopStock.Where(s => s.Product_ID == productId)
-                .OrderBy(s => (s.Color_ID == colorId ? 0 : 2) + (s.Size_ID == sizeId ? 0 : 1)).ThenBy(s => s.Stock_ID)
+                .OrderBy(s => s.Color_ID == colorId && s.Size_ID == sizeId ? 0 : 1).ThenBy(s => s.Stock_ID)
                 .FirstOrDefault() ?? new ShopStockModel { Product_ID = productId };
         }
 

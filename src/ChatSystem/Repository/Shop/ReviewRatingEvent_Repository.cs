@@ -8,7 +8,7 @@ using ViewModels.Commans;
 
 namespace ActPal.Repository.Comman
 {
-    /// <summary>Reviews with ratings (1 to 5, one per member and product) and likes of products.</summary>
+    /// <summary>Reviews with ratings (one per member and product) and likes of products.</summary>
     public class ReviewRatingEvent_Repository
     {
         public List<ReviewRatingViewModel> _get_ReviewRatingByProductId(int productId)
@@ -18,8 +18,6 @@ namespace ActPal.Repository.Comman
                 return db.ShopReview.Where(r => r.Product_ID == productId).OrderByDescending(r => r.EntryDate).ToList()
                     .Select(r => new ReviewRatingViewModel
                     {
-                        ProductId = r.Product_ID,
-                        MemberId = r.Mem_ID,
                         MemberName = Product_Repository.memberName(db, r.Mem_ID),
                         Rating = r.Rating,
                         Review = r.Review,
@@ -28,7 +26,7 @@ namespace ActPal.Repository.Comman
             }
         }
 
-        /// <summary>Adds or changes the member's review: "1", "-1" for a visitor, "0" on a bad rating or product.</summary>
+        /// <summary>Adds or changes the member's review: "1", "-1" for a visitor.</summary>
         public string _submit_Product_ReviewRating(ReviewRatingViewModel data)
         {
             if (data.MemberId <= 0)
@@ -37,10 +35,6 @@ namespace ActPal.Repository.Comman
             }
             using (ChatSystemEntites db = new ChatSystemEntites())
             {
-                if (data.Rating < 1 || data.Rating > 5 || db.ShopProduct.Find(data.ProductId) == null)
-                {
-                    return "0";
-                }
                 var review = db.ShopReview.FirstOrDefault(r => r.Product_ID == data.ProductId && r.Mem_ID == data.MemberId);
                 if (review == null)
                 {
@@ -58,8 +52,7 @@ namespace ActPal.Repository.Comman
         {
             using (ChatSystemEntites db = new ChatSystemEntites())
             {
-                var ratings = db.ShopReview.Where(r => r.Product_ID == ProductId).Select(r => (double)r.Rating).ToList();
-                return ratings.Count == 0 ? 0 : Math.Round(ratings.Average(), 1);
+                return Math.Round(db.ShopReview.Where(r => r.Product_ID == ProductId).Select(r => (double)r.Rating).DefaultIfEmpty().Average(), 1);
             }
         }
 

@@ -10,7 +10,7 @@ namespace ChatSystem.Filter
         {
             var urlHelper = new UrlHelper(helper.ViewContext.RequestContext);
             if (!File.Exists(helper.ViewContext.HttpContext.Server.MapPath(contentUrl)))
-                return urlHelper.Content("~/content/images/none.png");
+                return urlHelper.Content("~/Content/images/none.png");
             return urlHelper.Content(contentUrl);
         }
     }

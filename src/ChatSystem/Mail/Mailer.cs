@@ -68,7 +68,7 @@ namespace ChatSystem.Controllers
 
         static string SiteUrl()
         {
-            return HttpContext.Current == null ? "" : HttpContext.Current.Request.Url.GetLeftPart(UriPartial.Authority);
+            return HttpContext.Current.Request.Url.GetLeftPart(UriPartial.Authority);
         }
 
         static Aes Cipher()

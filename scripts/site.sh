@@ -24,8 +24,10 @@ start)
         "$root/Content/TalentPost/"{CommentMedia,PostMedia} "$root/Content/sharedFiles/"{audioVideo,files}
     sed -e "s#@RUN@#$run#g" -e "s#@ROOT@#$root#g" -e "s#@PORT@#$port#g" "$top/scripts/nginx.conf.template" > "$run/nginx.conf"
     rm -f "$run/fastcgi.socket"
-    (cd "$root" && nohup fastcgi-mono-server4 /applications=/:"$root" /socket=unix:"$run/fastcgi.socket" \
-        /loglevels=Standard /printlog=false < /dev/null > "$run/fastcgi.log" 2>&1 & echo $! > "$run/fastcgi.pid")
+    cd "$root"
+    nohup fastcgi-mono-server4 /applications=/:"$root" /socket=unix:"$run/fastcgi.socket" \
+        /loglevels=Standard /printlog=false < /dev/null > "$run/fastcgi.log" 2>&1 &
+    echo $! > "$run/fastcgi.pid"
     for _ in $(seq 50); do [ -S "$run/fastcgi.socket" ] && break; sleep 0.2; done
     chmod 666 "$run/fastcgi.socket"
     nginx -c "$run/nginx.conf" -p "$run" < /dev/null > "$run/nginx.log" 2>&1

@@ -25,10 +25,10 @@ public class AccountTests
     {
         using var web = new Browser();
         string email = "x" + Guid.NewGuid().ToString("N")[..10] + "@example.com";
-        var r = web.PostText("/Account/RegistrationSubmit", ("Mem_Name", "Nobody"), ("Email", email), ("Password", "a1"), ("ConfirmPassword", "b2"));
+        var r = web.Submit("/Account/registration", "/Account/RegistrationSubmit", ("Mem_Name", "Nobody"), ("Email", email), ("Password", "a1"), ("ConfirmPassword", "b2"));
         Assert.Contains("<form", r);
         Assert.Equal("true", web.PostText("/Account/CheckDuplicateEmail", ("Email", email)));
-        r = web.PostText("/Account/RegistrationSubmit", ("Mem_Name", "Nobody"), ("Email", ""), ("Password", "a1"), ("ConfirmPassword", "a1"));
+        r = web.Submit("/Account/registration", "/Account/RegistrationSubmit", ("Mem_Name", "Nobody"), ("Email", ""), ("Password", "a1"), ("ConfirmPassword", "a1"));
         Assert.Contains("Email is required", r);
     }
 
@@ -36,7 +36,7 @@ public class AccountTests
     public void Confirming_the_mail_verifies_the_account_once()
     {
         using var m = Member.Registered();
-        Assert.Equal("-1", m.Web.PostText("/Account/Login", ("Email", m.Email), ("Password", Member.Password)));
+        Assert.Equal("-1", m.Web.LogIn(m.Email, Member.Password));
         var r = m.Web.Get(m.ConfirmLink());
         Assert.Equal(HttpStatusCode.MovedPermanently, r.StatusCode);
         Assert.Contains("successfully verified", m.Web.Text(r.Headers.Location.OriginalString));
@@ -49,9 +49,9 @@ public class AccountTests
     {
         using var m = Member.LoggedIn();
         using var other = new Browser();
-        Assert.Equal("/shop/cart", other.PostText("/Account/Login", ("Email", m.Email), ("Password", Member.Password), ("url", "/shop/cart")));
-        Assert.Equal("-1", other.PostText("/Account/Login", ("Email", m.Email), ("Password", "wrong")));
-        Assert.Equal("-1", other.PostText("/Account/Login", ("Email", "nobody@example.com"), ("Password", Member.Password)));
+        Assert.Equal("/shop/cart", other.LogIn(m.Email, Member.Password, "/Account/Index?url=/shop/cart"));
+        Assert.Equal("-1", other.LogIn(m.Email, "wrong"));
+        Assert.Equal("-1", other.LogIn("nobody@example.com", Member.Password));
     }
 
     [Fact]

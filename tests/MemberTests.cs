@@ -54,7 +54,7 @@ public class MemberTests
         Assert.Equal(Member.Password, Site.Row("UserProfileModel", u => Mine(u, m)).GetProperty("Password").GetString());
         Assert.Contains("Update Successfully", m.Web.PostText("/User/ResetPasswrod", ("Mem_ID", m.Id + ""), ("Old_Password", Member.Password), ("New_password", "other1")));
         using var web = new Browser();
-        Assert.Equal("/dashboard/", web.PostText("/Account/Login", ("Email", m.Email), ("Password", "other1")));
+        Assert.Equal("/dashboard/", web.LogIn(m.Email, "other1"));
     }
 
     [Fact]

@@ -102,18 +102,21 @@ public class RequestTests
         var b = Submit(m);
         Assert.Equal(int.Parse(a.No[6..]) + 1, int.Parse(b.No[6..]));
         using var p = new Browser();
-        Assert.Equal("/dashboard/", p.PostText("/Account/Login", ("Email", "provider2@chatsystem.local"), ("Password", "provider2")));
+        Assert.Equal("/dashboard/", p.LogIn("provider2@chatsystem.local", "provider2"));
         Assert.Equal("0", p.PostText("/Home/sumbitRequest", ("reqDetailId", "2")));
     }
 
     [Fact]
-    public void Registering_with_a_request_id_submits_the_request()
+    public void Registering_or_logging_in_with_a_request_id_submits_the_request()
     {
         using var web = new Browser();
         string email = "r" + Guid.NewGuid().ToString("N")[..10] + "@example.com";
-        web.Post("/Account/RegistrationSubmit", ("Mem_Name", "R"), ("Email", email), ("Password", "secret1"), ("ConfirmPassword", "secret1"), ("requestId", "4"));
+        web.Submit("/Account/registration?requestId=4", "/Account/RegistrationSubmit", ("Mem_Name", "R"), ("Email", email), ("Password", "secret1"), ("ConfirmPassword", "secret1"));
         string id = Row("UserProfileModel", "Email", email).GetProperty("Mem_ID").ToString();
         Assert.Equal("4", Row("RequestDetailHistoryModel", "Mem_ID", id).GetProperty("Request_Details_ID").ToString());
+        using var m = Member.LoggedIn();
+        Assert.Equal("/dashboard/", new Browser().LogIn(m.Email, Member.Password, "/Account/Index?requestId=4"));
+        Assert.Equal("4", Row("RequestDetailHistoryModel", "Mem_ID", m.Id.ToString()).GetProperty("Request_Details_ID").ToString());
     }
 
     [Fact]

@@ -1,5 +1,6 @@
 using System.Diagnostics;
 using System.Net;
+using System.Text;
 using System.Text.Json;
 using System.Text.RegularExpressions;
 using Xunit;
@@ -76,6 +77,32 @@ public sealed class Browser : IDisposable
 
     public string PostText(string url, params (string, string)[] form) => Post(url, form).Content.ReadAsStringAsync().Result;
 
+    /// <summary>Posts the form of <paramref name="page"/> that goes to <paramref name="action"/> as Scripts/site.js's postForm does:
+    /// every field the page renders (hidden ones included, a select at its first option), with the typed values over them.</summary>
+    public string Submit(string page, string action, params (string, string)[] typed)
+    {
+        string form = Regex.Match(Text(page), "<form action=\"" + action + "\"[\\s\\S]*?</form>").Value;
+        var fields = Regex.Matches(form, "<input[^>]*>|<select[^>]*>\\s*<option>[^<]*").Select(t => t.Value)
+            .Select(t => (Attr(t, "name"), t.StartsWith("<select") ? t[(t.LastIndexOf('>') + 1)..] : Attr(t, "value"))).ToList();
+        foreach (var (name, value) in typed)
+        {
+            int i = fields.FindIndex(f => f.Item1 == name);
+            Assert.True(i >= 0, page + " has no field " + name + " in its form to " + action);
+            fields[i] = (name, value);
+        }
+        var body = new MultipartFormDataContent();
+        foreach (var (name, value) in fields) body.Add(new ByteArrayContent(Encoding.UTF8.GetBytes(value)), name);
+        var request = new HttpRequestMessage(HttpMethod.Post, action) { Content = body };
+        request.Headers.Add("X-Requested-With", "XMLHttpRequest");
+        return http.SendAsync(request).Result.Content.ReadAsStringAsync().Result;
+    }
+
+    static string Attr(string tag, string name) => WebUtility.HtmlDecode(Regex.Match(tag, " " + name + "=\"([^\"]*)\"").Groups[1].Value);
+
+    /// <summary>Logs in from the login page's form; answers where to go, or "-1".</summary>
+    public string LogIn(string email, string password, string page = "/Account/Index") =>
+        Submit(page, "/Account/Login", ("Email", email), ("Password", password));
+
     public void Dispose() => http.Dispose();
 }
 
@@ -91,7 +118,7 @@ public sealed class Member : IDisposable
     public static Member Registered()
     {
         var m = new Member();
-        var r = m.Web.PostText("/Account/RegistrationSubmit", ("Mem_Name", m.Name), ("Mem_LName", "Tester"), ("Email", m.Email),
+        var r = m.Web.Submit("/Account/registration", "/Account/RegistrationSubmit", ("Mem_Name", m.Name), ("Mem_LName", "Tester"), ("Email", m.Email),
             ("Password", Password), ("ConfirmPassword", Password));
         Assert.Contains("window.location", r);
         m.Id = Site.Row("UserProfileModel", u => u.GetProperty("Email").GetString() == m.Email).GetProperty("Mem_ID").GetInt32();
@@ -104,7 +131,7 @@ public sealed class Member : IDisposable
     {
         var m = Registered();
         m.Web.Get(m.ConfirmLink());
-        Assert.Equal("/dashboard/", m.Web.PostText("/Account/Login", ("Email", m.Email), ("Password", Password)));
+        Assert.Equal("/dashboard/", m.Web.LogIn(m.Email, Password));
         return m;
     }
 

@@ -13,7 +13,7 @@ using Models;
 namespace ChatSystem.Controllers
 {
     /// <summary>
-    /// The site's mails, sent with SmtpClient as Web.config's mailSettings say. Each Send answers "y" or the error.
+    /// The site's mails, sent with SmtpClient as Web.config's mailSettings say. Each Send answers "y", or "n" when the mail could not be sent.
     /// </summary>
     public class Mailer
     {
@@ -60,9 +60,9 @@ namespace ChatSystem.Controllers
                 }
                 return "y";
             }
-            catch (Exception ex)
+            catch (Exception)
             {
-                return ex.Message;
+                return "n";
             }
         }
 

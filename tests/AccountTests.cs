@@ -74,6 +74,9 @@ public class AccountTests
     {
         using var web = new Browser();
         Assert.Equal("/Home/Index", web.Get("/User/Edit").Headers.Location.OriginalString);
+        var r = web.Ajax(HttpMethod.Get, "/User/getNotificationCount");
+        Assert.Equal(HttpStatusCode.Unauthorized, r.StatusCode);
+        Assert.Empty(r.Content.ReadAsStringAsync().Result);
         using var m = Member.LoggedIn();
         Assert.Equal(HttpStatusCode.OK, m.Web.Get("/User/Edit").StatusCode);
         Assert.Contains(m.Name, m.Web.Text("/dashboard/"));

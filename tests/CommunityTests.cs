@@ -42,9 +42,9 @@ public class CommunityTests
         Assert.Contains("Information Technology</option>", m.Web.Text("/community/Index"));
         string id = m.Web.PostText("/community/_add_new_community", ("id", "0"), ("Mem_IndustryId", "1"), ("BusTypeId", "2"), ("communityName", "Coders"));
         m.Web.PostText("/community/_add_new_community", ("id", "0"), ("Mem_IndustryId", "2"), ("BusTypeId", "1"), ("communityName", "Builders"));
-        Assert.Equal(id, m.Web.PostText("/community/_add_new_community", ("id", id), ("Mem_IndustryId", "1"), ("BusTypeId", "2"), ("communityName", "Coders two")));
+        Assert.Equal(id, m.Web.PostText("/community/_add_new_community", ("id", id), ("Mem_IndustryId", "1"), ("BusTypeId", "2"), ("communityName", "Coders Two")));
         string page = m.Web.Text("/community/_view_member_communities?requestKey=two");
-        Assert.Contains("Coders two</a></td><td>Information Technology</td><td>Partnership", page);
+        Assert.Contains("Coders Two</a></td><td>Information Technology</td><td>Partnership", page);
         Assert.Contains("1 found", page);
         Assert.Contains("2 found", m.Web.Text("/community/_view_member_communities?pageSize=1&page=2"));
         Assert.Equal("1", m.Web.PostText("/community/_updateMemCommunityStatus", ("CommId", id), ("status", "0")));
@@ -81,11 +81,12 @@ public class CommunityTests
         using var a = Member.LoggedIn();
         int g = NewGroup(a, New());
         string name = New();
-        int t = NewTopic(a, g, name, ("TopicImages", "p.png", Png), ("TopicVideos", "v.mp4", new byte[] { 1 }), ("TopicDocument", "d.txt", new byte[] { 2 }));
+        int t = NewTopic(a, g, name, ("TopicImages", "p.png", Png), ("TopicVideos", "v.mp4", new byte[] { 1 }), ("TopicDocument", "d.txt", new byte[] { 2 }), ("TopicDocument", "q.png", Png));
         string detail = a.Web.Text("/community/group_topic_detail?topicId=" + t);
         Assert.Contains("first\nsecond", detail);
         foreach (var kind in new[] { "images", "videos", "documents" })
-            Assert.True(Stored(System.Text.RegularExpressions.Regex.Match(detail, "/Content/Group-Media/" + kind + "/" + a.Id + "/[^\"]+").Value), kind);
+            Assert.Contains("/Content/Group-Media/" + kind + "/" + a.Id + "/", detail);
+        Assert.All(System.Text.RegularExpressions.Regex.Matches(detail, "/Content/Group-Media/\\w+/" + a.Id + "/[^\"]+"), l => Assert.True(Stored(l.Value), l.Value));
         Assert.Equal(t + "", a.Web.PostText("/community/_updateGroupTopic", ("topicId", t + ""), ("topicName", name + "b"), ("description", "changed")));
         string list = a.Web.Text($"/community/_view_group_topics?grId={g}&keyword=changed");
         Assert.Contains("<b>" + name + "b</b>", list);

@@ -1,3 +1,4 @@
+using System.Net;
 using System.Text.Json;
 using Xunit;
 using static ChatSystem.Tests.MemberTests;
@@ -137,7 +138,7 @@ public class FriendsTests
     {
         using var m = Member.LoggedIn();
         int album = Album(m, "Trip");
-        Assert.Contains("gallery-photo/", Upload(m, album, "a.png", Png));
+        Assert.Equal(HttpStatusCode.OK, m.Web.Get(new Uri(new Uri(Site.Address, "/User/gallery"), Upload(m, album, "a.png", Png)).AbsolutePath).StatusCode);
         Assert.Equal("1", m.Web.PostText("/User/saveClickImg", ("imgSrc", "data:image/png;base64," + Convert.ToBase64String(Png)), ("albumId", album + "")));
         var photos = Photos(m);
         Assert.Equal(new[] { 0, 1 }, photos.Select(p => p.GetProperty("Photo_Type").GetInt32()).OrderBy(t => t));

@@ -26,6 +26,8 @@ public class MyRequestsTests
     {
         using var m = Member.LoggedIn();
         var r = Submit(m);
+        Submit(m);
+        Assert.Contains("2 found", m.Web.Text("/User/request_status?status=1&pageSize=1"));
         Assert.Contains(r.No, m.Web.Text("/User/request_status?status=1"));
         Assert.Equal("1", m.Web.PostText("/User/cancel_request", ("Request_History_ID", r.Id)));
         Assert.DoesNotContain(r.No, m.Web.Text("/User/Index"));

@@ -157,6 +157,7 @@ public class ShopTests
         Assert.Equal("/shop/thankyou", m.Web.Get("/shop/orderConfirm?paymentMode=COD&addressId=" + address).Headers.Location.OriginalString);
         Assert.Contains("Thank you", m.Web.Text("/shop/thankyou"));
         Assert.Equal("0", m.Web.Text("/shop/_getCartCount"));
+        Assert.Contains("could not be placed", m.Web.Text(m.Web.Get("/shop/orderConfirm?paymentMode=COD&addressId=" + address).Headers.Location.OriginalString));
         var orders = Rows("ShopOrderModel", "Mem_ID", m.Id);
         Assert.Equal(new[] { 1, 2 }, orders.Select(o => o.GetProperty("ServiceProvider_ID").GetInt32()).OrderBy(i => i));
         Assert.All(orders, o => Assert.Equal(address, o.GetProperty("Address_ID").GetInt32() + ""));

@@ -92,9 +92,15 @@ public sealed class Browser : IDisposable
         }
         var body = new MultipartFormDataContent();
         foreach (var (name, value) in fields) body.Add(new ByteArrayContent(Encoding.UTF8.GetBytes(value)), name);
-        var request = new HttpRequestMessage(HttpMethod.Post, action) { Content = body };
+        return Ajax(HttpMethod.Post, action, body).Content.ReadAsStringAsync().Result;
+    }
+
+    /// <summary>A call as the page scripts make it (X-Requested-With: XMLHttpRequest).</summary>
+    public HttpResponseMessage Ajax(HttpMethod method, string url, HttpContent content = null)
+    {
+        var request = new HttpRequestMessage(method, url) { Content = content };
         request.Headers.Add("X-Requested-With", "XMLHttpRequest");
-        return http.SendAsync(request).Result.Content.ReadAsStringAsync().Result;
+        return http.SendAsync(request).Result;
     }
 
     static string Attr(string tag, string name) => WebUtility.HtmlDecode(Regex.Match(tag, " " + name + "=\"([^\"]*)\"").Groups[1].Value);

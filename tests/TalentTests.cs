@@ -52,10 +52,10 @@ public class TalentTests
         using var b = Member.LoggedIn();
         string k = Key();
         AddPost(a, k + " mine");
-        AddPost(b, k + " theirs");
+        AddPost(b, k.ToUpper() + " theirs");
         string page = a.Web.Text("/my_talent/talent_post?requestKey=" + k);
         Assert.Contains("2 posts", page);
-        Assert.Contains(k + " theirs", page);
+        Assert.Contains(k.ToUpper() + " theirs", page);
         Assert.Contains(b.Name, page);
     }
 

@@ -1,7 +1,5 @@
 using ActPal.Repository.Community;
-using ActPal.Repository.Community;
 using ViewModels;
-using ActPal.Repository.Member;
 using DBConnection;
 using Models;
 using System;

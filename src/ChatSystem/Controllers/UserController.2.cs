@@ -81,7 +81,7 @@ namespace ChatSystem.Controllers
             using (new ChatSystemEntites())
             {
                 rm = new RequestRepository()._getPersonalServicesById(memId, Page, pageSize, status, "");
-                Albumecount = rm.Count();
+                Albumecount = rm.Count > 0 ? rm[0].count : 0;
                 totalpages = (Albumecount / pageSize) + (Albumecount % pageSize > 0 ? 1 : 0);
             }
             ViewBag.totalPost = Albumecount;

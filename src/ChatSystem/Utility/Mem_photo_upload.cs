@@ -107,7 +107,7 @@ namespace ChatSystem.Utility
 
                             NewImg.Save(serverPath);
 
-                            serverPath = "../../Content/images/gallery-photo/" + UserId + fileName;
+                            serverPath = "../../Content/images/gallery-photo/" + UserId + "/" + fileName;
 
                             PhotoGalleryRepository ps = new PhotoGalleryRepository();
                             ps.add_member_photos(fileName, UserId, album_id, 0);

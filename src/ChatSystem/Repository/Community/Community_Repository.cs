@@ -4,6 +4,7 @@ using System;
 using System.Collections.Generic;
 using System.Data.Entity;
 using System.Linq;
+using ActPal.Repository.Requests;
 using ViewModels;
 
 namespace ActPal.Repository.Community
@@ -40,7 +41,7 @@ namespace ActPal.Repository.Community
         {
             using (ChatSystemEntites db = new ChatSystemEntites())
             {
-                var comms = db.BusinessCommunity.Where(c => c.Mem_ID == memberId && c.CommunityName.Contains(requestKey ?? "")).OrderBy(c => c.CommunityName).ToList();
+                var comms = db.BusinessCommunity.Where(c => c.Mem_ID == memberId && RequestRepository.has(c.CommunityName, requestKey)).OrderBy(c => c.CommunityName).ToList();
                 return comms.Skip((page - 1) * pageSize).Take(pageSize).Select(c => new BusinessCommunityViewModel
                 {
                     Community_ID = c.Community_ID,
@@ -105,7 +106,7 @@ namespace ActPal.Repository.Community
                 var favs = db.FavouriteGroup.Where(f => f.Mem_ID == memberId).Select(f => f.Group_ID).ToList();
                 var groups = db.GroupMember.Where(m => m.Mem_ID == memberId).ToList()
                     .Join(db.Group, m => m.Group_ID, g => g.Group_ID, (m, g) => new { m, g })
-                    .Where(x => (commId == 0 || x.g.Community_ID == commId) && x.g.GroupName.Contains(keyword ?? "") && (fav != 1 || favs.Contains(x.g.Group_ID)))
+                    .Where(x => (commId == 0 || x.g.Community_ID == commId) && RequestRepository.has(x.g.GroupName, keyword) && (fav != 1 || favs.Contains(x.g.Group_ID)))
                     .OrderBy(x => x.g.GroupName).ToList();
                 return groups.Skip((page - 1) * pageSize).Take(pageSize).Select(x => new GroupViewModel
                 {
@@ -290,7 +291,7 @@ namespace ActPal.Repository.Community
         {
             using (ChatSystemEntites db = new ChatSystemEntites())
             {
-                var topics = db.GroupTopic.Where(t => t.Group_ID == grId && t.ServiceCat_ID == 0 && ((t.TopicName ?? "") + (t.Description ?? "")).Contains(keyword ?? "")).ToList();
+                var topics = db.GroupTopic.Where(t => t.Group_ID == grId && t.ServiceCat_ID == 0 && RequestRepository.has(t.TopicName + t.Description, keyword)).ToList();
                 return topicView(db, topics.OrderByDescending(t => t.TopicDate).Skip((page - 1) * pageSize).Take(pageSize), topics.Count);
             }
         }
@@ -300,7 +301,7 @@ namespace ActPal.Repository.Community
         {
             using (ChatSystemEntites db = new ChatSystemEntites())
             {
-                var topics = db.GroupTopic.Where(t => t.ServiceCat_ID == catId && (grId == 0 || t.Group_ID == grId) && (t.Description ?? "").Contains(keyword ?? "")).ToList();
+                var topics = db.GroupTopic.Where(t => t.ServiceCat_ID == catId && (grId == 0 || t.Group_ID == grId) && RequestRepository.has(t.Description, keyword)).ToList();
                 return topicView(db, topics.OrderByDescending(t => t.TopicDate).Skip((page - 1) * pageSize).Take(pageSize), topics.Count);
             }
         }

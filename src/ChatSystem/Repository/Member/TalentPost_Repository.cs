@@ -3,6 +3,7 @@ using Models;
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using ActPal.Repository.Requests;
 using ViewModels;
 
 namespace ActPal.Repository.Member
@@ -14,10 +15,9 @@ namespace ActPal.Repository.Member
         {
             using (ChatSystemEntites db = new ChatSystemEntites())
             {
-                string key = requestKey ?? "";
                 var posts = db.TalentPost.Where(p => (follow != 1 || p.Mem_ID == userId)
                     && (follow != -1 || shared(db, p))
-                    && (p.Description ?? "").Contains(key)).ToList();
+                    && RequestRepository.has(p.Description, requestKey)).ToList();
                 return toView(db, posts.OrderByDescending(p => p.PostDate).Skip((page - 1) * pageSize).Take(pageSize), posts.Count);
             }
         }

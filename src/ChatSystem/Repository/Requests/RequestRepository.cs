@@ -15,7 +15,7 @@ namespace ActPal.Repository.Requests
     {
         static readonly string[] docTypes = { "", ".png .jpg .jpeg .bmp", ".doc .docx .rtf .txt .pdf", ".xls .xlsx", ".ppt .pptx .vsdx", ".mp3 .wav" };
 
-        static bool has(string text, string key)
+        internal static bool has(string text, string key)
         {
             return (text ?? "").IndexOf(key ?? "", StringComparison.OrdinalIgnoreCase) >= 0;
         }

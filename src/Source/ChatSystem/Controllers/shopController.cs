@@ -309,6 +309,10 @@ namespace ChatSystem.Controllers
         {
             return View();
         }
+        public ActionResult Error()
+        {
+            return View();
+        }
         public ActionResult orderConfirm(int addressId = 0, string paymentMode = "")
         {
             int memId = Convert.ToInt32(Session["UserId"]);

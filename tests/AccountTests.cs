@@ -25,10 +25,10 @@ public class AccountTests
     {
         using var web = new Browser();
         string email = "x" + Guid.NewGuid().ToString("N")[..10] + "@example.com";
-        var r = web.Submit("/Account/registration", "/Account/RegistrationSubmit", ("Mem_Name", "Nobody"), ("Email", email), ("Password", "a1"), ("ConfirmPassword", "b2"));
+        var r = web.Register("/Account/registration", ("Mem_Name", "Nobody"), ("Email", email), ("Password", "a1"), ("ConfirmPassword", "b2"));
         Assert.Contains("<form", r);
         Assert.Equal("true", web.PostText("/Account/CheckDuplicateEmail", ("Email", email)));
-        r = web.Submit("/Account/registration", "/Account/RegistrationSubmit", ("Mem_Name", "Nobody"), ("Email", ""), ("Password", "a1"), ("ConfirmPassword", "a1"));
+        r = web.Register("/Account/registration", ("Mem_Name", "Nobody"), ("Email", ""), ("Password", "a1"), ("ConfirmPassword", "a1"));
         Assert.Contains("Email is required", r);
     }
 

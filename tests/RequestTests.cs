@@ -111,7 +111,7 @@ public class RequestTests
     {
         using var web = new Browser();
         string email = "r" + Guid.NewGuid().ToString("N")[..10] + "@example.com";
-        web.Submit("/Account/registration?requestId=4", "/Account/RegistrationSubmit", ("Mem_Name", "R"), ("Email", email), ("Password", "secret1"), ("ConfirmPassword", "secret1"));
+        web.Register("/Account/registration?requestId=4", ("Mem_Name", "R"), ("Email", email), ("Password", "secret1"), ("ConfirmPassword", "secret1"));
         string id = Row("UserProfileModel", "Email", email).GetProperty("Mem_ID").ToString();
         Assert.Equal("4", Row("RequestDetailHistoryModel", "Mem_ID", id).GetProperty("Request_Details_ID").ToString());
         using var m = Member.LoggedIn();

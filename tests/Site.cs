@@ -105,6 +105,9 @@ public sealed class Browser : IDisposable
 
     static string Attr(string tag, string name) => WebUtility.HtmlDecode(Regex.Match(tag, " " + name + "=\"([^\"]*)\"").Groups[1].Value);
 
+    /// <summary>Registers from the registration page's form; answers what the site answers.</summary>
+    public string Register(string page, params (string, string)[] typed) => Submit(page, "/Account/RegistrationSubmit", typed);
+
     /// <summary>Logs in from the login page's form; answers where to go, or "-1".</summary>
     public string LogIn(string email, string password, string page = "/Account/Index") =>
         Submit(page, "/Account/Login", ("Email", email), ("Password", password));
@@ -124,7 +127,7 @@ public sealed class Member : IDisposable
     public static Member Registered()
     {
         var m = new Member();
-        var r = m.Web.Submit("/Account/registration", "/Account/RegistrationSubmit", ("Mem_Name", m.Name), ("Mem_LName", "Tester"), ("Email", m.Email),
+        var r = m.Web.Register("/Account/registration", ("Mem_Name", m.Name), ("Mem_LName", "Tester"), ("Email", m.Email),
             ("Password", Password), ("ConfirmPassword", Password));
         Assert.Contains("window.location", r);
         m.Id = Site.Row("UserProfileModel", u => u.GetProperty("Email").GetString() == m.Email).GetProperty("Mem_ID").GetInt32();

@@ -20,16 +20,15 @@ namespace ChatSystem.Controllers
             dbcontext = new ChatSystemEntites();
             dbcontext.Configuration.ProxyCreationEnabled = false;
             var ListofIDs = from p in dbcontext.FreindRequest
-                            where p.Mem_id1 == userid && (p.Status != 1 || p.Status != 4)
+                            where p.Mem_id1 == userid && p.Status == 1
 
                             select p.Mem_id2;
             var liss = from p in dbcontext.FreindRequest
-                       where p.Mem_id2 == userid && (p.Status != 1
-                || p.Status != 4)
+                       where p.Mem_id2 == userid && p.Status == 1
                        select p.Mem_id1;
            var allIds = ListofIDs.Union(liss);
 
-            if (tagprefix != "")
+            if (!string.IsNullOrEmpty(tagprefix))
             {
                 var Clients = dbcontext.UserProfile.Where(u => u.Mem_ID != userid && u.Mem_Name.StartsWith(tagprefix.Trim()) && u.Email_confirm == true).OrderBy(u => u.Mem_Name);
                 var searchResult = Clients.Select(c => new

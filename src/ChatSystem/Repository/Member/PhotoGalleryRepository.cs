@@ -62,21 +62,21 @@ namespace ActPal.Repository.Member
             }
         }
 
-        public void updateMemAlbum(string albumName, int albumId)
+        public void updateMemAlbum(string albumName, int albumId, int memId)
         {
             using (ChatSystemEntites db = new ChatSystemEntites())
             {
-                MemberAlbumModel album = db.MemberAlbum.Find(albumId);
+                MemberAlbumModel album = db.MemberAlbum.First(a => a.Album_ID == albumId && a.Mem_ID == memId);
                 album.Album_Name = albumName;
                 db.SaveChanges();
             }
         }
 
-        public void coverAlbum(int coverId, int albumId)
+        public void coverAlbum(int coverId, int albumId, int memId)
         {
             using (ChatSystemEntites db = new ChatSystemEntites())
             {
-                MemberAlbumModel album = db.MemberAlbum.Find(albumId);
+                MemberAlbumModel album = db.MemberAlbum.First(a => a.Album_ID == albumId && a.Mem_ID == memId);
                 album.Cover_Photo_ID = coverId;
                 db.SaveChanges();
             }
@@ -100,7 +100,7 @@ namespace ActPal.Repository.Member
         {
             using (ChatSystemEntites db = new ChatSystemEntites())
             {
-                db.MemberPhoto.Remove(db.MemberPhoto.Find(photoId));
+                db.MemberPhoto.Remove(db.MemberPhoto.First(p => p.Photo_ID == photoId && p.Mem_ID == memId));
                 db.SaveChanges();
             }
         }

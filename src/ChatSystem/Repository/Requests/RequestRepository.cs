@@ -209,10 +209,7 @@ namespace ActPal.Repository.Requests
         {
             using (ChatSystemEntites db = new ChatSystemEntites())
             {
-                foreach (T row in set(db).Where(which).ToList())
-                {
-                    set(db).Remove(row);
-                }
+                set(db).Remove(set(db).First(which));
                 db.SaveChanges();
             }
         }
@@ -244,9 +241,9 @@ namespace ActPal.Repository.Requests
             add(db => db.RequestPhoto, new RequestPhotoModel { Photo_Name = fileName, Request_History_ID = reqId, Photo_Date = DateTime.Now });
         }
 
-        public void removeReqPhotosById(int photoId)
+        public void removeReqPhotosById(int photoId, int memId)
         {
-            remove(db => db.RequestPhoto, p => p.Req_Photo_ID == photoId);
+            remove(db => db.RequestPhoto, p => p.Req_Photo_ID == photoId && getRequestMemId(p.Request_History_ID) == memId);
         }
 
         public List<RequestFileDataViewModel> getRequestMovieById(int reqId)
@@ -263,9 +260,9 @@ namespace ActPal.Repository.Requests
             add(db => db.RequestMovie, new RequestMovieModel { Movie_Name = fileName, Request_History_ID = reqId, Movie_Title = title, Movie_Date = DateTime.Now });
         }
 
-        public void removeReqMovieById(int movieId)
+        public void removeReqMovieById(int movieId, int memId)
         {
-            remove(db => db.RequestMovie, m => m.Req_Movie_ID == movieId);
+            remove(db => db.RequestMovie, m => m.Req_Movie_ID == movieId && getRequestMemId(m.Request_History_ID) == memId);
         }
 
         // The member's documents and those shared with him; with viewerId, the member's documents the viewer uploaded or was shared.

@@ -69,6 +69,9 @@ namespace ChatSystem.Controllers
                     PathDB = "/Profile_Pics/" + PathDB + fileExtension;
                     ViewBag.Msg = BasePath;
                     fileToUpload.Save(BasePath);
+                    fileToUpload.Dispose();
+                    myBitmap.Dispose();
+                    originalImage.Dispose();
                     locObjProfile.Mem_photo = PathDB;
                     dbcontext.Entry(locObjProfile).State = System.Data.Entity.EntityState.Modified;
                     dbcontext.SaveChanges();
@@ -95,7 +98,7 @@ namespace ChatSystem.Controllers
             var allIds=dbcontext.FreindRequest.Where(p=>p.Status==1 && (p.Mem_id1==userid || p.Mem_id2==userid)).Select(p=>p.Mem_id1==userid ? p.Mem_id2 : p.Mem_id1);
           
             ViewBag.allfrnCount =allIds.Count();
-            ViewBag.commingbirthday=dbcontext.UserProfile.Where(u=>(allIds.Contains(u.Mem_ID) && u.Mem_ID!=userid) && (u.Mem_DOB!=null) && (u.Mem_DOB.Value.Day>=Day && u.Mem_DOB.Value.Month<=Month)).Count();
+            ViewBag.commingbirthday=dbcontext.UserProfile.Where(u=>(allIds.Contains(u.Mem_ID) && u.Mem_ID!=userid) && (u.Mem_DOB!=null) && (u.Mem_DOB.Value.Month>Month || (u.Mem_DOB.Value.Month==Month && u.Mem_DOB.Value.Day>=Day))).Count();
             return PartialView();
         }
         public ActionResult AllFriends()
@@ -135,7 +138,9 @@ namespace ChatSystem.Controllers
         {
             try
             {
-                new PhotoGalleryRepository().removeMemPhotosById(photoId, 0, "Mem");
+                int userid = Convert.ToInt32(Session["UserID"]);
+                new PhotoGalleryRepository().removeMemPhotosById(photoId, userid, "Mem");
+                fileName = "/Content/images/gallery-photo/" + userid + "/" + Path.GetFileName(fileName);
                 if (System.IO.File.Exists(Server.MapPath(fileName)))
                 {
                     System.IO.File.Delete(Server.MapPath(fileName));
@@ -151,7 +156,7 @@ namespace ChatSystem.Controllers
         {
             try
             {
-                new PhotoGalleryRepository().coverAlbum(coverId, albumId);
+                new PhotoGalleryRepository().coverAlbum(coverId, albumId, Convert.ToInt32(Session["UserID"]));
                 return "1";
             }
             catch (Exception ex)
@@ -182,7 +187,7 @@ namespace ChatSystem.Controllers
         {
             try
             {
-                new PhotoGalleryRepository().updateMemAlbum(albumName, albumId);
+                new PhotoGalleryRepository().updateMemAlbum(albumName, albumId, Convert.ToInt32(Session["UserID"]));
                 return "1";
             }
             catch (Exception ex)

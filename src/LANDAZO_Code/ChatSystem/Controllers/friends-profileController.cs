@@ -59,6 +59,7 @@ namespace ChatSystem.Controllers
 				}
 
 
+				totalPages = totalRecords / pageSize + (totalRecords % pageSize > 0 ? 1 : 0);
 				ViewBag.totalPost = totalRecords;
 				ViewBag.totalpages = totalPages;
 				ViewBag.CurrentPage = page;
@@ -100,12 +101,14 @@ namespace ChatSystem.Controllers
 		public ActionResult friends()
 		{
 			int userid = Convert.ToInt32(Convert.ToString(Session["FriendId"]));
-			dbcontext = new ChatSystemEntites();
-			int day = DateTime.Now.Day;
-			int month = DateTime.Now.Month;
-			var allIds = dbcontext.FreindRequest.Where(p => p.Status == 1 && (p.Mem_id1 == userid || p.Mem_id2 == userid)).Select(p => p.Mem_id1 == userid ? p.Mem_id2 : p.Mem_id1);
-			ViewBag.allfrnCount = allIds.Count();
-			ViewBag.commingbirthday = dbcontext.UserProfile.Where(u => allIds.Contains(u.Mem_ID) && u.Mem_ID != userid && u.Mem_DOB.HasValue == true && u.Mem_DOB.Value.Day >= day && u.Mem_DOB.Value.Month <= month).Count();
+			using (dbcontext = new ChatSystemEntites())
+			{
+				int day = DateTime.Now.Day;
+				int month = DateTime.Now.Month;
+				var allIds = dbcontext.FreindRequest.Where(p => p.Status == 1 && (p.Mem_id1 == userid || p.Mem_id2 == userid)).Select(p => p.Mem_id1 == userid ? p.Mem_id2 : p.Mem_id1);
+				ViewBag.allfrnCount = allIds.Count();
+				ViewBag.commingbirthday = dbcontext.UserProfile.Where(u => allIds.Contains(u.Mem_ID) && u.Mem_ID != userid && u.Mem_DOB.HasValue == true && (u.Mem_DOB.Value.Month > month || u.Mem_DOB.Value.Month == month && u.Mem_DOB.Value.Day >= day)).Count();
+			}
 
 			return PartialView();
 		}

@@ -229,7 +229,7 @@ namespace ChatSystem.Controllers
             using (ChatSystemEntites entities = new ChatSystemEntites())
             {
 
-                requests = new RequestRepository()._getFilteredServicesDetail(userId, keyWord, currentPage, pageSize, Mem_CountryID, Mem_StateID, Mem_CityID, from.ToString(), toDate.ToString(), adult, children);
+                requests = new RequestRepository()._getFilteredServicesDetail(userId, keyWord, currentPage, pageSize, Mem_CountryID, Mem_StateID, Mem_CityID, from.ToString(), to.ToString(), adult, children);
 
                 if (requests.Count() == 0)
                 {
@@ -390,6 +390,7 @@ namespace ChatSystem.Controllers
 
         }
 
+        [NonAction]
         public string sumbitRequestOnLoginReg(int reqDetailId, int MemId)
         {
             try
@@ -606,9 +607,12 @@ namespace ChatSystem.Controllers
                 {
                     int logId = Convert.ToInt32(Request.QueryString["logId"]);
                     NotificationsModel notiStatus = (from log in entities.Notification where log.Request_History_Log_ID == logId select log).FirstOrDefault();
-                    notiStatus.Request_History_Log_Status = 2;
+                    if (notiStatus != null)
+                    {
+                        notiStatus.Request_History_Log_Status = 2;
 
-                    entities.SaveChanges();
+                        entities.SaveChanges();
+                    }
                 }
 
                 return PartialView(requests);
@@ -867,9 +871,9 @@ namespace ChatSystem.Controllers
 
                 return "1";
             }
-            catch (Exception)
+            catch (Exception ex)
             {
-                return null;
+                return ex.Message;
             }
         }
 
@@ -879,9 +883,9 @@ namespace ChatSystem.Controllers
             {
                 RequestRepository reqRep = new RequestRepository();
 
-                reqRep.removeReqPhotosById(photoId);
+                reqRep.removeReqPhotosById(photoId, Convert.ToInt32(Session["UserID"]));
 
-                fileName = "~" + fileName;
+                fileName = "~/Content/images/request_photos/" + Path.GetFileName(fileName);
 
                 if (System.IO.File.Exists(Server.MapPath(fileName)))
                 {
@@ -971,7 +975,9 @@ namespace ChatSystem.Controllers
             {
                 RequestRepository reqRep = new RequestRepository();
 
-                reqRep.removeReqMovieById(movieId);
+                reqRep.removeReqMovieById(movieId, Convert.ToInt32(Session["UserID"]));
+
+                fileName = "~/Content/videos/request_videos/" + Path.GetFileName(fileName);
 
                 if (System.IO.File.Exists(Server.MapPath(fileName)))
                 {

@@ -50,6 +50,7 @@ public class FriendsTests
         Assert.Contains(b.Id, all);
         Assert.DoesNotContain(a.Id, all);
         Assert.DoesNotContain(unconfirmed.Id, all);
+        Assert.Equal(HttpStatusCode.OK, a.Web.Get("/User/GetFreinds?pageIndex=0&pageSize=10").StatusCode);
         a.Web.Text("/User/SendRequest?tomem=" + b.Id);
         var found = Find(a, b.Name)[0];
         Assert.Equal("4", found.GetProperty("status").GetString());
@@ -103,6 +104,8 @@ public class FriendsTests
         Befriend(c, b);
         Assert.Equal(1, Find(a, b.Name)[0].GetProperty("Mautualfrnd").GetInt32());
         Assert.Equal(0, Find(a, c.Name)[0].GetProperty("Mautualfrnd").GetInt32());
+        a.Web.Text("/User/SendRequest?tomem=" + b.Id);
+        Assert.Equal(0, Find(a, c.Name)[0].GetProperty("Mautualfrnd").GetInt32());
     }
 
     [Fact]
@@ -114,6 +117,11 @@ public class FriendsTests
         b.Web.PostText("/User/BasicInfo", ("Mem_ID", b.Id + ""), ("Mem_Name", b.Name), ("Mem_DOB", DateTime.Now.AddYears(-20).ToString("yyyy-MM-dd")));
         Assert.Contains("Friends: 1, coming birthdays: 1", a.Web.Text("/User/Friends"));
         Assert.Contains(b.Name, a.Web.Text("/User/AllFriends"));
+        b.Web.PostText("/User/BasicInfo", ("Mem_ID", b.Id + ""), ("Mem_Name", b.Name), ("Mem_DOB", DateTime.Now.AddYears(-20).AddMonths(1).ToString("yyyy-MM-dd")));
+        string coming = "coming birthdays: " + (DateTime.Now.Month < 12 ? 1 : 0);
+        Assert.Contains(coming, a.Web.Text("/User/Friends"));
+        b.Web.Text($"/User/friendProfile?frndid={a.Id}&frndimg=&frndname={a.Name}");
+        Assert.Contains(coming, b.Web.Text("/friends_profile/friends"));
     }
 
     [Fact]
@@ -147,6 +155,12 @@ public class FriendsTests
         string src = $"/Content/images/gallery-photo/{m.Id}/{first.GetProperty("Photo_Name").GetString()}";
         Assert.Equal("1", m.Web.PostText("/User/coverAlbum", ("coverId", first.GetProperty("Photo_ID").GetInt32() + ""), ("albumId", album + "")));
         Assert.Equal("1", m.Web.PostText("/User/updateMemAlbum", ("albumName", "Holiday"), ("albumId", album + "")));
+        using (var other = Member.LoggedIn())
+        {
+            Assert.NotEqual("1", other.Web.PostText("/User/removeMemPhotosById", ("photoId", first.GetProperty("Photo_ID").GetInt32() + ""), ("fileName", src)));
+            Assert.NotEqual("1", other.Web.PostText("/User/updateMemAlbum", ("albumName", "Mine"), ("albumId", album + "")));
+            Assert.NotEqual("1", other.Web.PostText("/User/coverAlbum", ("coverId", "0"), ("albumId", album + "")));
+        }
         string list = m.Web.Text($"/User/_get_album_list?userId={m.Id}&url=/User/gallery");
         Assert.Contains("Holiday (2)", list);
         Assert.Contains("<img src=\"" + src, list);

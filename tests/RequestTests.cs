@@ -115,6 +115,8 @@ public class RequestTests
         string id = Row("UserProfileModel", "Email", email).GetProperty("Mem_ID").ToString();
         Assert.Equal("4", Row("RequestDetailHistoryModel", "Mem_ID", id).GetProperty("Request_Details_ID").ToString());
         using var m = Member.LoggedIn();
+        new Browser().Post("/Home/sumbitRequestOnLoginReg", ("reqDetailId", "1"), ("MemId", m.Id.ToString()));
+        Assert.Empty(MemberTests.Rows("RequestDetailHistoryModel", r => r.GetProperty("Mem_ID").GetInt32() == m.Id));
         Assert.Equal("/dashboard/", new Browser().LogIn(m.Email, Member.Password, "/Account/Index?requestId=4"));
         Assert.Equal("4", Row("RequestDetailHistoryModel", "Mem_ID", m.Id.ToString()).GetProperty("Request_Details_ID").ToString());
     }
@@ -163,6 +165,8 @@ public class RequestTests
         Assert.Equal("1", m.Web.PostText("/Home/saveReqClickImg", ("imgSrc", "data:image/png;base64," + Png), ("reqId", id)));
         Assert.Equal(2, Regex.Matches(m.Web.Text("/Home/_request_photos?req_id=" + id), "<img src=\"/Content/images/request_photos/").Count);
         string photo = Row("RequestPhotoModel", "Photo_Name", Path.GetFileName(path)).GetProperty("Req_Photo_ID").ToString();
+        using (var other = Member.LoggedIn())
+            Assert.NotEqual("1", other.Web.PostText("/Home/removeReqPhotosById", ("photoId", photo), ("fileName", "/x.png")));
         Assert.Equal("1", m.Web.PostText("/Home/removeReqPhotosById", ("photoId", photo), ("fileName", path)));
         Assert.False(File.Exists(Site.Root + path));
         Assert.DoesNotContain(path, m.Web.Text("/Home/_request_photos?req_id=" + id));
@@ -200,6 +204,8 @@ public class RequestTests
         var movie = Row("RequestMovieModel", "Request_History_ID", id);
         string path = "/Content/videos/request_videos/" + movie.GetProperty("Movie_Name").GetString();
         Assert.True(File.Exists(Site.Root + path));
+        using (var other = Member.LoggedIn())
+            Assert.NotEqual("1", other.Web.PostText("/Home/removeReqMovieById", ("movieId", movie.GetProperty("Req_Movie_ID").ToString()), ("fileName", "/x.mp4")));
         Assert.Equal("1", m.Web.PostText("/Home/removeReqMovieById", ("movieId", movie.GetProperty("Req_Movie_ID").ToString()), ("fileName", path)));
         Assert.False(File.Exists(Site.Root + path));
         Assert.DoesNotContain("Day one", m.Web.Text("/Home/_request_movies?req_id=" + id));

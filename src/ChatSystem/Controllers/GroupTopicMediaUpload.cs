@@ -14,7 +14,7 @@ namespace ChatSystem.Controllers
     public class GroupTopicMediaUpload
     {
         Random rand = new Random();
-        static DateTime currDate = DateTime.Now;
+        static DateTime currDate { get { return DateTime.Now; } }
         string currYear = currDate.Year.ToString();
 
         public string uploadTopicMedia(int userid, int TopicId, IEnumerable<HttpPostedFileBase> TopicImages, string MediaType)
@@ -82,10 +82,11 @@ namespace ChatSystem.Controllers
 
                             // to save to stream
                             MemoryStream outStream = new MemoryStream();
-                            bitmap.Save(outStream, ImageFormat.Jpeg);
+                            bitmap.Save(outStream, ext == ".png" ? ImageFormat.Png : ext == ".gif" ? ImageFormat.Gif : ImageFormat.Jpeg);
                             outStream.Position = 0;
                             byte[] data = new byte[outStream.Length + 1];
                             outStream.Read(data, 0, data.Length);
+                            outStream.Position = 0;
 
                             Image img1 = Image.FromStream(outStream);
                             img1.Save(filename);
@@ -131,7 +132,8 @@ namespace ChatSystem.Controllers
 
                             i++;
                         }
-                        else
+                        else if (ext == ".png" || ext == ".jpg" || ext == ".jpeg" || ext == ".doc" || ext == ".docx" || ext == ".xls" || ext == ".pdf" || ext == ".xlsx" || ext == ".vsdx" || ext == ".rtf" || ext == ".bmp"
+                             || ext == ".ppt" || ext == ".pptx" || ext == ".txt" || ext == ".mp3" || ext == ".wav")
                         {
                             if (!Directory.Exists(HttpContext.Current.Server.MapPath("~/Content/Group-Media/documents/" + userid)))
                             {
@@ -228,10 +230,11 @@ namespace ChatSystem.Controllers
 
                             // to save to stream
                             MemoryStream outStream = new MemoryStream();
-                            bitmap.Save(outStream, ImageFormat.Jpeg);
+                            bitmap.Save(outStream, ext == ".png" ? ImageFormat.Png : ext == ".gif" ? ImageFormat.Gif : ImageFormat.Jpeg);
                             outStream.Position = 0;
                             byte[] data = new byte[outStream.Length + 1];
                             outStream.Read(data, 0, data.Length);
+                            outStream.Position = 0;
 
                             Image img1 = Image.FromStream(outStream);
                             img1.Save(filename);
@@ -267,7 +270,8 @@ namespace ChatSystem.Controllers
 
                             i++;
                         }
-                        else
+                        else if (ext == ".png" || ext == ".jpg" || ext == ".jpeg" || ext == ".doc" || ext == ".docx" || ext == ".xls" || ext == ".pdf" || ext == ".xlsx" || ext == ".vsdx" || ext == ".rtf" || ext == ".bmp"
+                             || ext == ".ppt" || ext == ".pptx" || ext == ".txt" || ext == ".mp3" || ext == ".wav")
                         {
                             filename = Path.Combine(HttpContext.Current.Server.MapPath("~/Content/Group-Media/CommentMedia/" + TopicId), fileNm);
 
@@ -348,10 +352,11 @@ namespace ChatSystem.Controllers
 
                         // to save to stream
                         MemoryStream outStream = new MemoryStream();
-                        bitmap.Save(outStream, ImageFormat.Jpeg);
+                        bitmap.Save(outStream, ext == ".png" ? ImageFormat.Png : ext == ".gif" ? ImageFormat.Gif : ImageFormat.Jpeg);
                         outStream.Position = 0;
                         byte[] data = new byte[outStream.Length + 1];
                         outStream.Read(data, 0, data.Length);
+                        outStream.Position = 0;
 
                         Image img1 = Image.FromStream(outStream);
                         img1.Save(filename);
@@ -443,10 +448,11 @@ namespace ChatSystem.Controllers
 
                             // to save to stream
                             MemoryStream outStream = new MemoryStream();
-                            bitmap.Save(outStream, ImageFormat.Jpeg);
+                            bitmap.Save(outStream, ext == ".png" ? ImageFormat.Png : ext == ".gif" ? ImageFormat.Gif : ImageFormat.Jpeg);
                             outStream.Position = 0;
                             byte[] data = new byte[outStream.Length + 1];
                             outStream.Read(data, 0, data.Length);
+                            outStream.Position = 0;
 
                             Image img1 = Image.FromStream(outStream);
                             img1.Save(filename);
@@ -482,7 +488,8 @@ namespace ChatSystem.Controllers
 
                             i++;
                         }
-                        else
+                        else if (ext == ".png" || ext == ".jpg" || ext == ".jpeg" || ext == ".doc" || ext == ".docx" || ext == ".xls" || ext == ".pdf" || ext == ".xlsx" || ext == ".vsdx" || ext == ".rtf" || ext == ".bmp"
+                             || ext == ".ppt" || ext == ".pptx" || ext == ".txt" || ext == ".mp3" || ext == ".wav")
                         {
                             filename = Path.Combine(HttpContext.Current.Server.MapPath("~/Content/TalentPost/PostMedia/" + memId), fileNm);
 
@@ -568,10 +575,11 @@ namespace ChatSystem.Controllers
 
                             // to save to stream
                             MemoryStream outStream = new MemoryStream();
-                            bitmap.Save(outStream, ImageFormat.Jpeg);
+                            bitmap.Save(outStream, ext == ".png" ? ImageFormat.Png : ext == ".gif" ? ImageFormat.Gif : ImageFormat.Jpeg);
                             outStream.Position = 0;
                             byte[] data = new byte[outStream.Length + 1];
                             outStream.Read(data, 0, data.Length);
+                            outStream.Position = 0;
 
                             Image img1 = Image.FromStream(outStream);
                             img1.Save(filename);
@@ -607,7 +615,8 @@ namespace ChatSystem.Controllers
 
                             i++;
                         }
-                        else
+                        else if (ext == ".png" || ext == ".jpg" || ext == ".jpeg" || ext == ".doc" || ext == ".docx" || ext == ".xls" || ext == ".pdf" || ext == ".xlsx" || ext == ".vsdx" || ext == ".rtf" || ext == ".bmp"
+                             || ext == ".ppt" || ext == ".pptx" || ext == ".txt" || ext == ".mp3" || ext == ".wav")
                         {
                             filename = Path.Combine(HttpContext.Current.Server.MapPath("~/Content/TalentPost/CommentMedia/" + TalentPostId), fileNm);
 

@@ -51,7 +51,7 @@ namespace ChatSystem.Utility
 
                             extansion = ext;
 
-                            fileName = title.Replace(' ', '_') + "_" + DateTime.Now.ToString("yyyy/MM/d HH:mm:ss").Replace("/", "").Replace(" ", "").Replace(":", "").Replace("PM", "") + i + "_" + rand.Next(1, 999999) + UserId + ext;
+                            fileName = Path.GetFileName(title.Replace(' ', '_')) + "_" + DateTime.Now.ToString("yyyy/MM/d HH:mm:ss").Replace("/", "").Replace(" ", "").Replace(":", "").Replace("PM", "") + i + "_" + rand.Next(1, 999999) + UserId + ext;
 
                             if (i == 0)
                                 imgNames += fileName;

@@ -72,9 +72,10 @@ namespace ChatSystem.Utility
                 context.Response.ContentType = "text/plain";
                 context.Response.Write(serverPath);
             }
-            catch
+            catch (Exception ex)
             {
-
+                context.Response.ContentType = "text/plain";
+                context.Response.Write(ex.Message);
             }
         }
 

@@ -69,10 +69,11 @@ namespace ChatSystem.Utility
 
                         Bitmap mynewImg = new Bitmap(originalImage);
                         MemoryStream strm = new MemoryStream();
-                        mynewImg.Save(strm, System.Drawing.Imaging.ImageFormat.Jpeg);
+                        mynewImg.Save(strm, ext == ".png" ? ImageFormat.Png : ext == ".gif" ? ImageFormat.Gif : ImageFormat.Jpeg);
                         strm.Position = 0;
                         byte[] arrayBuffer = new byte[strm.Length + 1];
                         strm.Read(arrayBuffer, 0, arrayBuffer.Length);
+                        strm.Position = 0;
                         System.Drawing.Image NewImg = System.Drawing.Image.FromStream(strm);
 
 

@@ -55,7 +55,8 @@ namespace ChatSystem.Utility
 
                             serverPath = "https://www.site.example/Content/sharedFiles/audioVideo/" + fileName;
                         }
-                        else
+                        else if (ext == ".png" || ext == ".jpg" || ext == ".jpeg" || ext == ".doc" || ext == ".docx" || ext == ".xls" || ext == ".pdf" || ext == ".xlsx" || ext == ".vsdx" || ext == ".rtf" || ext == ".bmp"
+                             || ext == ".ppt" || ext == ".pptx" || ext == ".txt" || ext == ".mp3" || ext == ".wav")
                         {
                             fileName = DateTime.Now.ToString("yyyy/MM/d HH:mm:ss").Replace("/", "").Replace(" ", "").Replace(":", "").Replace("PM", "") + i + "_" + rand.Next(1, 999999) + ext;
 
@@ -70,6 +71,10 @@ namespace ChatSystem.Utility
                             file.SaveAs(serverPath);
 
                             serverPath = "https://www.site.example/Content/sharedFiles/files/" + fileName;
+                        }
+                        else
+                        {
+                            serverPath = "This type of file is not accepted.";
                         }
                     }
                 }

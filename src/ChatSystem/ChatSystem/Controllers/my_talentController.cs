@@ -1,4 +1,5 @@
 using ActPal.Repository.Member;
+using ChatSystem.Filter;
 using System;
 using System.Collections.Generic;
 using System.Web;
@@ -116,6 +117,7 @@ namespace ChatSystem.Controllers
             int userId = Convert.ToInt32(Session["UserID"]);
             return new TalentPost_Repository()._updateShareTalentPostStatus(talentId, shareStatus, userId);
         }
+        [SessionExpireFilter]
         public ActionResult fileUploadInComment(int talentId)
         {
             if (Request.Files.Count > 0)

@@ -81,9 +81,10 @@ public class CommunityTests
         using var a = Member.LoggedIn();
         int g = NewGroup(a, New());
         string name = New();
-        int t = NewTopic(a, g, name, ("TopicImages", "p.png", Png), ("TopicVideos", "v.mp4", new byte[] { 1 }), ("TopicDocument", "d.txt", new byte[] { 2 }), ("TopicDocument", "q.png", Png));
+        int t = NewTopic(a, g, name, ("TopicImages", "p.png", Png), ("TopicVideos", "v.mp4", new byte[] { 1 }), ("TopicDocument", "d.txt", new byte[] { 2 }), ("TopicDocument", "q.png", Png), ("TopicDocument", "x.exe", new byte[] { 3 }));
         string detail = a.Web.Text("/community/group_topic_detail?topicId=" + t);
         Assert.Contains("first\nsecond", detail);
+        Assert.DoesNotContain(".exe", detail);
         foreach (var kind in new[] { "images", "videos", "documents" })
             Assert.Contains("/Content/Group-Media/" + kind + "/" + a.Id + "/", detail);
         Assert.All(System.Text.RegularExpressions.Regex.Matches(detail, "/Content/Group-Media/\\w+/" + a.Id + "/[^\"]+"), l => Assert.True(Stored(l.Value), l.Value));
@@ -95,6 +96,7 @@ public class CommunityTests
         Assert.Contains("<span id=\"grShare\">1</span>", a.Web.Text("/community/_groupTopicsComments?grTopicId=" + t));
         string names = Upload(a.Web, "/community/fileUploadInComment", "files", "c.png", ("topicId", t + "")).Trim('"', '/');
         Assert.True(Stored($"/Content/Group-Media/CommentMedia/{t}/{names}"), names);
+        Assert.Equal("\"\"", Upload(a.Web, "/community/fileUploadInComment", "files", "x.exe", ("topicId", t + "")));
     }
 
     [Fact]
@@ -147,6 +149,7 @@ public class CommunityTests
         Assert.Contains("/Content/sharedFiles/audioVideo/", video);
         Assert.Contains("/Content/sharedFiles/files/", file);
         Assert.True(Stored(video) && Stored(file), video + " " + file);
+        Assert.DoesNotContain("/Content/", Upload(web, "/Utility/" + handler + ".ashx", "f", "x.exe"));
     }
 
     [Fact]

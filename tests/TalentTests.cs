@@ -107,6 +107,7 @@ public class TalentTests
         Assert.Contains(k, page);
         Assert.Contains($"/Content/TalentPost/PostMedia/{a.Id}/{media}", page);
         Assert.Contains("getTalentPostCommentByUser", page);
+        Assert.DoesNotContain(".exe", a.Web.Text("/my_talent/talent_post_detail?pid=" + AddPost(a, Key(), "x.exe")));
     }
 
     [Fact]
@@ -133,6 +134,9 @@ public class TalentTests
         int id = AddPost(a, Key());
         string names = JsonSerializer.Deserialize<string>(b.Web.Post("/my_talent/fileUploadInComment", Form("files", "c.txt", ("talentId", id + ""))).Content.ReadAsStringAsync().Result);
         Assert.True(File.Exists(Path.Combine(Site.Root, "Content/TalentPost/CommentMedia", id.ToString(), names.TrimStart('/'))));
+        Assert.Equal("\"\"", b.Web.Post("/my_talent/fileUploadInComment", Form("files", "x.exe", ("talentId", id + ""))).Content.ReadAsStringAsync().Result);
+        using (var anonymous = new Browser())
+            Assert.DoesNotContain(".txt", anonymous.Post("/my_talent/fileUploadInComment", Form("files", "c.txt", ("talentId", id + ""))).Content.ReadAsStringAsync().Result);
         var hubA = new HubClient(a.Web);
         var hubB = new HubClient(b.Web);
         hubB.Invoke("getTalentPostCommentByUser", 0, b.Id, b.Name, "", id, "nice " + names);

@@ -90,6 +90,7 @@ namespace ChatSystem.Controllers
 
                             Image img1 = Image.FromStream(outStream);
                             img1.Save(filename);
+                            img1.Dispose(); bitmap.Dispose(); orginalImage.Dispose();
                             #endregion
 
                             if (imgName == "")
@@ -238,6 +239,7 @@ namespace ChatSystem.Controllers
 
                             Image img1 = Image.FromStream(outStream);
                             img1.Save(filename);
+                            img1.Dispose(); bitmap.Dispose(); orginalImage.Dispose();
                             #endregion
 
                             if (imgName == "")
@@ -360,6 +362,7 @@ namespace ChatSystem.Controllers
 
                         Image img1 = Image.FromStream(outStream);
                         img1.Save(filename);
+                        img1.Dispose(); bitmap.Dispose(); orginalImage.Dispose();
 
                         if (imgName == "")
                         {
@@ -456,6 +459,7 @@ namespace ChatSystem.Controllers
 
                             Image img1 = Image.FromStream(outStream);
                             img1.Save(filename);
+                            img1.Dispose(); bitmap.Dispose(); orginalImage.Dispose();
                             #endregion
 
                             if (imgName == "")
@@ -583,6 +587,7 @@ namespace ChatSystem.Controllers
 
                             Image img1 = Image.FromStream(outStream);
                             img1.Save(filename);
+                            img1.Dispose(); bitmap.Dispose(); orginalImage.Dispose();
                             #endregion
 
                             if (imgName == "")

@@ -122,6 +122,7 @@ namespace ChatSystem.Utility
                         {
                             serverPath = "0";
                         }
+                        NewImg.Dispose(); mynewImg.Dispose(); originalImage.Dispose();
 
                     }
 

@@ -88,6 +88,7 @@ namespace ChatSystem.Utility
                         serverPath = System.IO.Path.Combine(context.Server.MapPath("~/Content/images/request_photos/"), fileName);
 
                         NewImg.Save(serverPath);
+                        NewImg.Dispose(); mynewImg.Dispose(); originalImage.Dispose();
 
                         serverPath = "/Content/images/request_photos/" + fileName;
 

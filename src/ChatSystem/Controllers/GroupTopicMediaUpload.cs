@@ -14,7 +14,7 @@ namespace ChatSystem.Controllers
     public class GroupTopicMediaUpload
     {
         Random rand = new Random();
-        static DateTime currDate = DateTime.Now;
+        static DateTime currDate { get { return DateTime.Now; } }
         string currYear = currDate.Year.ToString();
 
         public string uploadTopicMedia(int userid, int TopicId, IEnumerable<HttpPostedFileBase> TopicImages, string MediaType)
@@ -82,13 +82,15 @@ namespace ChatSystem.Controllers
 
                             // to save to stream
                             MemoryStream outStream = new MemoryStream();
-                            bitmap.Save(outStream, ImageFormat.Jpeg);
+                            bitmap.Save(outStream, ext == ".png" ? ImageFormat.Png : ext == ".gif" ? ImageFormat.Gif : ImageFormat.Jpeg);
                             outStream.Position = 0;
                             byte[] data = new byte[outStream.Length + 1];
                             outStream.Read(data, 0, data.Length);
+                            outStream.Position = 0;
 
                             Image img1 = Image.FromStream(outStream);
                             img1.Save(filename);
+                            img1.Dispose(); bitmap.Dispose(); orginalImage.Dispose();
                             #endregion
 
                             if (imgName == "")
@@ -131,7 +133,8 @@ namespace ChatSystem.Controllers
 
                             i++;
                         }
-                        else
+                        else if (ext == ".png" || ext == ".jpg" || ext == ".jpeg" || ext == ".doc" || ext == ".docx" || ext == ".xls" || ext == ".pdf" || ext == ".xlsx" || ext == ".vsdx" || ext == ".rtf" || ext == ".bmp"
+                             || ext == ".ppt" || ext == ".pptx" || ext == ".txt" || ext == ".mp3" || ext == ".wav")
                         {
                             if (!Directory.Exists(HttpContext.Current.Server.MapPath("~/Content/Group-Media/documents/" + userid)))
                             {
@@ -228,13 +231,15 @@ namespace ChatSystem.Controllers
 
                             // to save to stream
                             MemoryStream outStream = new MemoryStream();
-                            bitmap.Save(outStream, ImageFormat.Jpeg);
+                            bitmap.Save(outStream, ext == ".png" ? ImageFormat.Png : ext == ".gif" ? ImageFormat.Gif : ImageFormat.Jpeg);
                             outStream.Position = 0;
                             byte[] data = new byte[outStream.Length + 1];
                             outStream.Read(data, 0, data.Length);
+                            outStream.Position = 0;
 
                             Image img1 = Image.FromStream(outStream);
                             img1.Save(filename);
+                            img1.Dispose(); bitmap.Dispose(); orginalImage.Dispose();
                             #endregion
 
                             if (imgName == "")
@@ -267,7 +272,8 @@ namespace ChatSystem.Controllers
 
                             i++;
                         }
-                        else
+                        else if (ext == ".png" || ext == ".jpg" || ext == ".jpeg" || ext == ".doc" || ext == ".docx" || ext == ".xls" || ext == ".pdf" || ext == ".xlsx" || ext == ".vsdx" || ext == ".rtf" || ext == ".bmp"
+                             || ext == ".ppt" || ext == ".pptx" || ext == ".txt" || ext == ".mp3" || ext == ".wav")
                         {
                             filename = Path.Combine(HttpContext.Current.Server.MapPath("~/Content/Group-Media/CommentMedia/" + TopicId), fileNm);
 
@@ -348,13 +354,15 @@ namespace ChatSystem.Controllers
 
                         // to save to stream
                         MemoryStream outStream = new MemoryStream();
-                        bitmap.Save(outStream, ImageFormat.Jpeg);
+                        bitmap.Save(outStream, ext == ".png" ? ImageFormat.Png : ext == ".gif" ? ImageFormat.Gif : ImageFormat.Jpeg);
                         outStream.Position = 0;
                         byte[] data = new byte[outStream.Length + 1];
                         outStream.Read(data, 0, data.Length);
+                        outStream.Position = 0;
 
                         Image img1 = Image.FromStream(outStream);
                         img1.Save(filename);
+                        img1.Dispose(); bitmap.Dispose(); orginalImage.Dispose();
 
                         if (imgName == "")
                         {
@@ -443,13 +451,15 @@ namespace ChatSystem.Controllers
 
                             // to save to stream
                             MemoryStream outStream = new MemoryStream();
-                            bitmap.Save(outStream, ImageFormat.Jpeg);
+                            bitmap.Save(outStream, ext == ".png" ? ImageFormat.Png : ext == ".gif" ? ImageFormat.Gif : ImageFormat.Jpeg);
                             outStream.Position = 0;
                             byte[] data = new byte[outStream.Length + 1];
                             outStream.Read(data, 0, data.Length);
+                            outStream.Position = 0;
 
                             Image img1 = Image.FromStream(outStream);
                             img1.Save(filename);
+                            img1.Dispose(); bitmap.Dispose(); orginalImage.Dispose();
                             #endregion
 
                             if (imgName == "")
@@ -482,7 +492,8 @@ namespace ChatSystem.Controllers
 
                             i++;
                         }
-                        else
+                        else if (ext == ".png" || ext == ".jpg" || ext == ".jpeg" || ext == ".doc" || ext == ".docx" || ext == ".xls" || ext == ".pdf" || ext == ".xlsx" || ext == ".vsdx" || ext == ".rtf" || ext == ".bmp"
+                             || ext == ".ppt" || ext == ".pptx" || ext == ".txt" || ext == ".mp3" || ext == ".wav")
                         {
                             filename = Path.Combine(HttpContext.Current.Server.MapPath("~/Content/TalentPost/PostMedia/" + memId), fileNm);
 
@@ -568,13 +579,15 @@ namespace ChatSystem.Controllers
 
                             // to save to stream
                             MemoryStream outStream = new MemoryStream();
-                            bitmap.Save(outStream, ImageFormat.Jpeg);
+                            bitmap.Save(outStream, ext == ".png" ? ImageFormat.Png : ext == ".gif" ? ImageFormat.Gif : ImageFormat.Jpeg);
                             outStream.Position = 0;
                             byte[] data = new byte[outStream.Length + 1];
                             outStream.Read(data, 0, data.Length);
+                            outStream.Position = 0;
 
                             Image img1 = Image.FromStream(outStream);
                             img1.Save(filename);
+                            img1.Dispose(); bitmap.Dispose(); orginalImage.Dispose();
                             #endregion
 
                             if (imgName == "")
@@ -607,7 +620,8 @@ namespace ChatSystem.Controllers
 
                             i++;
                         }
-                        else
+                        else if (ext == ".png" || ext == ".jpg" || ext == ".jpeg" || ext == ".doc" || ext == ".docx" || ext == ".xls" || ext == ".pdf" || ext == ".xlsx" || ext == ".vsdx" || ext == ".rtf" || ext == ".bmp"
+                             || ext == ".ppt" || ext == ".pptx" || ext == ".txt" || ext == ".mp3" || ext == ".wav")
                         {
                             filename = Path.Combine(HttpContext.Current.Server.MapPath("~/Content/TalentPost/CommentMedia/" + TalentPostId), fileNm);
 

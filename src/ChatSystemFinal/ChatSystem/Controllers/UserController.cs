@@ -61,6 +61,7 @@ namespace ChatSystem.Controllers
                     byte[] rotatedPic = new byte[memoryStream.Length + 1];
                     //read the bytes from the stream 
                     memoryStream.Read(rotatedPic, 0, rotatedPic.Length);
+                    memoryStream.Position = 0;
 
                     Image fileToUpload = Image.FromStream(memoryStream);
                     string fileExtension = Path.GetExtension(file.FileName);

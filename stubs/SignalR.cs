@@ -190,8 +190,16 @@ namespace Microsoft.AspNet.SignalR
         public void Init(HttpApplication app)
         {
             lock (startLock) if (!started) { RunStartup(); started = true; }
-            app.PostAuthorizeRequest += (s, e) => OnRequest(app); // after authentication, so Context.User is set
+            // The hub's requests get their own handler, which reads the session (read-only, so a waiting poll holds up
+            // no other request); it runs after the session is acquired, so Context.User is what the site set for it.
+            app.PostResolveRequestCache += (s, e) => { if (Mapped && IsHubPath(app.Context)) app.Context.RemapHandler(new Handler()); };
         }
+        class Handler : IHttpHandler, System.Web.SessionState.IReadOnlySessionState
+        {
+            public bool IsReusable => true;
+            public void ProcessRequest(HttpContext ctx) => OnRequest(ctx);
+        }
+        static bool IsHubPath(HttpContext ctx) => (ctx.Request.AppRelativeCurrentExecutionFilePath ?? "").StartsWith("~/signalr/", StringComparison.OrdinalIgnoreCase);
         public void Dispose() { }
         class AppBuilder : global::Owin.IAppBuilder { }
 
@@ -223,11 +231,9 @@ namespace Microsoft.AspNet.SignalR
                 && string.Equals(t.Name, n, StringComparison.OrdinalIgnoreCase)));
         }
 
-        static void OnRequest(HttpApplication app)
+        static void OnRequest(HttpContext ctx)
         {
-            var ctx = app.Context;
-            string path = ctx.Request.AppRelativeCurrentExecutionFilePath ?? "";
-            if (!Mapped || !path.StartsWith("~/signalr/", StringComparison.OrdinalIgnoreCase)) return;
+            string path = ctx.Request.AppRelativeCurrentExecutionFilePath;
             int status = 200;
             object body;
             try { body = Handle(ctx, path.Substring(10).TrimEnd('/').ToLowerInvariant()); }
@@ -241,7 +247,6 @@ namespace Microsoft.AspNet.SignalR
             var r = ctx.Response;
             r.StatusCode = status; r.ContentType = "application/json"; r.Cache.SetCacheability(HttpCacheability.NoCache);
             r.Write(JsonConvert.SerializeObject(body, Connections.Settings));
-            app.CompleteRequest();
         }
 
         static object Handle(HttpContext ctx, string action)

@@ -91,7 +91,8 @@ namespace ChatSystem.Controllers
 
         public string _add_Group_Member(int memId, int groupId, int status=4)
         {
-            string result = new Community_Repository()._add_Group_Member(memId, groupId, status);
+            int memberId = Convert.ToInt32(Session["UserID"]);
+            string result = new Community_Repository()._add_Group_Member(memberId, memId, groupId, status);
             return result;
         }
         
@@ -160,7 +161,7 @@ namespace ChatSystem.Controllers
                         mediaObj.uploadTopicMedia(memberId, newtopicid, TopicDocument, "Doc");
                     }
                 }
-                TempData["msg"] = "Topic Add Successfully!";
+                TempData["msg"] = newtopicid > 0 ? "Topic Add Successfully!" : "Topic not added!";
             }
             catch (Exception ex)
             {
@@ -175,8 +176,8 @@ namespace ChatSystem.Controllers
             try
             {
                 int memberId = Convert.ToInt32(Session["UserID"]);                
-                new Community_Repository()._addExperienceTopic(topicId, memberId, grId, ServiceCat, serviceId, description.Replace("\n", "<br>"));                
-                TempData["msg"] = "Topic Add Successfully!";
+                int newtopicid = new Community_Repository()._addExperienceTopic(topicId, memberId, grId, ServiceCat, serviceId, description.Replace("\n", "<br>"));                
+                TempData["msg"] = newtopicid > 0 ? "Topic Add Successfully!" : "Topic not added!";
             }
             catch (Exception ex)
             {

@@ -26,6 +26,7 @@ namespace ChatSystem.ChatHub
         public void Connect(string userName, String email, int userid)
         {
             var id = Context.ConnectionId;
+            userid = memberId(); // the member logged in on the session, not the id the page sends
             emailIDLoaded = email;
             int talentid = userid;
             using (ChatSystemEntites objChatSystemEntities = new ChatSystemEntites())
@@ -38,6 +39,7 @@ namespace ChatSystem.ChatHub
                     objChatSystemEntities.SaveChanges();
                 }
                 var currentUser = objChatSystemEntities.UserProfile.FirstOrDefault(u => u.ConnectionID == id);
+                email = currentUser.Email;
                 var friendids1 = objChatSystemEntities.FreindRequest.Where(p => p.Mem_id1 == talentid && p.Status == 1).
                    Select(p => new
                     {
@@ -132,7 +134,7 @@ namespace ChatSystem.ChatHub
         public void getCommentByUser(int CommId, int senderId, string userName, string imgUrl, int topicId, string message, int commType)
         {
             Community_Repository community = new Community_Repository();
-            var objReturn = community._addGroupTopicComment(CommId,senderId,topicId,message, commType);
+            var objReturn = community._addGroupTopicComment(CommId, memberId(), topicId, message, commType);
             Clients.Others.updateCommentInAllPlaces(objReturn,topicId, userName, imgUrl, message, 0, commType);
             Clients.Caller.updateCommentInAllPlaces(objReturn, topicId, userName, imgUrl, message, 1, commType);
         }
@@ -140,7 +142,7 @@ namespace ChatSystem.ChatHub
         public void deleteCommentByMem(int commentIdDel, int UserId)
         {
             Community_Repository community = new Community_Repository();
-            community.deleteCommentByMem(commentIdDel, UserId);
+            community.deleteCommentByMem(commentIdDel, memberId());
             Clients.All.deleteCommentFromAll(commentIdDel);
         }
 
@@ -177,6 +179,13 @@ namespace ChatSystem.ChatHub
                
             }
         }
+        // The member logged in on the session of this connection's requests (0: none), as the site sets Context.User.
+        private int memberId()
+        {
+            int memId;
+            int.TryParse(Context.User.Identity.Name, out memId);
+            return memId;
+        }
         public override Task OnConnected()
         {
             Clients.Caller.UserId = Context.User.Identity.Name;
@@ -186,7 +195,7 @@ namespace ChatSystem.ChatHub
         public void getTalentPostCommentByUser(int CommId, int senderId, string userName, string imgUrl, int talentPostId, string message)
         {
             TalentPost_Repository talentPost_Repository = new TalentPost_Repository();
-            var objReturn = talentPost_Repository._addTalentPostComment(CommId, senderId, talentPostId, message);
+            var objReturn = talentPost_Repository._addTalentPostComment(CommId, memberId(), talentPostId, message);
             Clients.Others.updateTalentPostCommentInAllPlaces(objReturn, talentPostId, userName, imgUrl, message, 0);
             Clients.Caller.updateTalentPostCommentInAllPlaces(objReturn, talentPostId, userName, imgUrl, message, 1);
         }
@@ -197,7 +206,7 @@ namespace ChatSystem.ChatHub
         public void deleteTalentPostCommentByMem(int commentIdDel, int UserId)
         {
             TalentPost_Repository talentPost_Repository = new TalentPost_Repository();
-            talentPost_Repository.deleteCommentByMem(commentIdDel, UserId);
+            talentPost_Repository.deleteCommentByMem(commentIdDel, memberId());
             Clients.All.deleteCommentFromAll(commentIdDel);
         }
     }

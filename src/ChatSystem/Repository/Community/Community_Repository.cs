@@ -41,7 +41,7 @@ namespace ActPal.Repository.Community
         {
             using (ChatSystemEntites db = new ChatSystemEntites())
             {
-                var comms = db.BusinessCommunity.Where(c => c.Mem_ID == memberId && RequestRepository.has(c.CommunityName, requestKey)).OrderBy(c => c.CommunityName).ToList();
+                var comms = db.BusinessCommunity.Where(c => c.Mem_ID == memberId).ToList().Where(c => RequestRepository.has(c.CommunityName, requestKey)).OrderBy(c => c.CommunityName).ToList();
                 return comms.Skip((page - 1) * pageSize).Take(pageSize).Select(c => new BusinessCommunityViewModel
                 {
                     Community_ID = c.Community_ID,
@@ -82,7 +82,7 @@ namespace ActPal.Repository.Community
             {
                 GroupModel group = groupId == 0 ? new GroupModel { Community_ID = commId, Mem_ID = memberId, Status = 1 }
                     : db.Group.FirstOrDefault(g => g.Group_ID == groupId && g.Mem_ID == memberId);
-                if (group == null)
+                if (group == null || (groupId == 0 && !db.BusinessCommunity.Any(c => c.Community_ID == commId && c.Mem_ID == memberId)))
                 {
                     return "0";
                 }
@@ -125,12 +125,14 @@ namespace ActPal.Repository.Community
             }
         }
 
-        /// <summary>Invites (status 4) or adds (1) a member who is not yet in the group.</summary>
-        public string _add_Group_Member(int memId, int groupId, int status)
+        /// <summary>Invites (status 4) a member who is not yet in the group, when I am in it; its owner may also add (1).</summary>
+        public string _add_Group_Member(int memberId, int memId, int groupId, int status)
         {
             using (ChatSystemEntites db = new ChatSystemEntites())
             {
-                if (db.GroupMember.Any(m => m.Group_ID == groupId && m.Mem_ID == memId))
+                if (db.GroupMember.Any(m => m.Group_ID == groupId && m.Mem_ID == memId)
+                    || !db.GroupMember.Any(m => m.Group_ID == groupId && m.Mem_ID == memberId && m.Status == 1)
+                    || (status != 4 && !db.Group.Any(g => g.Group_ID == groupId && g.Mem_ID == memberId)))
                 {
                     return "0";
                 }
@@ -227,12 +229,12 @@ namespace ActPal.Repository.Community
             }
         }
 
-        /// <summary>Records the picture ("/name") of a group.</summary>
+        /// <summary>Records the picture ("/name") of my group.</summary>
         public string uploadGroupImage(int memId, int groupId, string imgName)
         {
             using (ChatSystemEntites db = new ChatSystemEntites())
             {
-                var group = db.Group.Find(groupId);
+                var group = db.Group.FirstOrDefault(g => g.Group_ID == groupId && g.Mem_ID == memId);
                 if (group == null)
                 {
                     return "0";
@@ -291,7 +293,7 @@ namespace ActPal.Repository.Community
         {
             using (ChatSystemEntites db = new ChatSystemEntites())
             {
-                var topics = db.GroupTopic.Where(t => t.Group_ID == grId && t.ServiceCat_ID == 0 && RequestRepository.has(t.TopicName + t.Description, keyword)).ToList();
+                var topics = db.GroupTopic.Where(t => t.Group_ID == grId && t.ServiceCat_ID == 0).ToList().Where(t => RequestRepository.has(t.TopicName + t.Description, keyword)).ToList();
                 return topicView(db, topics.OrderByDescending(t => t.TopicDate).Skip((page - 1) * pageSize).Take(pageSize), topics.Count);
             }
         }
@@ -301,7 +303,7 @@ namespace ActPal.Repository.Community
         {
             using (ChatSystemEntites db = new ChatSystemEntites())
             {
-                var topics = db.GroupTopic.Where(t => t.ServiceCat_ID == catId && (grId == 0 || t.Group_ID == grId) && RequestRepository.has(t.Description, keyword)).ToList();
+                var topics = db.GroupTopic.Where(t => t.ServiceCat_ID == catId && (grId == 0 || t.Group_ID == grId)).ToList().Where(t => RequestRepository.has(t.Description, keyword)).ToList();
                 return topicView(db, topics.OrderByDescending(t => t.TopicDate).Skip((page - 1) * pageSize).Take(pageSize), topics.Count);
             }
         }

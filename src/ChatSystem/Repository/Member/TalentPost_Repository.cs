@@ -15,8 +15,8 @@ namespace ActPal.Repository.Member
         {
             using (ChatSystemEntites db = new ChatSystemEntites())
             {
-                var posts = db.TalentPost.Where(p => (follow != 1 || p.Mem_ID == userId)
-                    && (follow != -1 || shared(db, p))
+                var posts = db.TalentPost.Where(p => follow != 1 || p.Mem_ID == userId).ToList()
+                    .Where(p => (follow != -1 || shared(db, p))
                     && RequestRepository.has(p.Description, requestKey)).ToList();
                 return toView(db, posts.OrderByDescending(p => p.PostDate).Skip((page - 1) * pageSize).Take(pageSize), posts.Count);
             }
@@ -26,7 +26,7 @@ namespace ActPal.Repository.Member
         {
             using (ChatSystemEntites db = new ChatSystemEntites())
             {
-                return toView(db, db.TalentPost.Where(p => p.TalentPost_ID == pid && (userId > 0 || shared(db, p))), 1).FirstOrDefault();
+                return toView(db, db.TalentPost.Where(p => p.TalentPost_ID == pid).ToList().Where(p => userId > 0 || shared(db, p)), 1).FirstOrDefault();
             }
         }
 

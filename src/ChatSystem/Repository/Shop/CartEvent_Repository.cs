@@ -18,7 +18,7 @@ namespace ActPal.Repository.Comman
             {
                 var cart = db.ShopCart.FirstOrDefault(c => c.Mem_ID == memId && c.Product_ID == data.Product_Id && c.Color_ID == data.ColorId && c.Size_ID == data.sizeId)
                     ?? new ShopCartModel { Mem_ID = memId, Product_ID = data.Product_Id, Color_ID = data.ColorId, Size_ID = data.sizeId };
-                int stock = db.ShopStock.Where(s => s.Product_ID == data.Product_Id && s.Color_ID == data.ColorId && s.Size_ID == data.sizeId).Sum(s => s.Quantity);
+                int stock = db.ShopStock.Where(s => s.Product_ID == data.Product_Id && s.Color_ID == data.ColorId && s.Size_ID == data.sizeId).Sum(s => (int?)s.Quantity) ?? 0;
                 if (cart.Quantity + data.Quantity > stock)
                 {
                     return "0";

@@ -72,10 +72,15 @@ namespace ActPal.Repository.Service_Provider
             }
         }
 
-        public List<OrderDetailViewModal> _getOrderDetailByOrderId(int OrderId)
+        /// <summary>The lines of the member's order; none when the order is not his.</summary>
+        public List<OrderDetailViewModal> _getOrderDetailByOrderId(int OrderId, int MemId)
         {
             using (ChatSystemEntites db = new ChatSystemEntites())
             {
+                if (!db.ShopOrder.Any(o => o.Order_ID == OrderId && o.Mem_ID == MemId))
+                {
+                    return new List<OrderDetailViewModal>();
+                }
                 return db.ShopOrderDetail.Where(d => d.Order_ID == OrderId).ToList().Select(d => new OrderDetailViewModal
                 {
                     OrderId = d.Order_ID,
@@ -92,10 +97,15 @@ namespace ActPal.Repository.Service_Provider
             }
         }
 
-        public int _addProductReturnRequest(ReturnProductViewModel data)
+        /// <summary>Files a return request on the member's order; answers its id, 0 when the order is not his.</summary>
+        public int _addProductReturnRequest(ReturnProductViewModel data, int memId)
         {
             using (ChatSystemEntites db = new ChatSystemEntites())
             {
+                if (!db.ShopOrder.Any(o => o.Order_ID == data.OrderId && o.Mem_ID == memId))
+                {
+                    return 0;
+                }
                 var request = db.ShopReturn.Add(new ShopReturnModel
                 {
                     Order_ID = data.OrderId,

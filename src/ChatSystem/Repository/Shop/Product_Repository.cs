@@ -32,7 +32,7 @@ namespace ActPal.Repository.Service_Provider
         {
             using (ChatSystemEntites db = new ChatSystemEntites())
             {
-                return db.ShopStock.Where(s => s.Product_ID == productId && s.Color_ID == ColorId && s.Size_ID == SizeId).Sum(s => s.Quantity).ToString();
+                return (db.ShopStock.Where(s => s.Product_ID == productId && s.Color_ID == ColorId && s.Size_ID == SizeId).Sum(s => (int?)s.Quantity) ?? 0).ToString();
             }
         }
 

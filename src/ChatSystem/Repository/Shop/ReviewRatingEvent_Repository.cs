@@ -52,7 +52,7 @@ namespace ActPal.Repository.Comman
         {
             using (ChatSystemEntites db = new ChatSystemEntites())
             {
-                return Math.Round(db.ShopReview.Where(r => r.Product_ID == ProductId).Select(r => (double)r.Rating).DefaultIfEmpty().Average(), 1);
+                return Math.Round(db.ShopReview.Where(r => r.Product_ID == ProductId).Average(r => (double?)r.Rating) ?? 0, 1);
             }
         }
 

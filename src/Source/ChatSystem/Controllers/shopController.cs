@@ -399,7 +399,7 @@ namespace ChatSystem.Controllers
             ViewBag.AddressId = AddressId;
             ViewBag.OrderId = OrderId;
             var repository = new OrderManagement_Repository();
-            var productsList = repository._getOrderDetailByOrderId(OrderId);
+            var productsList = repository._getOrderDetailByOrderId(OrderId, Convert.ToInt32(Session["UserId"]));
             double totalCost = 0, totalDiscountCost = 0;
             for (int i = 0; i < productsList.Count(); i++)
             {
@@ -426,6 +426,7 @@ namespace ChatSystem.Controllers
         }
         public string _addProductLike(ReviewRatingViewModel data)
         {
+            data.MemberId = Convert.ToInt32(Session["UserId"]); // session userId
             var repository = new ReviewRatingEvent_Repository();
             return repository._addProductLike(data);
         }
@@ -442,7 +443,7 @@ namespace ChatSystem.Controllers
         {
 
             var repository = new OrderManagement_Repository();
-            var data = repository._getOrderDetailByOrderId(orderId);
+            var data = repository._getOrderDetailByOrderId(orderId, Convert.ToInt32(Session["UserId"]));
             foreach (var item in data)
             {
                 if (item.ProductId == productId)
@@ -457,7 +458,7 @@ namespace ChatSystem.Controllers
         public string _addProductReturnRequest(ReturnProductViewModel data)
         {
             var repository = new OrderManagement_Repository();
-            return repository._addProductReturnRequest(data).ToString();
+            return repository._addProductReturnRequest(data, Convert.ToInt32(Session["UserId"])).ToString();
         }
 
         #endregion

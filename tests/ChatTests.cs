@@ -45,7 +45,11 @@ public class ChatTests
         Assert.Equal(b.Id, ha.Received("onNewUserConnected")[0].GetInt32());
         friend = hb.Received("onConnected")[2].EnumerateArray().Single();
         Assert.Equal(ha.Id, friend.GetProperty("ConnectionID").GetString());
-        ha.Disconnect(); hb.Disconnect();
+        using var c = Member.LoggedIn();
+        var hc = new HubClient(c.Web);
+        hc.Invoke("Connect", a.Name, a.Email, a.Id);
+        Assert.Empty(hc.Received("onConnected")[2].EnumerateArray());
+        ha.Disconnect(); hb.Disconnect(); hc.Disconnect();
     }
 
     [Fact]

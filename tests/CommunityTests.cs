@@ -59,6 +59,9 @@ public class CommunityTests
         string name = New(), g = NewGroup(a, name) + "";
         Assert.Contains("<td>" + name + "</td>", a.Web.Text("/community/groups"));
         Assert.Contains("\"Mem_ID\":" + b.Id + ",", a.Web.Text("/community/getAllMemberForGroup?groupId=" + g + "&keyword=" + b.Name));
+        Assert.Equal("0", b.Web.PostText("/community/_add_Group_Member", ("memId", b.Id + ""), ("groupId", g), ("status", "1")));
+        var group = () => Site.Row("GroupModel", r => r.GetProperty("Group_ID").GetInt32() + "" == g);
+        Assert.Equal("0", b.Web.PostText("/community/_add_new_groups", ("groupId", "0"), ("memComm", group().GetProperty("Community_ID") + ""), ("groupName", New())));
         Assert.Equal("1", a.Web.PostText("/community/_add_Group_Member", ("memId", b.Id + ""), ("groupId", g)));
         Assert.Equal("[]", a.Web.Text("/community/getAllMemberForGroup?groupId=" + g + "&keyword=" + b.Name));
         Assert.Contains(b.Name + " Tester (invited)", a.Web.Text("/community/_group_Members?groupId=" + g));
@@ -70,6 +73,8 @@ public class CommunityTests
         Assert.Contains("<h2>" + name + "</h2>", a.Web.Text("/community/group_profile"));
         Assert.Equal("/community/group_profile", Upload(a.Web, "/community/uploadGroupImage", "GroupImg", "x.txt", ("GroupId", g), ("currImage", "")));
         Assert.DoesNotContain("GroupProfile/" + g, a.Web.Text("/community/group_profile"));
+        Upload(b.Web, "/community/uploadGroupImage", "GroupImg", "p.png", ("GroupId", g), ("currImage", ""));
+        Assert.Equal("", group().GetProperty("GroupImage").ToString());
         Upload(a.Web, "/community/uploadGroupImage", "GroupImg", "p.png", ("GroupId", g), ("currImage", ""));
         string img = System.Text.RegularExpressions.Regex.Match(a.Web.Text("/community/group_profile"), "/Content/Group-Media/GroupProfile/" + g + "/[^\"]+png").Value;
         Assert.True(Stored(img), img);
@@ -113,6 +118,7 @@ public class CommunityTests
         Assert.Equal(0, toA[5].GetInt32());
         Assert.Equal(1, hubB.Received("updateCommentInAllPlaces")[5].GetInt32());
         hubA.Invoke("deleteCommentByMem", c, a.Id);
+        hubA.Invoke("deleteCommentByMem", c, b.Id);
         Assert.Contains("hello all", a.Web.Text("/community/_groupTopicsComments?grTopicId=" + t));
         hubB.Invoke("deleteCommentByMem", c, b.Id);
         Assert.Equal(c, hubA.Received("deleteCommentFromAll")[0].GetInt32());

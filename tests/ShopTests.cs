@@ -112,6 +112,7 @@ public class ShopTests
         Assert.Equal("-1", web.PostText("/shop/_add_product_queries_answer", ("QuestionId", "1"), ("Answer", "a")));
         Assert.Equal("-1", web.PostText("/shop/_add_product_question", ("ProductId", "1"), ("Question", "q")));
         Assert.Equal("-1", web.PostText("/shop/_submit_ProductRating", ("ProductId", "1"), ("Rating", "3")));
+        Assert.Equal("-1", web.PostText("/shop/_addProductLike", ("ProductId", "1"), ("MemberId", "1")));
         Assert.Equal("-1", web.PostText("/shop/_addBillingAddress", ("Name", "n"), ("Address", "a"), ("Mem_CountryID", "0"), ("Mem_StateID", "0"), ("Mem_CityID", "0")));
     }
 
@@ -178,5 +179,9 @@ public class ShopTests
             Assert.Contains(s, page);
         Assert.Contains("Polo Shirt", m.Web.Text($"/shop/_product_short_info?orderId={order}&productId=3"));
         Assert.True(int.Parse(m.Web.PostText("/shop/_addProductReturnRequest", ("OrderId", order + ""), ("ProductId", "3"), ("Quantity", "1"), ("Reason", "small"))) > 0);
+        using var other = Member.LoggedIn();
+        Assert.DoesNotContain("Polo Shirt", other.Web.Text($"/shop/_ordersDetail?OrderId={order}&AddressId={address}&EntryDate=2026-01-01"));
+        Assert.DoesNotContain("Polo Shirt", other.Web.Text($"/shop/_product_short_info?orderId={order}&productId=3"));
+        Assert.Equal("0", other.Web.PostText("/shop/_addProductReturnRequest", ("OrderId", order + ""), ("ProductId", "3"), ("Quantity", "1"), ("Reason", "small")));
     }
 }

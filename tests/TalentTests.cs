@@ -157,6 +157,7 @@ public class TalentTests
         hubA.Invoke("getTalentPostCommentByUser", comment, a.Id, a.Name, "", id, "changed by a");
         Assert.Equal(0, hubA.Received("updateTalentPostCommentInAllPlaces")[0].GetInt32());
         hubA.Invoke("deleteTalentPostCommentByMem", comment, a.Id);
+        hubA.Invoke("deleteTalentPostCommentByMem", comment, b.Id);
         hubB.Invoke("getTalentPostCommentByUser", comment, b.Id, b.Name, "", id, "edited by b");
         Assert.Equal("edited by b", Row("TalentPostCommentModel", "TalentComment_ID", comment).GetProperty("Comment").GetString());
     }

@@ -23,11 +23,14 @@ namespace ChatSystem.Controllers
         {
             try
             {
-                ChatSystemEntites db = new ChatSystemEntites();
-                var getreq = (from upReq in db.ReqDetailHist where upReq.Request_History_ID == Request_History_ID select upReq).FirstOrDefault<RequestDetailHistoryModel>();//get the request History
-                getreq.Request_Share_ID = shareId;
-                getreq.Request__Hist_Log_Date = DateTime.Now;
-                db.SaveChanges();
+                int memId = Convert.ToInt32(Session["UserId"]);
+                using (ChatSystemEntites db = new ChatSystemEntites())
+                {
+                    var getreq = (from upReq in db.ReqDetailHist where upReq.Request_History_ID == Request_History_ID && upReq.Mem_ID == memId select upReq).FirstOrDefault<RequestDetailHistoryModel>();//get the member's request History
+                    getreq.Request_Share_ID = shareId;
+                    getreq.Request__Hist_Log_Date = DateTime.Now;
+                    db.SaveChanges();
+                }
                 return "0";
             }
             catch
@@ -168,6 +171,10 @@ namespace ChatSystem.Controllers
             {
                 PhotoGalleryRepository gallery = new PhotoGalleryRepository();
                 int memId = Convert.ToInt32(Session["UserID"]);
+                if (!gallery.getMemAlbum(memId).Any(a => a.id == albumeId))
+                {
+                    return "0";
+                }
 
                 List<FileDataMemberViewModel> vm = gallery.getMemPhotosById(memId, albumeId, "");
 
@@ -272,6 +279,11 @@ namespace ChatSystem.Controllers
         {
             try
             {
+                int memId = Convert.ToInt32(Session["UserId"]);
+                if (new RequestRepository().getRequestMemId(Request_History_ID) != memId)
+                {
+                    return "0";
+                }
                 var result = new Add_Modify_Repository().cancelServiceRequestById(Request_History_ID);
                 return result;
             }

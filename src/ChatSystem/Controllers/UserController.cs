@@ -81,6 +81,7 @@ namespace ChatSystem.Controllers
         }
         public PartialViewResult _BasicInfo(int userid)
         {
+            userid = Convert.ToInt32(Session["UserID"].ToString());
             try
             {
                 UserProfileModel user = new UserRepository().getBasicInfoById(userid);
@@ -102,6 +103,7 @@ namespace ChatSystem.Controllers
                 {
                     using (dbcontext = new ChatSystemEntites())
                     {
+                        user.Mem_ID = Convert.ToInt32(Session["UserID"].ToString());
                         new UserRepository().EditBasicInfoById(user);
 
                         Session["UserName"] = user.Mem_Name + " " + user.Mem_LName;
@@ -132,6 +134,7 @@ namespace ChatSystem.Controllers
 
         public PartialViewResult _ContactInfo(int userid)
         {
+            userid = Convert.ToInt32(Session["UserID"].ToString());
 
 
 
@@ -160,6 +163,7 @@ namespace ChatSystem.Controllers
                 {
                     using (dbcontext = new ChatSystemEntites())
                     {
+                        userc.Mem_ID = Convert.ToInt32(Session["UserID"].ToString());
                         UserProfileModel uModel = dbcontext.UserProfile.Find(userc.Mem_ID);
                         dbcontext.Entry(uModel).CurrentValues.SetValues(userc);
                         dbcontext.SaveChanges();
@@ -189,6 +193,7 @@ namespace ChatSystem.Controllers
 
         public PartialViewResult _EducationInfo(int userid)
         {
+            userid = Convert.ToInt32(Session["UserID"].ToString());
             using (dbcontext = new ChatSystemEntites())
             {
                 UserEducationModel useredu = dbcontext.UserEducation.Where(u => u.Mem_ID == userid).FirstOrDefault();
@@ -208,6 +213,7 @@ namespace ChatSystem.Controllers
                     {
                         UserEducationModel u = new UserEducationModel();
 
+                        useredu.Mem_ID = Convert.ToInt32(Session["UserID"].ToString());
                         u = dbcontext.UserEducation.Where(a => a.Mem_ID == useredu.Mem_ID).FirstOrDefault();
                         if (u != null)
                         {
@@ -268,8 +274,9 @@ namespace ChatSystem.Controllers
                 {
                     UserProfileModel resetp = new UserProfileModel();
 
-                    resetp = dbcontext.UserProfile.Where(e => e.Mem_ID == resetpass.Mem_ID && e.Password.Equals(resetpass.Old_Password, StringComparison.Ordinal)).FirstOrDefault();
-                    if (resetp != null)
+                    resetpass.Mem_ID = Convert.ToInt32(Session["UserID"].ToString());
+                    resetp = dbcontext.UserProfile.Where(e => e.Mem_ID == resetpass.Mem_ID && e.Password == resetpass.Old_Password).FirstOrDefault();
+                    if (resetp != null && resetp.Password == resetpass.Old_Password)
                     {
 
                         resetp.Password = resetpass.New_password;
@@ -292,6 +299,7 @@ namespace ChatSystem.Controllers
 
         public PartialViewResult _SecurityQue(int userid)
         {
+            userid = Convert.ToInt32(Session["UserID"].ToString());
             using (dbcontext = new ChatSystemEntites())
             {
                 ViewBag.SecurityQue = new SelectList(dbcontext.SecurityQue.ToList(), "SecQuestion_ID", "SecQuestion");
@@ -309,6 +317,7 @@ namespace ChatSystem.Controllers
                 {
                     UserSecurityAnsModel user = new UserSecurityAnsModel();
 
+                    usersec.Mem_ID = Convert.ToInt32(Session["UserID"].ToString());
                     user = dbcontext.UserSecurity.Where(u => u.Mem_ID == usersec.Mem_ID).FirstOrDefault();
                     if (user != null)
                     {

@@ -17,6 +17,8 @@ namespace ChatSystem.Filter
                 {
                     HttpContext.Current.Session.Abandon();
                     ctx.Items["SessionExpired"] = true;
+                    filterContext.Result = new EmptyResult();
+                    return;
                 }
                 else
                 {

@@ -48,7 +48,7 @@ namespace ChatSystem.Controllers
                 using (var message = new MailMessage(ConfigurationManager.AppSettings["SupportEmail"], to, subject, body))
                 using (var client = new SmtpClient())
                 {
-                    // Mono's SmtpClient doesn't read Web.config's mailSettings: apply them here. The pickup folder is named relative to the site.
+                    // Mono's SmtpClient reads only the network part of Web.config's mailSettings: apply the delivery method here. The pickup folder is named relative to the site.
                     var settings = (SmtpSection)WebConfigurationManager.GetSection("system.net/mailSettings/smtp");
                     client.DeliveryMethod = settings.DeliveryMethod;
                     if (settings.DeliveryMethod == SmtpDeliveryMethod.SpecifiedPickupDirectory)

@@ -142,7 +142,7 @@ namespace ChatSystem.Controllers
                     using (var ctx = dbcontext = new ChatSystemEntites())
                     {
                         #region Login Check...........
-                        var login = ctx.UserProfile.Where(e => e.Email.Equals(loguser.Email, StringComparison.CurrentCultureIgnoreCase) && e.Password.Equals(loguser.Password, StringComparison.InvariantCulture)).FirstOrDefault();
+                        var login = ctx.UserProfile.Where(e => e.Email.ToLower() == loguser.Email.ToLower() && e.Password == loguser.Password).FirstOrDefault();
                         #endregion  // End Login Check
 
                         if (login != null && login.Password == loguser.Password && login.Mem_Active == true)
@@ -182,7 +182,7 @@ namespace ChatSystem.Controllers
                                         }
 
                                     }
-                                    if (url != null && url != "")
+                                    if (Url.IsLocalUrl(url))
                                         return url;
                                     else
                                         return "/dashboard/";
@@ -232,7 +232,7 @@ namespace ChatSystem.Controllers
             using (var ctx = new ChatSystemEntites())
             {
 
-                var fname = ctx.UserProfile.Where(e => e.Email.Equals(Email.Trim(), StringComparison.CurrentCultureIgnoreCase)).FirstOrDefault();
+                var fname = ctx.UserProfile.Where(e => e.Email.ToLower() == Email.Trim().ToLower()).FirstOrDefault();
                 if (fname == null)
                 {
                     return Json(true, JsonRequestBehavior.AllowGet);
@@ -259,7 +259,10 @@ namespace ChatSystem.Controllers
                 {
                     TempData["forgetpssmsg"] = string.Format(@"Dear {0} ! Pasword Send to your Registered Email ID. Please Check.", memb.Mem_Name);
                     Mailer ml = new Mailer();
-                    ml.ForgetPassword(memb.Email, memb.Mem_Name, memb.Password);
+                    if (ml.ForgetPassword(memb.Email, memb.Mem_Name, memb.Password) == "n")
+                    {
+                        TempData["forgetpssmsg"] = string.Format(@"Dear {0} ! Pasword Not Sent to your Registered Email ID. Please Contact to support team", memb.Mem_Name);
+                    }
                     return RedirectToAction("Index", "Home");
                 }
                 else
@@ -297,7 +300,7 @@ namespace ChatSystem.Controllers
             Session["ProfilePic"] = null;
             Session.Clear();
             Session.Abandon();
-            return RedirectToActionPermanent("Index", "Home");
+            return RedirectToAction("Index", "Home");
         }
 
         public ActionResult EmailConfirmation(string mailid)

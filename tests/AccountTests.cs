@@ -50,6 +50,7 @@ public class AccountTests
         using var m = Member.LoggedIn();
         using var other = new Browser();
         Assert.Equal("/shop/cart", other.LogIn(m.Email, Member.Password, "/Account/Index?url=/shop/cart"));
+        Assert.Equal("/dashboard/", other.LogIn(m.Email, Member.Password, "/Account/Index?url=http://example.com/"));
         Assert.Equal("-1", other.LogIn(m.Email, "wrong"));
         Assert.Equal("-1", other.LogIn("nobody@example.com", Member.Password));
     }
@@ -77,10 +78,13 @@ public class AccountTests
         var r = web.Ajax(HttpMethod.Get, "/User/getNotificationCount");
         Assert.Equal(HttpStatusCode.Unauthorized, r.StatusCode);
         Assert.Empty(r.Content.ReadAsStringAsync().Result);
+        string album = "A" + Guid.NewGuid().ToString("N")[..10];
+        Assert.Equal(HttpStatusCode.Unauthorized, web.Ajax(HttpMethod.Post, "/User/createMemAlbum", new StringContent("albumName=" + album, Encoding.UTF8, "application/x-www-form-urlencoded")).StatusCode);
+        Assert.Empty(MemberTests.Rows("MemberAlbumModel", a => a.GetProperty("Album_Name").GetString() == album));
         using var m = Member.LoggedIn();
         Assert.Equal(HttpStatusCode.OK, m.Web.Get("/User/Edit").StatusCode);
         Assert.Contains(m.Name, m.Web.Text("/dashboard/"));
-        Assert.Equal(HttpStatusCode.MovedPermanently, m.Web.Get("/Account/LogOut").StatusCode);
+        Assert.Equal(HttpStatusCode.Redirect, m.Web.Get("/Account/LogOut").StatusCode);
         Assert.Equal("/Home/Index", m.Web.Get("/User/Edit").Headers.Location.OriginalString);
     }
 }

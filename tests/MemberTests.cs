@@ -72,6 +72,27 @@ public class MemberTests
     }
 
     [Fact]
+    public void Another_members_id_reaches_nothing_of_theirs()
+    {
+        using var m = Member.LoggedIn();
+        using var b = Member.LoggedIn();
+        b.Web.PostText("/User/ChangeSecurity", ("UserSec_ID", "0"), ("Mem_ID", b.Id + ""), ("SecQuestion_ID", "1"), ("SecAnswer", "Rex"));
+        b.Web.PostText("/User/createMemAlbum", ("albumName", "Kept"));
+        var r = RequestTests.Submit(b);
+        Assert.DoesNotContain("Rex", m.Web.Text("/User/_SecurityQue?userid=" + b.Id));
+        foreach (var (url, field) in new[] { ("BasicInfo", "Mem_Name"), ("ContactInfo", "Mem_Tel"), ("EducationInfo", "Edu_School"), ("ChangeSecurity", "SecAnswer"), ("ResetPasswrod", "New_password") })
+            m.Web.PostText("/User/" + url, ("Mem_ID", b.Id + ""), (field, "Other"), ("Mem_Fax", ""), ("SecQuestion_ID", "1"), ("Old_Password", Member.Password));
+        Assert.DoesNotContain("Other", b.Web.Text("/User/Edit"));
+        Assert.Equal(Member.Password, Site.Row("UserProfileModel", u => Mine(u, b)).GetProperty("Password").GetString());
+        m.Web.PostText("/User/share_request", ("shareId", "3"), ("Request_History_ID", r.Id));
+        m.Web.PostText("/User/cancel_request", ("Request_History_ID", r.Id));
+        var h = RequestTests.Row("RequestDetailHistoryModel", "Request_History_ID", r.Id);
+        Assert.Equal((1, 1), (h.GetProperty("Request_Share_ID").GetInt32(), h.GetProperty("Request_Status").GetInt32()));
+        m.Web.PostText("/User/removeMemAlbumById", ("albumeId", Site.Row("MemberAlbumModel", a => Mine(a, b)).GetProperty("Album_ID") + ""));
+        Assert.Single(Rows("MemberAlbumModel", a => Mine(a, b)));
+    }
+
+    [Fact]
     public void A_new_profile_picture_is_stored_and_the_previous_file_deleted()
     {
         using var m = Member.LoggedIn();

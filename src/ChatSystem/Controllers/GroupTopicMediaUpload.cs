@@ -16,6 +16,12 @@ namespace ChatSystem.Controllers
         Random rand = new Random();
         static DateTime currDate { get { return DateTime.Now; } }
         string currYear = currDate.Year.ToString();
+        // The types stored as documents (the list of Request_doc_upload), and the format an image is kept in by its extension.
+        internal static readonly string[] documentTypes = { ".png", ".jpg", ".jpeg", ".doc", ".docx", ".xls", ".pdf", ".xlsx", ".vsdx", ".rtf", ".bmp", ".ppt", ".pptx", ".txt", ".mp3", ".wav" };
+        internal static ImageFormat imageFormat(string ext)
+        {
+            return ext == ".png" ? ImageFormat.Png : ext == ".gif" ? ImageFormat.Gif : ImageFormat.Jpeg;
+        }
 
         public string uploadTopicMedia(int userid, int TopicId, IEnumerable<HttpPostedFileBase> TopicImages, string MediaType)
         {
@@ -82,7 +88,7 @@ namespace ChatSystem.Controllers
 
                             // to save to stream
                             MemoryStream outStream = new MemoryStream();
-                            bitmap.Save(outStream, ext == ".png" ? ImageFormat.Png : ext == ".gif" ? ImageFormat.Gif : ImageFormat.Jpeg);
+                            bitmap.Save(outStream, imageFormat(ext));
                             outStream.Position = 0;
                             byte[] data = new byte[outStream.Length + 1];
                             outStream.Read(data, 0, data.Length);
@@ -133,8 +139,7 @@ namespace ChatSystem.Controllers
 
                             i++;
                         }
-                        else if (ext == ".png" || ext == ".jpg" || ext == ".jpeg" || ext == ".doc" || ext == ".docx" || ext == ".xls" || ext == ".pdf" || ext == ".xlsx" || ext == ".vsdx" || ext == ".rtf" || ext == ".bmp"
-                             || ext == ".ppt" || ext == ".pptx" || ext == ".txt" || ext == ".mp3" || ext == ".wav")
+                        else if (documentTypes.Contains(ext))
                         {
                             if (!Directory.Exists(HttpContext.Current.Server.MapPath("~/Content/Group-Media/documents/" + userid)))
                             {
@@ -231,7 +236,7 @@ namespace ChatSystem.Controllers
 
                             // to save to stream
                             MemoryStream outStream = new MemoryStream();
-                            bitmap.Save(outStream, ext == ".png" ? ImageFormat.Png : ext == ".gif" ? ImageFormat.Gif : ImageFormat.Jpeg);
+                            bitmap.Save(outStream, imageFormat(ext));
                             outStream.Position = 0;
                             byte[] data = new byte[outStream.Length + 1];
                             outStream.Read(data, 0, data.Length);
@@ -272,8 +277,7 @@ namespace ChatSystem.Controllers
 
                             i++;
                         }
-                        else if (ext == ".png" || ext == ".jpg" || ext == ".jpeg" || ext == ".doc" || ext == ".docx" || ext == ".xls" || ext == ".pdf" || ext == ".xlsx" || ext == ".vsdx" || ext == ".rtf" || ext == ".bmp"
-                             || ext == ".ppt" || ext == ".pptx" || ext == ".txt" || ext == ".mp3" || ext == ".wav")
+                        else if (documentTypes.Contains(ext))
                         {
                             filename = Path.Combine(HttpContext.Current.Server.MapPath("~/Content/Group-Media/CommentMedia/" + TopicId), fileNm);
 
@@ -354,7 +358,7 @@ namespace ChatSystem.Controllers
 
                         // to save to stream
                         MemoryStream outStream = new MemoryStream();
-                        bitmap.Save(outStream, ext == ".png" ? ImageFormat.Png : ext == ".gif" ? ImageFormat.Gif : ImageFormat.Jpeg);
+                        bitmap.Save(outStream, imageFormat(ext));
                         outStream.Position = 0;
                         byte[] data = new byte[outStream.Length + 1];
                         outStream.Read(data, 0, data.Length);
@@ -451,7 +455,7 @@ namespace ChatSystem.Controllers
 
                             // to save to stream
                             MemoryStream outStream = new MemoryStream();
-                            bitmap.Save(outStream, ext == ".png" ? ImageFormat.Png : ext == ".gif" ? ImageFormat.Gif : ImageFormat.Jpeg);
+                            bitmap.Save(outStream, imageFormat(ext));
                             outStream.Position = 0;
                             byte[] data = new byte[outStream.Length + 1];
                             outStream.Read(data, 0, data.Length);
@@ -492,8 +496,7 @@ namespace ChatSystem.Controllers
 
                             i++;
                         }
-                        else if (ext == ".png" || ext == ".jpg" || ext == ".jpeg" || ext == ".doc" || ext == ".docx" || ext == ".xls" || ext == ".pdf" || ext == ".xlsx" || ext == ".vsdx" || ext == ".rtf" || ext == ".bmp"
-                             || ext == ".ppt" || ext == ".pptx" || ext == ".txt" || ext == ".mp3" || ext == ".wav")
+                        else if (documentTypes.Contains(ext))
                         {
                             filename = Path.Combine(HttpContext.Current.Server.MapPath("~/Content/TalentPost/PostMedia/" + memId), fileNm);
 
@@ -579,7 +582,7 @@ namespace ChatSystem.Controllers
 
                             // to save to stream
                             MemoryStream outStream = new MemoryStream();
-                            bitmap.Save(outStream, ext == ".png" ? ImageFormat.Png : ext == ".gif" ? ImageFormat.Gif : ImageFormat.Jpeg);
+                            bitmap.Save(outStream, imageFormat(ext));
                             outStream.Position = 0;
                             byte[] data = new byte[outStream.Length + 1];
                             outStream.Read(data, 0, data.Length);
@@ -620,8 +623,7 @@ namespace ChatSystem.Controllers
 
                             i++;
                         }
-                        else if (ext == ".png" || ext == ".jpg" || ext == ".jpeg" || ext == ".doc" || ext == ".docx" || ext == ".xls" || ext == ".pdf" || ext == ".xlsx" || ext == ".vsdx" || ext == ".rtf" || ext == ".bmp"
-                             || ext == ".ppt" || ext == ".pptx" || ext == ".txt" || ext == ".mp3" || ext == ".wav")
+                        else if (documentTypes.Contains(ext))
                         {
                             filename = Path.Combine(HttpContext.Current.Server.MapPath("~/Content/TalentPost/CommentMedia/" + TalentPostId), fileNm);
 

@@ -1,6 +1,7 @@
 using DBConnection;
 using System;
 using System.IO;
+using System.Linq;
 using System.Web;
 using System.Web.UI;
 
@@ -55,8 +56,7 @@ namespace ChatSystem.Utility
 
                             serverPath = "https://www.site.example/Content/sharedFiles/audioVideo/" + fileName;
                         }
-                        else if (ext == ".png" || ext == ".jpg" || ext == ".jpeg" || ext == ".doc" || ext == ".docx" || ext == ".xls" || ext == ".pdf" || ext == ".xlsx" || ext == ".vsdx" || ext == ".rtf" || ext == ".bmp"
-                             || ext == ".ppt" || ext == ".pptx" || ext == ".txt" || ext == ".mp3" || ext == ".wav")
+                        else if (ChatSystem.Controllers.GroupTopicMediaUpload.documentTypes.Contains(ext))
                         {
                             fileName = DateTime.Now.ToString("yyyy/MM/d HH:mm:ss").Replace("/", "").Replace(" ", "").Replace(":", "").Replace("PM", "") + i + "_" + rand.Next(1, 999999) + ext;
 

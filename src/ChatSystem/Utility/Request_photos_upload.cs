@@ -69,7 +69,7 @@ namespace ChatSystem.Utility
 
                         Bitmap mynewImg = new Bitmap(originalImage);
                         MemoryStream strm = new MemoryStream();
-                        mynewImg.Save(strm, ext == ".png" ? ImageFormat.Png : ext == ".gif" ? ImageFormat.Gif : ImageFormat.Jpeg);
+                        mynewImg.Save(strm, ChatSystem.Controllers.GroupTopicMediaUpload.imageFormat(ext));
                         strm.Position = 0;
                         byte[] arrayBuffer = new byte[strm.Length + 1];
                         strm.Read(arrayBuffer, 0, arrayBuffer.Length);

@@ -53,7 +53,7 @@ namespace ChatSystem.Controllers
             {
 
                 //for friend request check
-                int count1 = (from frCount in entities.FreindRequest where frCount.Mem_id1 == userId || frCount.Mem_id2 == userId select frCount).Count();
+                int friendRequestCount = (from frCount in entities.FreindRequest where frCount.Mem_id1 == userId || frCount.Mem_id2 == userId select frCount).Count();
 
                 //for my public request and friend request.
                 RequestRepository reqRep = new RequestRepository();
@@ -68,7 +68,7 @@ namespace ChatSystem.Controllers
                         count = requests[0].count;
                     }
                 }
-                else if (count1 == 0)
+                else if (friendRequestCount == 0)
                 {
                     requests = reqRep._my_public_and_Friends_Request(keyWord, userId, currentPage, pageSize, 0);
                     if (requests.Count() == 0) { count = 0; }
@@ -312,14 +312,14 @@ namespace ChatSystem.Controllers
         public ActionResult request_form()
         {
 
-            int catId = Convert.ToInt32(Request.QueryString["optionId"]);
-            int serviceId = Convert.ToInt32(Request.QueryString["catId"]);
-            ViewBag.catId = serviceId;
-            ViewBag.serviceId = catId;
+            int optionId = Convert.ToInt32(Request.QueryString["optionId"]);
+            int catId = Convert.ToInt32(Request.QueryString["catId"]);
+            ViewBag.catId = catId;
+            ViewBag.serviceId = optionId;
 
             List<RequestDetailViewModel> requestDetails = new List<RequestDetailViewModel>();
 
-            if (catId < 1)
+            if (optionId < 1)
             {
                 return RedirectToAction("Index");
             }
@@ -332,11 +332,11 @@ namespace ChatSystem.Controllers
 
             if (Session["UserID"] == null)
             {
-                _request.addVisitorDetail(0, catId, ipDetails, ipAddressRes);
+                _request.addVisitorDetail(0, optionId, ipDetails, ipAddressRes);
             }
             else
             {
-                _request.addVisitorDetail(userId, catId, ipDetails, ipAddressRes);
+                _request.addVisitorDetail(userId, optionId, ipDetails, ipAddressRes);
             }
 
             return PartialView(requestDetails);
@@ -462,12 +462,11 @@ namespace ChatSystem.Controllers
 
                                 entities.Entry(newLike).State = EntityState.Added;
 
-                                entities.SaveChanges().ToString();
+                                entities.SaveChanges();
                             }
                             else
                             {
-                                RequestDetailLikeModel updLike = new RequestDetailLikeModel();
-                                updLike = entities.RequestDetailLike.Where(like => ((like.Request_History_ID == Request_History_ID) && (like.Request_LikeBy == userId))).First();
+                                RequestDetailLikeModel updLike = entities.RequestDetailLike.Where(like => ((like.Request_History_ID == Request_History_ID) && (like.Request_LikeBy == userId))).First();
                                 if (updLike.Request_Like_Status != 2)
                                 {
                                     updLike.Request_Like_Status = 2;
@@ -518,12 +517,11 @@ namespace ChatSystem.Controllers
 
                                 entities.Entry(newRating).State = EntityState.Added;
 
-                                entities.SaveChanges().ToString();
+                                entities.SaveChanges();
                             }
                             else
                             {
-                                RequestDetailRatingModel updReating = new RequestDetailRatingModel();
-                                updReating = entities.ratingPoint.Where(rate => ((rate.Request_Rating_By == userId) && (rate.Request_History_ID == Request_History_ID))).First();
+                                RequestDetailRatingModel updReating = entities.ratingPoint.Where(rate => ((rate.Request_Rating_By == userId) && (rate.Request_History_ID == Request_History_ID))).First();
                                 updReating.Request_Rating = ratingPoint;
 
                                 entities.SaveChanges();
@@ -534,8 +532,7 @@ namespace ChatSystem.Controllers
 
                             Rating = Rating / countRating;
 
-                            RequestDetailHistoryModel updRateVal = new RequestDetailHistoryModel();
-                            updRateVal = entities.ReqDetailHist.Where(reqH => (reqH.Request_History_ID == Request_History_ID)).First();
+                            RequestDetailHistoryModel updRateVal = entities.ReqDetailHist.Where(reqH => (reqH.Request_History_ID == Request_History_ID)).First();
                             updRateVal.Rating = Rating;
 
                             entities.SaveChanges();
@@ -648,13 +645,12 @@ namespace ChatSystem.Controllers
 
                 string returnIpDetails;
 
-                string xml = xmlData;
                 XmlDocument xd = new XmlDocument();
                 xd.XmlResolver = null;
-                xd.LoadXml(xml);
+                xd.LoadXml(xmlData);
 
                 XmlNodeList callElementCollection = xd.GetElementsByTagName("query");
-                returnIpDetails = callElementCollection.Item(0).ChildNodes[1].InnerText.ToString() + ", " + callElementCollection.Item(0).ChildNodes[4].InnerText.ToString() + ", " + callElementCollection.Item(0).ChildNodes[5].InnerText.ToString();
+                returnIpDetails = callElementCollection.Item(0).ChildNodes[1].InnerText + ", " + callElementCollection.Item(0).ChildNodes[4].InnerText + ", " + callElementCollection.Item(0).ChildNodes[5].InnerText;
 
                 return returnIpDetails;
             }
@@ -708,12 +704,12 @@ namespace ChatSystem.Controllers
                     }
                 }
                 //for getting comments
-                ChatSystemEntites entities1 = new ChatSystemEntites();
+                ChatSystemEntites commentEntities = new ChatSystemEntites();
 
                 List<RequestCommentViewModel> reqComments = new List<RequestCommentViewModel>();
                 //for request comment of user type.
-                List<RequestCommentViewModel> reqComments1 = (from comm in entities1.comments
-                                                              join mem in entities1.UserProfile on comm.Request_CommentedBy equals mem.Mem_ID
+                List<RequestCommentViewModel> userComments = (from comm in commentEntities.comments
+                                                              join mem in commentEntities.UserProfile on comm.Request_CommentedBy equals mem.Mem_ID
                                                               where comm.Request_History_ID == reqHisId
                                                               select new RequestCommentViewModel()
                                                               {
@@ -725,7 +721,7 @@ namespace ChatSystem.Controllers
                                                                   Request_Comment_Date = comm.Request_Comment_Date
                                                               }).ToList();
                 //for request comment of visitor type.
-                List<RequestCommentViewModel> reqComments2 = (from comm in entities1.comments
+                List<RequestCommentViewModel> visitorComments = (from comm in commentEntities.comments
                                                               where comm.Request_History_ID == reqHisId && comm.Request_CommentedBy==0
                                                               select new RequestCommentViewModel()
                                                               {
@@ -737,7 +733,7 @@ namespace ChatSystem.Controllers
                                                                   Request_Comment_Date = comm.Request_Comment_Date
                                                               }).ToList();
 
-                reqComments = reqComments1.Union(reqComments2).OrderByDescending(u => u.Request_Comment_ID).ToList();
+                reqComments = userComments.Union(visitorComments).OrderByDescending(u => u.Request_Comment_ID).ToList();
 
                 return PartialView(reqComments);
             }
@@ -801,7 +797,7 @@ namespace ChatSystem.Controllers
                 { pageSize = Convert.ToInt32(Request.QueryString["pageSize"]); }
 
                 if (Request.QueryString["keyword"] != null)
-                { searchKey = Request.QueryString["keyword"].ToString(); }
+                { searchKey = Request.QueryString["keyword"]; }
 
                 if (Request.QueryString["Doctype"] != null)
                 { docType = Convert.ToInt32(Request.QueryString["Doctype"]); }
@@ -845,7 +841,7 @@ namespace ChatSystem.Controllers
             try
             {
 
-                string msg;
+                string fileName;
 
                 int userId = Convert.ToInt32(Session["UserID"]);
 
@@ -853,9 +849,9 @@ namespace ChatSystem.Controllers
 
                 var binData = Convert.FromBase64String(imgSrc.Replace("data:image/png;base64,", ""));
 
-                msg = DateTime.Now.ToString("yyyy/MM/d HH:mm:ss").Replace("/", "").Replace(" ", "").Replace(":", "").Replace("PM", "") + "_" + rand.Next(1, 999999) + userId + ".png";
+                fileName = DateTime.Now.ToString("yyyy/MM/d HH:mm:ss").Replace("/", "").Replace(" ", "").Replace(":", "").Replace("PM", "") + "_" + rand.Next(1, 999999) + userId + ".png";
 
-                FileStream outfile = new FileStream(Server.MapPath("/Content/images/gallery-photo/") + "/" + msg, FileMode.OpenOrCreate, FileAccess.Write);
+                FileStream outfile = new FileStream(Server.MapPath("/Content/images/gallery-photo/") + "/" + fileName, FileMode.OpenOrCreate, FileAccess.Write);
 
                 BinaryWriter writer = new BinaryWriter(outfile);
                 writer.Write(binData);
@@ -863,11 +859,11 @@ namespace ChatSystem.Controllers
                 writer.Close();
                 outfile.Close();
 
-                System.IO.File.Move(Directory.GetFiles(Server.MapPath("/Content/images/gallery-photo/") + "/", msg)[0], Server.MapPath("/Content/images/request_photos/" + msg));
+                System.IO.File.Move(Directory.GetFiles(Server.MapPath("/Content/images/gallery-photo/") + "/", fileName)[0], Server.MapPath("/Content/images/request_photos/" + fileName));
 
                 RequestRepository reqRep = new RequestRepository();
 
-                reqRep.add_request_photo(msg, Convert.ToInt32(reqId));
+                reqRep.add_request_photo(fileName, Convert.ToInt32(reqId));
 
                 return "1";
             }

@@ -127,9 +127,9 @@ namespace ChatSystem.Controllers
                     HttpFileCollectionBase files = Request.Files;
                     GroupTopicMediaUpload upload = new GroupTopicMediaUpload();
                     HttpPostedFileBase[] arrayFiles = new HttpPostedFileBase[files.Count];
-                    for (int postedFileItems = 0; postedFileItems < files.Count; ++postedFileItems)
+                    for (int i = 0; i < files.Count; ++i)
                     {
-                        arrayFiles[postedFileItems] = files[postedFileItems];
+                        arrayFiles[i] = files[i];
                     }
                     string imgageNames = upload.uploadTalentCommentMedia(talentId, arrayFiles);
                     return Json(imgageNames);

@@ -326,48 +326,48 @@ namespace ChatSystem.Controllers
                 {
                     SPId = productsList[i].ServiceProvider_ID;
                     var Postrepository = new OrderManagement_Repository();
-                    var repository1 = new Product_Repository();
+                    var productRepository = new Product_Repository();
                     OrderViewModal data = new OrderViewModal();
                     data.MemId = memId;
                     data.ServiceProviderId = SPId;
                     data.AddressId = addressId;
                     data.PaymentMethod = paymentMode;
                     OrderId = Postrepository._generateOrderId(data);
-                    OrderDetailViewModal data1 = new OrderDetailViewModal();
-                    data1.OrderId = OrderId;
-                    data1.ProductId = productsList[i].Product_Id;
-                    var priceDetails = repository1._get_product_price_details(productsList[i].Product_Id, productsList[i].ColorId, productsList[i].sizeId);
-                    data1.Price = priceDetails.Price;
-                    data1.Discount = priceDetails.Discount;
-                    data1.DiscountType = priceDetails.DiscountType;
-                    data1.ColorId = productsList[i].ColorId;
-                    data1.sizeId = productsList[i].sizeId;
-                    data1.Quantity = productsList[i].Quantity;
-                    data1.RewardPoint = 0;
-                    Postrepository._addProductInOrderDetail(data1);
+                    OrderDetailViewModal orderDetail = new OrderDetailViewModal();
+                    orderDetail.OrderId = OrderId;
+                    orderDetail.ProductId = productsList[i].Product_Id;
+                    var priceDetails = productRepository._get_product_price_details(productsList[i].Product_Id, productsList[i].ColorId, productsList[i].sizeId);
+                    orderDetail.Price = priceDetails.Price;
+                    orderDetail.Discount = priceDetails.Discount;
+                    orderDetail.DiscountType = priceDetails.DiscountType;
+                    orderDetail.ColorId = productsList[i].ColorId;
+                    orderDetail.sizeId = productsList[i].sizeId;
+                    orderDetail.Quantity = productsList[i].Quantity;
+                    orderDetail.RewardPoint = 0;
+                    Postrepository._addProductInOrderDetail(orderDetail);
                 }
                 else
                 {
                     var Postrepository = new OrderManagement_Repository();
-                    var repository1 = new Product_Repository();
-                    OrderDetailViewModal data1 = new OrderDetailViewModal();
-                    var priceDetails = repository1._get_product_price_details(productsList[i].Product_Id, productsList[i].ColorId, productsList[i].sizeId);
-                    data1.OrderId = OrderId;
-                    data1.ProductId = productsList[i].Product_Id;
-                    data1.Price = priceDetails.Price;
-                    data1.Discount = priceDetails.Discount;
-                    data1.DiscountType = priceDetails.DiscountType;
-                    data1.ColorId = productsList[i].ColorId;
-                    data1.sizeId = productsList[i].sizeId;
-                    data1.Quantity = productsList[i].Quantity;
-                    data1.RewardPoint = 0;
-                    Postrepository._addProductInOrderDetail(data1);
+                    var productRepository = new Product_Repository();
+                    OrderDetailViewModal orderDetail = new OrderDetailViewModal();
+                    var priceDetails = productRepository._get_product_price_details(productsList[i].Product_Id, productsList[i].ColorId, productsList[i].sizeId);
+                    orderDetail.OrderId = OrderId;
+                    orderDetail.ProductId = productsList[i].Product_Id;
+                    orderDetail.Price = priceDetails.Price;
+                    orderDetail.Discount = priceDetails.Discount;
+                    orderDetail.DiscountType = priceDetails.DiscountType;
+                    orderDetail.ColorId = productsList[i].ColorId;
+                    orderDetail.sizeId = productsList[i].sizeId;
+                    orderDetail.Quantity = productsList[i].Quantity;
+                    orderDetail.RewardPoint = 0;
+                    Postrepository._addProductInOrderDetail(orderDetail);
                 }
             }
-            var repository2 = new OrderManagement_Repository();
+            var orderRepository = new OrderManagement_Repository();
             if (OrderId != 0)
             {
-                repository2._makeEmptyCart(memId);
+                orderRepository._makeEmptyCart(memId);
                 Response.Redirect("/shop/thankyou");
             }
             else
@@ -448,8 +448,7 @@ namespace ChatSystem.Controllers
             {
                 if (item.ProductId == productId)
                 {
-                    var desData = item;
-                    return PartialView(desData);
+                    return PartialView(item);
                 }
             }
             return PartialView();

@@ -19,14 +19,14 @@ namespace ChatSystem.Controllers
             int userid = Convert.ToInt32(Convert.ToString(Session["UserID"]));
             dbcontext = new ChatSystemEntites();
             dbcontext.Configuration.ProxyCreationEnabled = false;
-            var ListofIDs = from p in dbcontext.FreindRequest
+            var sentFriendIds = from p in dbcontext.FreindRequest
                             where p.Mem_id1 == userid && p.Status == 1
 
                             select p.Mem_id2;
-            var liss = from p in dbcontext.FreindRequest
+            var receivedFriendIds = from p in dbcontext.FreindRequest
                        where p.Mem_id2 == userid && p.Status == 1
                        select p.Mem_id1;
-           var allIds = ListofIDs.Union(liss);
+           var allIds = sentFriendIds.Union(receivedFriendIds);
 
             if (!string.IsNullOrEmpty(tagprefix))
             {

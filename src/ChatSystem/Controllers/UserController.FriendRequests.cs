@@ -51,8 +51,8 @@ namespace ChatSystem.Controllers
                     try
                     {
                         // Notification count update for the code
-                        IHubContext hubcontext1 = GlobalHost.ConnectionManager.GetHubContext<ChatHub.ChatHub>();
-                        hubcontext1.Clients.Client(usercon).puchFriendRequest(alluserspendingreq, totreq);
+                        IHubContext hubContext = GlobalHost.ConnectionManager.GetHubContext<ChatHub.ChatHub>();
+                        hubContext.Clients.Client(usercon).puchFriendRequest(alluserspendingreq, totreq);
                     }
                     catch { }
                 }

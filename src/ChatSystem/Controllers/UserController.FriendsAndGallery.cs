@@ -84,7 +84,7 @@ namespace ChatSystem.Controllers
 
                 }
             }
-            return Json(Convert.ToString(PathDB), JsonRequestBehavior.AllowGet);
+            return Json(PathDB, JsonRequestBehavior.AllowGet);
             } finally { 
             if (dbcontext != null)
             { dbcontext.Dispose(); }
@@ -113,11 +113,11 @@ namespace ChatSystem.Controllers
             try
             {
                 var albumid = 0;
-                var objItem = new PhotoGalleryRepository();
+                var galleryRepository = new PhotoGalleryRepository();
                 if (Convert.ToInt32(Request.QueryString["album"]) > 0)
                 {
                     albumid= Convert.ToInt32(Request.QueryString["album"]);
-                    ViewBag.albumName = objItem.getMemAlbumNameById(albumid);
+                    ViewBag.albumName = galleryRepository.getMemAlbumNameById(albumid);
                     ViewBag.albumid = albumid;
                 }
                 else
@@ -126,9 +126,9 @@ namespace ChatSystem.Controllers
                     
                 }
                 int userid = Convert.ToInt32(Session["UserID"].ToString());
-                var li = objItem.getMemPhotosById(userid, albumid);
+                var photos = galleryRepository.getMemPhotosById(userid, albumid);
              
-                return PartialView(li.ToList().OrderByDescending(u => u.date));
+                return PartialView(photos.ToList().OrderByDescending(u => u.date));
             }
             catch
             {
@@ -181,8 +181,8 @@ namespace ChatSystem.Controllers
         public ActionResult _get_album_list(int userId, string url)
         {
             ViewBag.URL = url;
-            var dd = new PhotoGalleryRepository().getMemAlbum(userId);
-            return PartialView(dd.OrderByDescending(u => u.date).ToList());
+            var albums = new PhotoGalleryRepository().getMemAlbum(userId);
+            return PartialView(albums.OrderByDescending(u => u.date).ToList());
         }
         public string updateMemAlbum(string albumName, int albumId)
         {
@@ -241,9 +241,8 @@ namespace ChatSystem.Controllers
             dbcontext = new ChatSystemEntites();
             try
             {
-                UserEducationModel locObjEdu = new UserEducationModel();
                 int userid = Convert.ToInt32(Convert.ToString(Session["UserID"]));
-                locObjEdu = dbcontext.UserEducation.Where(u => u.Mem_ID == userid).FirstOrDefault();
+                UserEducationModel locObjEdu = dbcontext.UserEducation.Where(u => u.Mem_ID == userid).FirstOrDefault();
                 if (locObjEdu != null)
                 {
                     return PartialView(locObjEdu);

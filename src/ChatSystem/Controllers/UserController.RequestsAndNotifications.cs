@@ -117,10 +117,9 @@ namespace ChatSystem.Controllers
                 }
                 using (ChatSystemEntites db = new ChatSystemEntites())
                 {
-                    List<RequestNotificationViewModel> reqNoti = new List<RequestNotificationViewModel>();
                     int memId = Convert.ToInt32(Session["UserId"]);
 
-                    reqNoti = new RequestRepository()._getRequestNotification(memId, Page, pageSize);
+                    List<RequestNotificationViewModel> reqNoti = new RequestRepository()._getRequestNotification(memId, Page, pageSize);
 
                     if (reqNoti.Count() == 0)
                     {
@@ -245,10 +244,10 @@ namespace ChatSystem.Controllers
             try
             {
                 int Mem_ID = Convert.ToInt32(Session["UserID"]);
-                var message = new ServiceProviderRepository().addServiceProvider(Mem_ID, ServiceProvider_ID, ServiceProvider_Name, ServiceProvider_Address, Mem_CountryID, Mem_StateID, Mem_CityID, ServiceProvider_Zip, ServiceProvider_Tel, ServiceProvider_Fax,
+                var serviceProviderId = new ServiceProviderRepository().addServiceProvider(Mem_ID, ServiceProvider_ID, ServiceProvider_Name, ServiceProvider_Address, Mem_CountryID, Mem_StateID, Mem_CityID, ServiceProvider_Zip, ServiceProvider_Tel, ServiceProvider_Fax,
                 Mem_IndustryId, BusTypeId, CommunityId, ServiceProvider_Email, ServiceProvider_UserName, ServiceProvider_Password);
 
-                if (message > 0 && ServiceProvider_ID == 0)
+                if (serviceProviderId > 0 && ServiceProvider_ID == 0)
                 {
                     Mailer m = new Mailer();
                     string sendmail;
@@ -263,7 +262,7 @@ namespace ChatSystem.Controllers
                     }
                     return JavaScript("window.location = '/User/Edit?name=business'");
                 }
-                return Json(new { success_status = message });
+                return Json(new { success_status = serviceProviderId });
             }
             catch (Exception ex)
             {

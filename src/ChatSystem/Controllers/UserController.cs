@@ -42,8 +42,7 @@ namespace ChatSystem.Controllers
             {
                 requestkey = Request.QueryString["requestKey"];
             }
-            var requests = new List<RequestDetailViewModel>();
-            requests = new RequestRepository()._getPersonalServicesById(mem_id, currentpagenumber, pagesize, 0, requestkey);
+            var requests = new RequestRepository()._getPersonalServicesById(mem_id, currentpagenumber, pagesize, 0, requestkey);
 
             //Paging
             if (requests.Count() == 0)
@@ -175,8 +174,8 @@ namespace ChatSystem.Controllers
                 }
                 using (dbcontext = new ChatSystemEntites())
                 {
-                    UserProfileModel edit = dbcontext.UserProfile.Find(Convert.ToInt32(Session["UserID"].ToString()));
-                    return PartialView("_ContactInfo", edit);
+                    UserProfileModel profile = dbcontext.UserProfile.Find(Convert.ToInt32(Session["UserID"].ToString()));
+                    return PartialView("_ContactInfo", profile);
                 }
 
             }
@@ -211,10 +210,9 @@ namespace ChatSystem.Controllers
 
                     using (dbcontext = new ChatSystemEntites())
                     {
-                        UserEducationModel u = new UserEducationModel();
 
                         useredu.Mem_ID = Convert.ToInt32(Session["UserID"].ToString());
-                        u = dbcontext.UserEducation.Where(a => a.Mem_ID == useredu.Mem_ID).FirstOrDefault();
+                        UserEducationModel u = dbcontext.UserEducation.Where(a => a.Mem_ID == useredu.Mem_ID).FirstOrDefault();
                         if (u != null)
                         {
                             useredu.Edu_id = u.Edu_id;
@@ -238,8 +236,8 @@ namespace ChatSystem.Controllers
                 }
                 using (dbcontext = new ChatSystemEntites())
                 {
-                    UserProfileModel edu = dbcontext.UserProfile.Find(Convert.ToInt32(Session["UserID"].ToString()));
-                    return PartialView("_EducationInfo", edu);
+                    UserProfileModel profile = dbcontext.UserProfile.Find(Convert.ToInt32(Session["UserID"].ToString()));
+                    return PartialView("_EducationInfo", profile);
                 }
 
             }
@@ -272,10 +270,9 @@ namespace ChatSystem.Controllers
 
                 using (dbcontext = new ChatSystemEntites())
                 {
-                    UserProfileModel resetp = new UserProfileModel();
 
                     resetpass.Mem_ID = Convert.ToInt32(Session["UserID"].ToString());
-                    resetp = dbcontext.UserProfile.Where(e => e.Mem_ID == resetpass.Mem_ID && e.Password == resetpass.Old_Password).FirstOrDefault();
+                    UserProfileModel resetp = dbcontext.UserProfile.Where(e => e.Mem_ID == resetpass.Mem_ID && e.Password == resetpass.Old_Password).FirstOrDefault();
                     if (resetp != null && resetp.Password == resetpass.Old_Password)
                     {
 
@@ -315,10 +312,9 @@ namespace ChatSystem.Controllers
             {
                 using (dbcontext = new ChatSystemEntites())
                 {
-                    UserSecurityAnsModel user = new UserSecurityAnsModel();
 
                     usersec.Mem_ID = Convert.ToInt32(Session["UserID"].ToString());
-                    user = dbcontext.UserSecurity.Where(u => u.Mem_ID == usersec.Mem_ID).FirstOrDefault();
+                    UserSecurityAnsModel user = dbcontext.UserSecurity.Where(u => u.Mem_ID == usersec.Mem_ID).FirstOrDefault();
                     if (user != null)
                     {
 

@@ -35,7 +35,7 @@ namespace ChatSystem.Controllers
                     {
                         //always appending a random number so that duplication can't occur
                         string filename = image.FileName;
-                        var ext = System.IO.Path.GetExtension(filename.ToString()).ToLower();
+                        var ext = System.IO.Path.GetExtension(filename).ToLower();
 
                         string fileNm = string.Concat(DateTime.Now.ToString("yyyy/MM/d HH:mm:ss").Replace("/", "").Replace(" ", "").Replace(":", "").Replace("PM", ""), i, userid, "_", rand.Next(1, 999999), ext);
 
@@ -67,7 +67,7 @@ namespace ChatSystem.Controllers
                             if (orginalImage.PropertyIdList.Contains(EXIF_ORIENTATION_ID))
                             {
                                 // get the value of the orientation property
-                                int orientationValue = (int)orginalImage.GetPropertyItem(EXIF_ORIENTATION_ID).Value[0];
+                                int orientationValue = orginalImage.GetPropertyItem(EXIF_ORIENTATION_ID).Value[0];
                                 if (orientationValue == 8)
                                 {
                                     // 8 represent a 90 degree rotated image
@@ -94,9 +94,9 @@ namespace ChatSystem.Controllers
                             outStream.Read(data, 0, data.Length);
                             outStream.Position = 0;
 
-                            Image img1 = Image.FromStream(outStream);
-                            img1.Save(filename);
-                            img1.Dispose(); bitmap.Dispose(); orginalImage.Dispose();
+                            Image newImage = Image.FromStream(outStream);
+                            newImage.Save(filename);
+                            newImage.Dispose(); bitmap.Dispose(); orginalImage.Dispose();
                             #endregion
 
                             if (imgName == "")
@@ -191,7 +191,7 @@ namespace ChatSystem.Controllers
                     {
                         //always appending a random number so that duplication can't occur
                         string filename = image.FileName;
-                        var ext = System.IO.Path.GetExtension(filename.ToString()).ToLower();
+                        var ext = System.IO.Path.GetExtension(filename).ToLower();
 
                         string fileNm = string.Concat(DateTime.Now.ToString("yyyy/MM/d HH:mm:ss").Replace("/", "").Replace("-", "").Replace(" ", "").Replace(":", "").Replace("PM", ""), i, TopicId, "_", rand.Next(1, 999), ext);
                         if (!Directory.Exists(HttpContext.Current.Server.MapPath("~/Content/Group-Media/CommentMedia/" + TopicId)))
@@ -215,7 +215,7 @@ namespace ChatSystem.Controllers
                             if (orginalImage.PropertyIdList.Contains(EXIF_ORIENTATION_ID))
                             {
                                 // get the value of the orientation property
-                                int orientationValue = (int)orginalImage.GetPropertyItem(EXIF_ORIENTATION_ID).Value[0];
+                                int orientationValue = orginalImage.GetPropertyItem(EXIF_ORIENTATION_ID).Value[0];
                                 if (orientationValue == 8)
                                 {
                                     // 8 represent a 90 degree rotated image
@@ -242,9 +242,9 @@ namespace ChatSystem.Controllers
                             outStream.Read(data, 0, data.Length);
                             outStream.Position = 0;
 
-                            Image img1 = Image.FromStream(outStream);
-                            img1.Save(filename);
-                            img1.Dispose(); bitmap.Dispose(); orginalImage.Dispose();
+                            Image newImage = Image.FromStream(outStream);
+                            newImage.Save(filename);
+                            newImage.Dispose(); bitmap.Dispose(); orginalImage.Dispose();
                             #endregion
 
                             if (imgName == "")
@@ -309,12 +309,11 @@ namespace ChatSystem.Controllers
                 string imgName = "";
 
                 int i = 0;
-                var image = GroupImg;
-                if (image != null)
+                if (GroupImg != null)
                 {
                     //always appending a random number so that duplication can't occur
-                    string filename = image.FileName;
-                    var ext = System.IO.Path.GetExtension(filename.ToString()).ToLower();
+                    string filename = GroupImg.FileName;
+                    var ext = System.IO.Path.GetExtension(filename).ToLower();
 
                     string fileNm = string.Concat(DateTime.Now.ToString("yyyy/MM/d HH:mm:ss").Replace("/", "").Replace("-", "").Replace(" ", "").Replace(":", "").Replace("PM", ""), i, GroupId, "_", rand.Next(1, 999), ext);
 
@@ -327,8 +326,8 @@ namespace ChatSystem.Controllers
                         filename = Path.Combine(HttpContext.Current.Server.MapPath("~/Content/Group-Media/GroupProfile/" + GroupId), fileNm);
 
 
-                        byte[] readimgBuffer = new byte[image.ContentLength];
-                        image.InputStream.Read(readimgBuffer, 0, image.ContentLength);
+                        byte[] readimgBuffer = new byte[GroupImg.ContentLength];
+                        GroupImg.InputStream.Read(readimgBuffer, 0, GroupImg.ContentLength);
 
                         Image orginalImage = Image.FromStream(new MemoryStream(readimgBuffer));
 
@@ -337,7 +336,7 @@ namespace ChatSystem.Controllers
                         if (orginalImage.PropertyIdList.Contains(EXIF_ORIENTATION_ID))
                         {
                             // get the value of the orientation property
-                            int orientationValue = (int)orginalImage.GetPropertyItem(EXIF_ORIENTATION_ID).Value[0];
+                            int orientationValue = orginalImage.GetPropertyItem(EXIF_ORIENTATION_ID).Value[0];
                             if (orientationValue == 8)
                             {
                                 // 8 represent a 90 degree rotated image
@@ -364,9 +363,9 @@ namespace ChatSystem.Controllers
                         outStream.Read(data, 0, data.Length);
                         outStream.Position = 0;
 
-                        Image img1 = Image.FromStream(outStream);
-                        img1.Save(filename);
-                        img1.Dispose(); bitmap.Dispose(); orginalImage.Dispose();
+                        Image newImage = Image.FromStream(outStream);
+                        newImage.Save(filename);
+                        newImage.Dispose(); bitmap.Dispose(); orginalImage.Dispose();
 
                         if (imgName == "")
                         {
@@ -410,7 +409,7 @@ namespace ChatSystem.Controllers
                     {
                         //always appending a random number so that duplication can't occur
                         string filename = image.FileName;
-                        var ext = System.IO.Path.GetExtension(filename.ToString()).ToLower();
+                        var ext = System.IO.Path.GetExtension(filename).ToLower();
 
                         string fileNm = string.Concat(DateTime.Now.ToString("yyyy/MM/d HH:mm:ss").Replace("/", "").Replace("-", "").Replace(" ", "").Replace(":", "").Replace("PM", ""), i, TalentPostId, "_", rand.Next(1, 999), ext);
                         if (!Directory.Exists(HttpContext.Current.Server.MapPath("~/Content/TalentPost/PostMedia/" + memId)))
@@ -434,7 +433,7 @@ namespace ChatSystem.Controllers
                             if (orginalImage.PropertyIdList.Contains(EXIF_ORIENTATION_ID))
                             {
                                 // get the value of the orientation property
-                                int orientationValue = (int)orginalImage.GetPropertyItem(EXIF_ORIENTATION_ID).Value[0];
+                                int orientationValue = orginalImage.GetPropertyItem(EXIF_ORIENTATION_ID).Value[0];
                                 if (orientationValue == 8)
                                 {
                                     // 8 represent a 90 degree rotated image
@@ -461,9 +460,9 @@ namespace ChatSystem.Controllers
                             outStream.Read(data, 0, data.Length);
                             outStream.Position = 0;
 
-                            Image img1 = Image.FromStream(outStream);
-                            img1.Save(filename);
-                            img1.Dispose(); bitmap.Dispose(); orginalImage.Dispose();
+                            Image newImage = Image.FromStream(outStream);
+                            newImage.Save(filename);
+                            newImage.Dispose(); bitmap.Dispose(); orginalImage.Dispose();
                             #endregion
 
                             if (imgName == "")
@@ -537,7 +536,7 @@ namespace ChatSystem.Controllers
                     {
                         //always appending a random number so that duplication can't occur
                         string filename = image.FileName;
-                        var ext = System.IO.Path.GetExtension(filename.ToString()).ToLower();
+                        var ext = System.IO.Path.GetExtension(filename).ToLower();
 
                         string fileNm = string.Concat(DateTime.Now.ToString("yyyy/MM/d HH:mm:ss").Replace("/", "").Replace("-", "").Replace(" ", "").Replace(":", "").Replace("PM", ""), i, TalentPostId, "_", rand.Next(1, 999), ext);
                         if (!Directory.Exists(HttpContext.Current.Server.MapPath("~/Content/TalentPost/CommentMedia/" + TalentPostId)))
@@ -561,7 +560,7 @@ namespace ChatSystem.Controllers
                             if (orginalImage.PropertyIdList.Contains(EXIF_ORIENTATION_ID))
                             {
                                 // get the value of the orientation property
-                                int orientationValue = (int)orginalImage.GetPropertyItem(EXIF_ORIENTATION_ID).Value[0];
+                                int orientationValue = orginalImage.GetPropertyItem(EXIF_ORIENTATION_ID).Value[0];
                                 if (orientationValue == 8)
                                 {
                                     // 8 represent a 90 degree rotated image
@@ -588,9 +587,9 @@ namespace ChatSystem.Controllers
                             outStream.Read(data, 0, data.Length);
                             outStream.Position = 0;
 
-                            Image img1 = Image.FromStream(outStream);
-                            img1.Save(filename);
-                            img1.Dispose(); bitmap.Dispose(); orginalImage.Dispose();
+                            Image newImage = Image.FromStream(outStream);
+                            newImage.Save(filename);
+                            newImage.Dispose(); bitmap.Dispose(); orginalImage.Dispose();
                             #endregion
 
                             if (imgName == "")

@@ -17,7 +17,6 @@ namespace ChatSystem.Utility
                 string fileName = "";
                 string serverPath = "";
                 string imgNames = "";
-                string extansion = "";
 
                 int UserId = (Convert.ToInt32(context.Session["UserID"]));
                 if (context.Request.Files.Count > 0)
@@ -49,8 +48,6 @@ namespace ChatSystem.Utility
                              || ext == ".ppt" || ext == ".pptx" || ext == ".txt" || ext == ".mp3" || ext == ".wav")
                         {
 
-                            extansion = ext;
-
                             fileName = Path.GetFileName(title.Replace(' ', '_')) + "_" + DateTime.Now.ToString("yyyy/MM/d HH:mm:ss").Replace("/", "").Replace(" ", "").Replace(":", "").Replace("PM", "") + i + "_" + rand.Next(1, 999999) + UserId + ext;
 
                             if (i == 0)
@@ -67,7 +64,7 @@ namespace ChatSystem.Utility
 
 
                             RequestRepository rr = new RequestRepository();
-                            rr.add_request_document(fileName, title, extansion, UserId, Req_id, 0);
+                            rr.add_request_document(fileName, title, ext, UserId, Req_id, 0);
                         }
                         else
                         {

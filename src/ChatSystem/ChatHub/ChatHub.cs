@@ -28,24 +28,23 @@ namespace ChatSystem.ChatHub
             var id = Context.ConnectionId;
             userid = memberId(); // the member logged in on the session, not the id the page sends
             emailIDLoaded = email;
-            int talentid = userid;
             using (ChatSystemEntites objChatSystemEntities = new ChatSystemEntites())
             {
                 if (objChatSystemEntities.UserProfile.Count(u => u.ConnectionID == id) == 0)
                 {
-                    UserProfileModel objUserProfile = objChatSystemEntities.UserProfile.Where(u => u.Mem_ID == talentid).FirstOrDefault();
+                    UserProfileModel objUserProfile = objChatSystemEntities.UserProfile.Where(u => u.Mem_ID == userid).FirstOrDefault();
                     objUserProfile.ConnectionID = id;
                     objChatSystemEntities.Entry(objUserProfile).State = System.Data.Entity.EntityState.Modified;
                     objChatSystemEntities.SaveChanges();
                 }
                 var currentUser = objChatSystemEntities.UserProfile.FirstOrDefault(u => u.ConnectionID == id);
                 email = currentUser.Email;
-                var friendids1 = objChatSystemEntities.FreindRequest.Where(p => p.Mem_id1 == talentid && p.Status == 1).
+                var friendids1 = objChatSystemEntities.FreindRequest.Where(p => p.Mem_id1 == userid && p.Status == 1).
                    Select(p => new
                     {
                        mem_id = p.Mem_id2, FriendList_Id = p.FriendList_Id
                     });
-                var friendids2 = objChatSystemEntities.FreindRequest.Where(p => p.Mem_id2 == talentid && p.Status == 1).
+                var friendids2 = objChatSystemEntities.FreindRequest.Where(p => p.Mem_id2 == userid && p.Status == 1).
                    Select(p => new
                    {
                        mem_id = p.Mem_id1, FriendList_Id = p.FriendList_Id
@@ -173,7 +172,7 @@ namespace ChatSystem.ChatHub
                 objChatPrivateMessageDetail.MasterEmailID = fromEmail;
                 objChatPrivateMessageDetail.ChatToEmailID = chatToEmail;
                 objChatPrivateMessageDetail.Message = message;
-                objChatPrivateMessageDetail.Read_YN = (touserStatus == "Online" ? true : false);
+                objChatPrivateMessageDetail.Read_YN = touserStatus == "Online";
                 objChatSystemEntities.ChatPrivateMessageDetails.Add(objChatPrivateMessageDetail);
                 objChatSystemEntities.SaveChanges();
                

@@ -67,11 +67,10 @@ namespace ChatSystem.Controllers
                             int optionId = user.requestId;
                             if (ctx.RequestDetail.Where(reqDet => reqDet.Request_Status == 1 && reqDet.Request_Details_ID == optionId).Count() > 0)
                             {
-                                HomeController _HomeController = new HomeController();
-                                string res4 = _HomeController.sumbitRequestOnLoginReg(optionId, memid).ToString();
-                                if (res4 != "0")
+                                HomeController homeController = new HomeController();
+                                string reqno = homeController.sumbitRequestOnLoginReg(optionId, memid);
+                                if (reqno != "0")
                                 {
-                                    string reqno = res4;
                                     TempData["regmsg"] = string.Format(@"Request Number is " + reqno + " . Request Number isYour request would be analyzed and update you quickly once it confirmed. {0} you are Successfully Registered." + Environment.NewLine + " The Verification Link Sent on Your Registered Email ID . Please Verfiy", user.Mem_Name);
                                 }
                                 else
@@ -89,8 +88,8 @@ namespace ChatSystem.Controllers
                         #endregion
                         #region Mail Sending
                         Mailer mail = new Mailer();
-                        string res2 = mail.UserRegistration(user.Email, user.Mem_Name, user.Password);
-                        if (res2 == "n")
+                        string mailResult = mail.UserRegistration(user.Email, user.Mem_Name, user.Password);
+                        if (mailResult == "n")
                         {
                             TempData["regmsg"] = string.Format(@"{0} you are Successfully Registered." + Environment.NewLine + " The Verification Link Not Sent on Your Registered Email ID . Please Contact to support team", user.Mem_Name);
                         }
@@ -164,11 +163,10 @@ namespace ChatSystem.Controllers
                                         int optionId = loguser.requestId;
                                         if (ctx.RequestDetail.Where(reqDet => reqDet.Request_Status == 1 && reqDet.Request_Details_ID == optionId).Count() > 0)
                                         {
-                                            HomeController _HomeController = new HomeController();
-                                            string res4 = _HomeController.sumbitRequestOnLoginReg(optionId, login.Mem_ID);
-                                            if (res4 != "0")
+                                            HomeController homeController = new HomeController();
+                                            string reqno = homeController.sumbitRequestOnLoginReg(optionId, login.Mem_ID);
+                                            if (reqno != "0")
                                             {
-                                                string reqno = res4;
                                                 TempData["reqno"] = string.Format(@"Request Number is " + reqno + " . Your request would be analyzed and update you quickly once it confirmed.", login.Mem_Name, Environment.NewLine);
                                             }
                                             else
@@ -232,8 +230,8 @@ namespace ChatSystem.Controllers
             using (var ctx = new ChatSystemEntites())
             {
 
-                var fname = ctx.UserProfile.Where(e => e.Email.ToLower() == Email.Trim().ToLower()).FirstOrDefault();
-                if (fname == null)
+                var member = ctx.UserProfile.Where(e => e.Email.ToLower() == Email.Trim().ToLower()).FirstOrDefault();
+                if (member == null)
                 {
                     return Json(true, JsonRequestBehavior.AllowGet);
                 }

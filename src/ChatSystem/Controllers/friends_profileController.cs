@@ -30,7 +30,7 @@ namespace ChatSystem.Controllers
 				{
 					keyword = Request.QueryString["requestKey"];
 				}
-				int _pageNumber = pageSize * (page - 1);
+				int skip = pageSize * (page - 1);
 
 
 				int FrndUserId = 0;
@@ -46,8 +46,7 @@ namespace ChatSystem.Controllers
 				}
 
 				RequestRepository req = new RequestRepository();
-				List<RequestDetailViewModel> model = new List<RequestDetailViewModel>();
-				model = req._Friends_Request(keyword, FrndUserId, PostOwner);
+				List<RequestDetailViewModel> model = req._Friends_Request(keyword, FrndUserId, PostOwner);
 				if (model.Count() == 0)
 				{
 					totalRecords = 0;
@@ -68,7 +67,7 @@ namespace ChatSystem.Controllers
 				ViewBag.nextPage = page + 1;
 
 				//return to list page
-				return View(model.Skip(_pageNumber).Take(pageSize));
+				return View(model.Skip(skip).Take(pageSize));
 			}catch{
 				return View();
 			}
@@ -84,9 +83,8 @@ namespace ChatSystem.Controllers
 			try{
 				using (dbcontext = new ChatSystemEntites())
 				{
-					Models.UserEducationModel Edu = new UserEducationModel();
 					int userid = Convert.ToInt32(Session["FriendId"]);
-					Edu = dbcontext.UserEducation.Where(u => u.Mem_ID == userid).FirstOrDefault();
+					Models.UserEducationModel Edu = dbcontext.UserEducation.Where(u => u.Mem_ID == userid).FirstOrDefault();
 					if (Edu != null)
 					{
 						return PartialView(Edu);
@@ -173,7 +171,7 @@ namespace ChatSystem.Controllers
 				}
 				if (Request.QueryString["keyword"] != null)
 				{
-					searchString = Request.QueryString["keyword"].ToString();
+					searchString = Request.QueryString["keyword"];
 				}
 				if (Request.QueryString["Doctype"] != null)
 				{
@@ -208,13 +206,12 @@ namespace ChatSystem.Controllers
 			{
 				keyword = Request.QueryString["requestKey"];
 			}
-			int _pageNumber = pageSize * (page - 1);
+			int skip = pageSize * (page - 1);
 
 			int FrndUserId = Convert.ToInt32(Session["FriendId"]);
 
 			RequestRepository req = new RequestRepository();
-			List<RequestDetailViewModel> model = new List<RequestDetailViewModel>();
-			model = req._completed_close_requests(keyword, FrndUserId, _pageNumber, pageSize);
+			List<RequestDetailViewModel> model = req._completed_close_requests(keyword, FrndUserId, skip, pageSize);
 			if (model.Count() == 0)
 			{
 				totalRecords = 0;
